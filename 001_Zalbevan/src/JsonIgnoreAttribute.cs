@@ -1,0 +1,13 @@
+namespace Zalbevan
+{
+    using System;
+
+    /// <summary>
+    /// Marker honoured by AnyObjectJsonContractResolver together with the Newtonsoft and
+    /// System.Text.Json ignore attributes. It takes effect on properties only.
+    /// </summary>
+    public class JsonIgnoreAttribute : Attribute
+    {
+        public JsonIgnoreAttribute() { }
+    }
+}

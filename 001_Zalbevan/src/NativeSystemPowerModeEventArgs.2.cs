@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics.CodeAnalysis;
+using System.IO.Compression;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.Json;
+using System.Windows;
+using System.Xml.Serialization;
+using Newtonsoft.Json;
+using Zalbevan.Midi;
+namespace Zalbevan {
+	using System;
+	using System.Collections.Concurrent;
+	using System.Diagnostics.CodeAnalysis;
+	using System.IO.Compression;
+	using System.Net.Http;
+	using System.Net.NetworkInformation;
+	using System.Net.Sockets;
+	using System.Runtime.CompilerServices;
+	using System.Security.Cryptography;
+	using System.Security.Cryptography.X509Certificates;
+	using System.Text.Json;
+	using System.Windows;
+	using System.Xml.Serialization;
+	using Newtonsoft.Json;
+	using Zalbevan.Midi;
+	
+	/// <summary>
+	/// The flag is fixed at construction and cannot be changed by handlers.
+	/// </summary>
+	public class NativeSystemPowerModeEventArgs : EventArgs
+	{
+		
+		public Boolean IsSystemResumed { get; }
+		
+		public NativeSystemPowerModeEventArgs(Boolean isSystemResumed)
+		{
+			IsSystemResumed = isSystemResumed;
+		}
+	}
+}

@@ -1,0 +1,16 @@
+namespace Zalbevan
+{
+    /// <summary>
+    /// A layout that displays square buttons for the encoders.
+    /// </summary>
+    public class PluginLayout2SquarePage : PluginLayout2FnPage
+    {
+        /// <summary>
+        /// Create a <see cref="PluginLayout2SquarePage"/> instance.
+        /// </summary>
+        public PluginLayout2SquarePage(PluginConfiguration2 pluginCollection)
+            : base("touchEncoderPage", "touchEncoderPage.SquareEncoders", pluginCollection)
+        {
+        }
+    }
+}
