@@ -1219,6 +1219,10 @@ namespace Zalbevan
         Error,
         Fatal,
         Focus,
+        Debug,
+        Info,
+        Main,
+        None,
     }
 
 }

@@ -2,7 +2,6 @@ namespace Zalbevan.Devices.Zalbevan2Devices
 {
     using System;
 
-    using static Wheel;
     using static ActionString;
 
     /// <summary>

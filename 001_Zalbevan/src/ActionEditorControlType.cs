@@ -1,0 +1,23 @@
+namespace Zalbevan
+{
+    /// <summary>
+    /// Tag of each action-editor control class.
+    /// </summary>
+    public enum ActionEditorControlType
+    {
+        Button,
+        Checkbox,
+        DirectorySelector,
+        FileSelector,
+        Hidden,
+        Hyperlink,
+        KeyboardKey,
+        Label,
+        Listbox,
+        NumericUpDown,
+        Separator,
+        Slider,
+        TextArea,
+        Textbox,
+    }
+}

@@ -1,0 +1,15 @@
+namespace Zalbevan
+{
+    /// <summary>
+    /// Change kind reported by the file-system watchdog.
+    /// </summary>
+    public enum FileSystemWatchdogEventType
+    {
+        None = 0,
+        Unknown = None,
+        Added,
+        Created = Added,
+        Changed,
+        Deleted,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Zalbevan
+{
+    /// <summary>
+    /// Mouse button for INativeMethods.MouseClick.
+    /// </summary>
+    public enum MouseButton
+    {
+        Left,
+        Right,
+        Middle,
+    }
+}

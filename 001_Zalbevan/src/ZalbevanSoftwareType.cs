@@ -1,0 +1,13 @@
+namespace Zalbevan
+{
+    /// <summary>
+    /// Build flavour; drives Helpers.IsBetaVersion and IsInternalVersion.
+    /// </summary>
+    public enum ZalbevanSoftwareType
+    {
+        None = 0,
+        Release = None,
+        Beta,
+        Internal,
+    }
+}
