@@ -1,5 +1,5 @@
 /*
- * Keeps actions of type T in a DictionaryNoCase keyed by each action's Name, and forwards
+ * Keeps actions of type T in a DictionaryNoCase keyed by each action's Name, and forwards run,
  * display-name, image and device-event requests to the action found by name. Each request first
  * looks the action up through TryGetAction. It then calls a method on that action by its string
  * name through TryInvokeMethod or TryInvokeBooleanMethod. The result is false when the name is
@@ -46,6 +46,21 @@ namespace Zalbevan
 
         public bool TryGetAction(string actionName, out T action) =>
             this._actions.TryGetValue(actionName, out action);
+
+        /// <summary>
+        /// Runs the action's RunCommand by name. A name with the reset prefix that matches no action
+        /// runs the reset of the action it names, if that action has one.
+        /// </summary>
+        public bool TryRunCommand(string actionName, ActionEditorActionParameters actionParameters)
+        {
+            if (!this.TryGetAction(actionName, out var action) &&
+                !(PluginAction.TryRemoveResetPrefix(ref actionName) && this.TryGetAction(actionName, out action) && action.HasReset))
+            {
+                return false;
+            }
+
+            return action.TryInvokeBooleanMethod("RunCommand", actionParameters);
+        }
 
         public bool TryGetCommandDisplayName(string actionName, ActionEditorActionParameters actionParameters, out String displayName)
         {
@@ -137,10 +152,10 @@ namespace Zalbevan
         {
             if (this.TryGetAction(actionName, out var action))
             {
-                // First tries ProcessButtonEvent with the DeviceButtonEvent2 argument. When that
-                // returns false, it calls again with a DeviceButtonEvent built from the same
-                // event, and that second result becomes the answer.
-                if (!action.TryInvokeBooleanMethod("ProcessButtonEvent", actionParameters, deviceButtonEvent))
+                // First tries ProcessButtonEvent2 with the DeviceButtonEvent2 argument. When that
+                // returns false, it calls ProcessButtonEvent with a DeviceButtonEvent built from
+                // the same event, and that second result becomes the answer.
+                if (!action.TryInvokeBooleanMethod("ProcessButtonEvent2", actionParameters, deviceButtonEvent))
                 {
                     // Try the old name for the method (backward compatibility)
                     return action.TryInvokeBooleanMethod("ProcessButtonEvent", actionParameters, new DeviceButtonEvent(deviceButtonEvent));

@@ -9,6 +9,16 @@ namespace Zalbevan
 
     public class ActionEditorAdjustmentCollection : ActionEditorActionCollection<ActionEditorAdjustment>
     {
+        public bool TryApplyAdjustment(string actionName, ActionEditorActionParameters actionParameters, Int32 diff)
+        {
+            if (!this.TryGetAction(actionName, out var action))
+            {
+                return false;
+            }
+
+            return action.TryInvokeBooleanMethod("ApplyAdjustment", actionParameters, diff);
+        }
+
         public bool TryGetAdjustmentDisplayName(string actionName, ActionEditorActionParameters actionParameters, out string displayName)
         {
             // Set to null first so every false path leaves it null.

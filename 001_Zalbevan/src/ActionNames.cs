@@ -2,7 +2,6 @@
  * Holds the fixed string keys used to look up built-in actions by name. Each is a static readonly
  * field, so callers read its value at run time instead of copying it in as they would a const.
  */
-using Zalbevan.ActionEditor;
 using System;
 
 namespace Zalbevan

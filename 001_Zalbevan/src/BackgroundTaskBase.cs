@@ -106,6 +106,12 @@ namespace Zalbevan
         }
 
         /// <summary>
+        /// True from Start until Stop; the same flag that makes repeated Start and Stop calls
+        /// return at once.
+        /// </summary>
+        public Boolean IsRunning => this._run;
+
+        /// <summary>
         /// Starts the background task.
         /// </summary>
         public void Start()

@@ -39,7 +39,7 @@ namespace Zalbevan
         {
             this.Width = width;
             this.Height = height;
-            this.Bitmap = new SKBitmap(width, height, SKColorType.Rgba8888);
+            this.Bitmap = new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Premul);
             this.Canvas = new SKCanvas(this.Bitmap);
 
             // Start fully transparent so that areas never drawn on are exported as transparent.

@@ -13,6 +13,11 @@ using static Zalbevan.StringExtensions;
 namespace Zalbevan
 {
     using System.Diagnostics;
+    using System.Globalization;
+    using System.Linq;
+    using System.Reflection;
+
+    using SkiaSharp;
 
     [DebuggerDisplay(@"ARGB {ARGB.ToString(""X08"")}")]
     public struct BitmapColor : IEquatable<BitmapColor>
@@ -111,6 +116,174 @@ namespace Zalbevan
 
         public static BitmapColor FromRgb(UInt32 rgb) => new BitmapColor(rgb | 0xFF000000);
 
+        /// <summary>
+        /// Reads a colour as CSS and SVG write it: "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA", the
+        /// functions rgb(), rgba(), hsl(), hsla() and hwb(), or a colour name such as "white" or
+        /// "transparent". Anything else, including "none" and "url(...)", fails with the Invalid
+        /// colour.
+        /// </summary>
+        public static Boolean TryParse(String value, out BitmapColor bitmapColor)
+        {
+            bitmapColor = BitmapColor.Invalid;
+
+            if (String.IsNullOrWhiteSpace(value))
+            {
+                return false;
+            }
+            value = value.Trim();
+
+            if (value.StartsWith('#'))
+            {
+                return TryParseHexColor(value.Substring(1), out bitmapColor);
+            }
+
+            var openingIndex = value.IndexOf('(');
+            if (openingIndex > 0 && value.EndsWith(')'))
+            {
+                var functionName = value.Substring(0, openingIndex).Trim();
+                var arguments = value.Substring(openingIndex + 1, value.Length - openingIndex - 2);
+                return TryParseColorFunction(functionName, arguments, out bitmapColor);
+            }
+
+            // The named colours are the CSS ones, which the graphics library lists by name;
+            // "green" is 0xFF008000 there, not the pure green of BitmapColor.Green.
+            var namedColor = typeof(SKColors).GetField(value, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase)?.GetValue(null);
+            if (namedColor is SKColor color)
+            {
+                bitmapColor = new BitmapColor(color.Red, color.Green, color.Blue, color.Alpha);
+            }
+            return bitmapColor.IsValid();
+        }
+
+        /// <summary>
+        /// The short forms double each digit, so "F80" reads as "FF8800"; four and eight digits
+        /// carry alpha last, as in CSS.
+        /// </summary>
+        private static Boolean TryParseHexColor(String digits, out BitmapColor bitmapColor)
+        {
+            bitmapColor = BitmapColor.Invalid;
+
+            if (digits.Length == 3 || digits.Length == 4)
+            {
+                digits = String.Concat(digits.Select(digit => new String(digit, 2)));
+            }
+
+            switch (digits.Length)
+            {
+                case 6:
+                    if (!digits.TryParseHex(out UInt32 rgb))
+                    {
+                        return false;
+                    }
+                    bitmapColor = FromRgb(rgb);
+                    return true;
+
+                case 8:
+                    return TryParseRgbaColor(digits, out bitmapColor);
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Commas, spaces and the slash before alpha all separate the arguments, so
+        /// "rgb(255 0 0 / 50%)" and "rgba(255, 0, 0, 0.5)" give the same colour. Alpha is a
+        /// fraction or a percentage and defaults to opaque.
+        /// </summary>
+        private static Boolean TryParseColorFunction(String functionName, String arguments, out BitmapColor bitmapColor)
+        {
+            bitmapColor = BitmapColor.Invalid;
+
+            var parts = arguments.Split(new[] { ',', ' ', '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 3 && parts.Length != 4)
+            {
+                return false;
+            }
+
+            var alpha = 1.0;
+            if (parts.Length == 4 && !TryParseColorNumber(parts[3], 1.0, out alpha))
+            {
+                return false;
+            }
+            var a = (Byte)Math.Round(255.0 * Math.Clamp(alpha, 0.0, 1.0));
+
+            switch (functionName.ToLowerInvariant())
+            {
+                case "rgb":
+                case "rgba":
+                    // Channels are 0-255 or percentages of 255, clamped as CSS does.
+                    if (!TryParseColorNumber(parts[0], 255.0, out var red)
+                        || !TryParseColorNumber(parts[1], 255.0, out var green)
+                        || !TryParseColorNumber(parts[2], 255.0, out var blue))
+                    {
+                        return false;
+                    }
+                    bitmapColor = new BitmapColor(ToChannel(red), ToChannel(green), ToChannel(blue), a);
+                    return true;
+
+                case "hsl":
+                case "hsla":
+                    return TryParseHue(parts[0], out var hue)
+                        && TryParsePercentage(parts[1], out var saturation)
+                        && TryParsePercentage(parts[2], out var lightness)
+                        && TryParseHslaColor(hue, saturation, lightness, a, out bitmapColor);
+
+                case "hwb":
+                    return TryParseHue(parts[0], out hue)
+                        && TryParsePercentage(parts[1], out var whiteness)
+                        && TryParsePercentage(parts[2], out var blackness)
+                        && TryParseHwbColor(hue, whiteness, blackness, a, out bitmapColor);
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// A number is taken as it is; a percentage is that share of percentScale, so "50%" of 255
+        /// gives 127.5.
+        /// </summary>
+        private static Boolean TryParseColorNumber(String text, Double percentScale, out Double value)
+        {
+            if (text.EndsWith('%'))
+            {
+                var isNumber = Double.TryParse(text.Substring(0, text.Length - 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+                value = value * percentScale / 100.0;
+                return isNumber;
+            }
+            return Double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+        }
+
+        /// <summary>
+        /// Saturation, lightness, whiteness and blackness are percentages, with or without the sign
+        /// ("50%" and "50" both give 0.5), clamped to 0–1.
+        /// </summary>
+        private static Boolean TryParsePercentage(String text, out Double value)
+        {
+            var isNumber = Double.TryParse(text.TrimEnd('%'), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+            value = Math.Clamp(value / 100.0, 0.0, 1.0);
+            return isNumber;
+        }
+
+        /// <summary>
+        /// Degrees, with or without "deg", brought into 0–360: -90 gives 270.
+        /// </summary>
+        private static Boolean TryParseHue(String text, out Double hue)
+        {
+            if (text.EndsWith("deg", StringComparison.OrdinalIgnoreCase))
+            {
+                text = text.Substring(0, text.Length - 3);
+            }
+            var isNumber = Double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out hue);
+            hue %= 360.0;
+            if (hue < 0.0)
+            {
+                hue += 360.0;
+            }
+            return isNumber;
+        }
+
+        private static Int32 ToChannel(Double value) => (Int32)Math.Round(Math.Clamp(value, 0.0, 255.0));
+
         public static Boolean TryParseArgbColor(String value, out BitmapColor bitmapColor)
         {
             bitmapColor = BitmapColor.Invalid;
@@ -128,7 +301,7 @@ namespace Zalbevan
                 return false;
             }
 
-            if (!value.TryParseHex(out var color))
+            if (!value.TryParseHex(out UInt32 color))
             {
                 return false;
             }
@@ -158,7 +331,7 @@ namespace Zalbevan
             // becomes "44112233".
             value = value.Substring(6, 2) + value.Substring(0, 6);
 
-            if (!value.TryParseHex(out var color))
+            if (!value.TryParseHex(out UInt32 color))
             {
                 return false;
             }

@@ -459,22 +459,22 @@ namespace Zalbevan
             if (_fontNameToFileMapping.TryGetValue(fontName, out var fileName))
             {
                 // Try the file name mapped to the font name
-                if (FileSystem.TryGetFilePath(FontsDirectoryName, fileName, out filePath))
+                if (ResourceFileHelper.TryGetFilePath(FontsDirectoryName, fileName, out filePath))
                 {
                     return true;
                 }
             }
             // Try the font name itself as file name
-            if (FileSystem.TryGetFilePath(FontsDirectoryName, fontName, out filePath))
+            if (ResourceFileHelper.TryGetFilePath(FontsDirectoryName, fontName, out filePath))
             {
                 return true;
             }
-            if (FileSystem.TryGetFilePath(FontsDirectoryName, $@"{fontName}.ttf", out filePath))
+            if (ResourceFileHelper.TryGetFilePath(FontsDirectoryName, $@"{fontName}.ttf", out filePath))
             {
                 return true;
             }
 
-            return FileSystem.TryGetFilePath(FontsDirectoryName, $@"{fontName}.otf", out filePath);
+            return ResourceFileHelper.TryGetFilePath(FontsDirectoryName, $@"{fontName}.otf", out filePath);
         }
 
         /// <summary>
@@ -494,7 +494,7 @@ namespace Zalbevan
                 var traceMessage = new StringBuilder(Environment.NewLine);
                 traceMessage.AppendLine("BitmapFonts: Initializing font files:");
                 var i = 0;
-                foreach (var fontFile in FileSystem.EnumerateFiles(FontsDirectoryName))
+                foreach (var fontFile in ResourceFileHelper.EnumerateFiles(FontsDirectoryName))
                 {
                     traceMessage.AppendLine($"       File '{Path.GetFileName(fontFile)}'");
                     i++;
@@ -548,7 +548,7 @@ namespace Zalbevan
             _resolvedTypefaceCache = new ConcurrentDictionary<String, SKTypeface>();
 
             // Keys are the names GetFontNames reports; values are the file names that
-            // TryGetFontFilePath passes to FileSystem.TryGetFilePath under the Fonts directory.
+            // TryGetFontFilePath passes to ResourceFileHelper.TryGetFilePath under the Fonts directory.
             _fontNameToFileMapping = new DictionaryNoCase<String>
             {
                 { "Nyala", "nyala" },

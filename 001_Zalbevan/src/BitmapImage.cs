@@ -15,6 +15,8 @@ namespace Zalbevan
 {
     using System.Diagnostics;
 
+    using SkiaSharp;
+
     [Serializable]
     [DebuggerDisplay(@"{this._bytes.Length.ToString(""N0"")} bytes, size {this.Width}x{this.Height}, vector {this.IsVectorImage}, frames {this.FrameCount}")]
     public sealed class BitmapImage : BitmapImageBase
@@ -22,6 +24,11 @@ namespace Zalbevan
         public Int32 FrameCount { get; private set; } = 0;
 
         public Boolean IsSupportedFormat { get; private set; } = false;
+
+        /// <summary>
+        /// Highest quality the encoders take (0–100); lossless formats ignore it.
+        /// </summary>
+        public const Int32 LossyQualityMax = 100;
 
         private BitmapImage(Byte[] a) : base(a)
         {
@@ -75,7 +82,43 @@ namespace Zalbevan
             this.FrameCount = imageInfo.FrameCount;
         }
 
-        public BitmapImage Copy() => new BitmapImage(this.ToArray().Copy());
+        public BitmapImage Copy() => new BitmapImage((Byte[])this.ToArray().Clone());
+
+        /// <summary>
+        /// A grey copy of the image as PNG bytes, for the state of a two-state command that has no
+        /// image of its own. Each pixel takes the Rec. 709 luma of its colour and keeps its alpha;
+        /// a vector image is first rendered at the largest button size, 90×90. Returns null when the
+        /// bytes cannot be decoded.
+        /// </summary>
+        public Byte[] MakeGrayscaleBytes()
+        {
+            using (var bitmap = this.IsVectorImage ? this.VectorToBitmap(PluginImageSize.Width90)?.ToSkiaBitmap() : this.ToSkiaBitmap())
+            {
+                if (bitmap == null)
+                {
+                    Tracer.Warning("MakeGrayscaleBytes(): image cannot be decoded");
+                    return null;
+                }
+
+                using (var grayscaleBitmap = new SKBitmap(bitmap.Width, bitmap.Height, SKColorType.Rgba8888, SKAlphaType.Premul))
+                using (var canvas = new SKCanvas(grayscaleBitmap))
+                using (var paint = new SKPaint())
+                {
+                    paint.ColorFilter = SKColorFilter.CreateColorMatrix(new Single[]
+                    {
+                        0.2126f, 0.7152f, 0.0722f, 0, 0,
+                        0.2126f, 0.7152f, 0.0722f, 0, 0,
+                        0.2126f, 0.7152f, 0.0722f, 0, 0,
+                        0,       0,       0,       1, 0,
+                    });
+                    canvas.Clear(SKColors.Transparent);
+                    canvas.DrawBitmap(bitmap, 0, 0, paint);
+                    canvas.Flush();
+
+                    return grayscaleBitmap.ToArray();
+                }
+            }
+        }
 
         public static BitmapImage FromImageBase(BitmapImageBase bitmapImageBase) => TryCreateFromArray(bitmapImageBase?.ToArray(), out var bitmapImage) ? bitmapImage : null;
         public static BitmapImage FromArray(Byte[] bytes) => TryCreateFromArray(bytes, out var bitmapImage) ? bitmapImage : null;

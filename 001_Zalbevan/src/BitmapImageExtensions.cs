@@ -501,6 +501,18 @@ namespace Zalbevan
             }
         }
 
+        /// <summary>
+        /// Scales with high-quality filtering and returns the result as PNG bytes; the scaled
+        /// bitmap itself is released here.
+        /// </summary>
+        internal static Byte[] Resize(this SKBitmap bitmap, Int32 newWidth, Int32 newHeight)
+        {
+            using (var resizedBitmap = bitmap.Resize(new SKImageInfo(newWidth, newHeight), SKFilterQuality.High))
+            {
+                return resizedBitmap?.ToArray();
+            }
+        }
+
         internal static Boolean SaveTo(this SKBitmap bitmap, String savePath) => bitmap.SaveTo(savePath, BitmapImageFormat.Png);
 
         /// <summary>

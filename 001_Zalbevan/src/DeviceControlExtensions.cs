@@ -14,9 +14,14 @@ namespace Zalbevan
 
     public static class DeviceControlExtensions
     {
+        /// <summary>
+        /// Separates the control code from its modifiers in one control ("Code,Function,CustomMode").
+        /// </summary>
+        public const Char InformationSeparator = ',';
+
         public static DeviceControl GetDeviceControl(this String controlName, DeviceControlType controlType)
         {
-            var components = controlName.SplitCsv();
+            var components = controlName.SplitCsv(InformationSeparator);
             if (components.Length > 0)
             {
                 // Modifier values after the first item are added together as integers. So
@@ -49,7 +54,7 @@ namespace Zalbevan
 
         public static DeviceControlCode[] GetDeviceControlCodes(this String controlNames)
         {
-            return (from n in controlNames.SplitCsv() select n.GetDeviceControlCode()).ToArray();
+            return (from n in controlNames.SplitCsv(InformationSeparator) select n.GetDeviceControlCode()).ToArray();
         }
 
         public static Boolean IsCustomModeControl(this DeviceControlCode controlCode)
@@ -115,7 +120,7 @@ namespace Zalbevan
             // This sums modifiers the same way GetDeviceControl does, but with no leading code
             // item. An empty sequence sums to zero.
             var functionDeviceControlModifiers =
-                    (from c in controlModifierNames.SplitCsv() select c.GetDeviceControlModifier())
+                    (from c in controlModifierNames.SplitCsv(InformationSeparator) select c.GetDeviceControlModifier())
                     .Cast<Int32>()
                     .Sum(x => x);
 

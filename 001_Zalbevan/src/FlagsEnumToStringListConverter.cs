@@ -12,6 +12,27 @@ namespace Zalbevan
         public override Boolean CanConvert(Type objectType)
             => typeof(Enum).IsAssignableFrom(objectType);
 
+        /// <summary>
+        /// The reverse of WriteJson: the listed member names are combined into one value of T.
+        /// </summary>
+        public override Object ReadJson(JsonReader reader, Type objectType, Object existingValue, JsonSerializer serializer)
+        {
+            var result = 0L;
+            var names = serializer.Deserialize<List<String>>(reader);
+            if (names != null)
+            {
+                foreach (var name in names)
+                {
+                    if (Enum.TryParse<T>(name?.Trim(), true, out var enumValue))
+                    {
+                        result |= Convert.ToInt64(enumValue);
+                    }
+                }
+            }
+
+            return Enum.ToObject(typeof(T), result);
+        }
+
         public override void WriteJson(JsonWriter writer, Object value, JsonSerializer serializer)
         {
             if (value is T enumValue)

@@ -299,6 +299,21 @@ namespace Zalbevan
             return true;
         }
 
+        /// <summary>
+        /// Case-sensitive counterpart of AddUniqueNoCase: "A" and "a" are different strings here.
+        /// </summary>
+        /// <returns>True if item is added to list, otherwise false if it already exists</returns>
+        public static Boolean AddUnique(this List<String> stringList, String stringToAdd)
+        {
+            if (stringList.Contains(stringToAdd))
+            {
+                return false;
+            }
+
+            stringList.Add(stringToAdd);
+            return true;
+        }
+
         public static Int32 AddRangeUnique(this List<String> stringList, IEnumerable<String> stringsToAdd)
         {
             if (stringsToAdd == null)

@@ -22,6 +22,33 @@ internal static partial class InteropHelpers
         return lNSString;
     }
 
+    /// <summary>
+    /// Makes an autoreleased NSString from the UTF-8 form of the text. A null text, or a failed
+    /// send, gives false with IntPtr.Zero.
+    /// </summary>
+    public static bool TryGetNSString(string aText, out IntPtr lNSString)
+    {
+        lNSString = IntPtr.Zero;
+
+        if (aText is null)
+        {
+            return false;
+        }
+
+        // stringWithUTF8String: copies the bytes, so the buffer is freed right after the send.
+        IntPtr lUtf8 = Marshal.StringToCoTaskMemUTF8(aText);
+        try
+        {
+            lNSString = ObjectiveCRuntime.MessageSendIntPtr(ObjectiveCRuntime.GetClass("NSString"), "stringWithUTF8String:", lUtf8);
+        }
+        finally
+        {
+            Marshal.FreeCoTaskMem(lUtf8);
+        }
+
+        return lNSString != IntPtr.Zero;
+    }
+
     public static IntPtr ToNSArray(IntPtr[] lPointers)
     {
         if (!TryGetNSArray(lPointers, out var lArray))

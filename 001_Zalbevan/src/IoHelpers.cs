@@ -499,6 +499,35 @@ namespace Zalbevan
         }
 
         /// <summary>
+        /// Parent folders of the target are created first. With overwrite false an existing target
+        /// makes the move fail; with true it is replaced. Success is judged by the target existing
+        /// afterwards.
+        /// </summary>
+        public static Boolean MoveFile(String sourceFilePath, String targetFilePath, Boolean overwrite)
+        {
+            try
+            {
+                Tracer.Verbose($"MoveFile: from {sourceFilePath} to {targetFilePath}, overwrite {overwrite}.");
+                sourceFilePath = IoHelpers.FixWindowsLongPath(sourceFilePath);
+                targetFilePath = IoHelpers.FixWindowsLongPath(targetFilePath);
+                if (!IoHelpers.FileExists(ref sourceFilePath))
+                {
+                    Tracer.Warning($"MoveFile: Source file {sourceFilePath} does not exist.");
+                    return false;
+                }
+
+                IoHelpers.EnsureFileDirectoryExists(targetFilePath);
+                File.Move(sourceFilePath, targetFilePath, overwrite);
+                return File.Exists(targetFilePath);
+            }
+            catch (Exception ex)
+            {
+                Tracer.Warning(ex, $"MoveFile: {sourceFilePath} -> {targetFilePath} failed, overwrite: {overwrite}");
+                return false;
+            }
+        }
+
+        /// <summary>
         /// A missing file, or a null or empty path, counts as success. A file that is a link is
         /// refused with false instead of being deleted, and a file still present after File.Delete
         /// also returns false.
@@ -823,6 +852,37 @@ namespace Zalbevan
         public static Boolean CopyDirectory(String sourceDirectoryPath, String targetDirectoryPath, Boolean cleanCopy)
             => IoHelpers.CopyDirectory(sourceDirectoryPath, targetDirectoryPath,
                 new CopyDirectoryOptions(cleanCopy));
+
+        /// <summary>
+        /// With CreateCleanCopy the target folder is emptied, or created, before anything is
+        /// copied; the other flags go on to the recursive copy. A missing source folder gives
+        /// false with a warning.
+        /// </summary>
+        public static Boolean CopyDirectory(String sourceDirectoryPath, String targetDirectoryPath, CopyDirectoryOptions options)
+        {
+            try
+            {
+                Tracer.Verbose(
+                    $"CopyDirectory: from {sourceDirectoryPath} to {targetDirectoryPath}, clean copy {options.CreateCleanCopy}, overwrite {options.OverwriteIfExists}.");
+                if (!IoHelpers.TryGetDirectoryInfo(sourceDirectoryPath, out var directoryInfo))
+                {
+                    Tracer.Warning($"CopyDirectory: Source directory {sourceDirectoryPath} does not exist.");
+                    return false;
+                }
+
+                if (options.CreateCleanCopy && !IoHelpers.ClearOrCreateDirectory(targetDirectoryPath))
+                {
+                    return false;
+                }
+
+                return IoHelpers.CopyDirectory(directoryInfo, IoHelpers.FixWindowsLongPath(targetDirectoryPath), ref options);
+            }
+            catch (Exception ex)
+            {
+                Tracer.Warning(ex, $"CopyDirectory: {sourceDirectoryPath} -> {targetDirectoryPath} failed:");
+                return false;
+            }
+        }
 
         /// <summary>
         /// Applies the long-path fix, then calls HasDirectories on the DirectoryInfo. Any

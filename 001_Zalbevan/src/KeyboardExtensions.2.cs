@@ -30,7 +30,7 @@ namespace Zalbevan
             {
                 virtualKeyCode = VirtualKeyCode.Space;
 
-                return Boolean.True;
+                return true;
             }
 
             // A lone digit becomes Digit0..Digit9 by offset before the name lookup runs. This
@@ -42,13 +42,13 @@ namespace Zalbevan
                 {
                     case >= '0' and <= '9':
                         virtualKeyCode = (VirtualKeyCode)((Int32)VirtualKeyCode.Digit0 + c - '0');
-                        return Boolean.True;
+                        return true;
                 }
             }
 
             if (@string.TryGetEnumValue(out virtualKeyCode))
             {
-                return Boolean.True;
+                return true;
             }
 
             // Letters are tried only after the name lookup fails. Uppercasing lets "q" map to Q by
@@ -60,12 +60,12 @@ namespace Zalbevan
                 {
                     case >= 'A' and <= 'Z':
                         virtualKeyCode = (VirtualKeyCode)((Int32)VirtualKeyCode.A + c1 - 'A');
-                        return Boolean.True;
+                        return true;
                 }
             }
 
             virtualKeyCode = VirtualKeyCode.None;
-            return Boolean.False;
+            return false;
         }
 
         /// <summary>
@@ -88,11 +88,11 @@ namespace Zalbevan
         {
             if (@string.TryGetEnumValue(out modifierKey))
             {
-                return Boolean.True;
+                return true;
             }
 
             modifierKey = ModifierKey.None;
-            return Boolean.False;
+            return false;
         }
 
         /// <summary>
@@ -122,10 +122,10 @@ namespace Zalbevan
                     }
 
                     string0 += text;
-                    return Boolean.True;
+                    return true;
                 }
 
-                return Boolean.False;
+                return false;
             }
 
             // The order is fixed at Win, Control, Alt, Shift, whatever order the flags were set
@@ -183,10 +183,10 @@ namespace Zalbevan
                     }
 
                     string0 += text;
-                    return Boolean.True;
+                    return true;
                 }
 
-                return Boolean.False;
+                return false;
             }
 
             // On Windows both control flags normalize to one "Control" entry, and LeftMeta becomes
@@ -320,7 +320,7 @@ namespace Zalbevan
             // Tracer.Error. On any failure keyboardKey stays null.
             if (String.IsNullOrEmpty(@string))
             {
-                return Boolean.False;
+                return false;
             }
 
             var modifierKey = ModifierKey.None;
@@ -334,7 +334,7 @@ namespace Zalbevan
                 if (!tokens[i].TryParseModifierKey(out var modifierKey1))
                 {
                     Tracer.Error($"Unexpected modifier key in: {tokens[i]}.");
-                    return Boolean.False;
+                    return false;
                 }
 
                 modifierKey |= modifierKey1;
@@ -345,17 +345,17 @@ namespace Zalbevan
             if (tokens.Length == 0)
             {
                 Tracer.Error("Unexpected empty keyboard key string");
-                return Boolean.False;
+                return false;
             }
 
             if (!tokens[tokens.Length - 1].TryParseVirtualKeyCode(out var virtualKeyCode))
             {
                 Tracer.Error($"Unexpected virtual key in: {tokens[tokens.Length - 1]}.");
-                return Boolean.False;
+                return false;
             }
 
             keyboardKey = new KeyboardKey(virtualKeyCode, modifierKey);
-            return Boolean.True;
+            return true;
         }
 
         public static KeyboardKey GetKeyboardKey(this Char c, ModifierKey modifier = ModifierKey.None)
@@ -667,10 +667,10 @@ namespace Zalbevan
                 case VirtualKeyCode.RightControl:
                 case VirtualKeyCode.LeftAlt:
                 case VirtualKeyCode.RightAlt:
-                    return Boolean.True;
+                    return true;
 
                 default:
-                    return Boolean.False;
+                    return false;
             }
         }
 
@@ -693,38 +693,38 @@ namespace Zalbevan
                 case VirtualKeyCode.RightControl:
                 case VirtualKeyCode.LeftControl:
                     modifierKey = ModifierKey.LeftControl;
-                    return Boolean.True;
+                    return true;
 
                 case VirtualKeyCode.RightMeta:
                 case VirtualKeyCode.LeftMeta:
                     modifierKey = ModifierKey.LeftMeta;
-                    return Boolean.True;
+                    return true;
 
                 case VirtualKeyCode.Alt:
                 case VirtualKeyCode.RightAlt:
                 case VirtualKeyCode.LeftAlt:
                     modifierKey = ModifierKey.LeftAlt;
-                    return Boolean.True;
+                    return true;
 
                 case VirtualKeyCode.CapsLock:
                     if (includeCapsLock)
                     {
                         modifierKey = ModifierKey.CapsLock;
-                        return Boolean.True;
+                        return true;
                     }
 
                     modifierKey = ModifierKey.None;
-                    return Boolean.False;
+                    return false;
 
                 case VirtualKeyCode.Shift:
                 case VirtualKeyCode.RightShift:
                 case VirtualKeyCode.LeftShift:
                     modifierKey = ModifierKey.LeftShift;
-                    return Boolean.True;
+                    return true;
 
                 default:
                     modifierKey = ModifierKey.None;
-                    return Boolean.False;
+                    return false;
             }
         }
 
@@ -754,10 +754,10 @@ namespace Zalbevan
                 case VirtualKeyCode.Divide:
                 case VirtualKeyCode.PrintScreen:
                 case VirtualKeyCode.Pause:
-                    return Boolean.True;
+                    return true;
 
                 default:
-                    return Boolean.False;
+                    return false;
             }
         }
     }

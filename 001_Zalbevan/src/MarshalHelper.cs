@@ -10,6 +10,11 @@ internal static partial class MarshalHelper
         return o;
     }
 
+    /// <summary>
+    /// The same conversion as InteropHelpers.TryGetNSString.
+    /// </summary>
+    public static bool TryGetNSString(string value, out IntPtr o) => InteropHelpers.TryGetNSString(value, out o);
+
     public static IntPtr ToNSArray(IntPtr[] value)
     {
         if (!TryGetNSArray(value, out var o)) return IntPtr.Zero;
@@ -28,7 +33,7 @@ internal static partial class MarshalHelper
             Marshal.WriteIntPtr(hdlAry, i * IntPtr.Size, value[i]);
         }
 
-        var res = ObjC.MessageSendIntPtr(ObjC.GetClass("NSArray"), "arrayWithObjects:count:", hdlAry, value.Length);
+        var res = ObjectiveCRuntime.MessageSendIntPtr(ObjectiveCRuntime.GetClass("NSArray"), "arrayWithObjects:count:", hdlAry, value.Length);
         // arrayWithObjects:count: copies the pointers into the new array, so the scratch buffer
         // can be freed right after the call.
         Marshal.FreeHGlobal(hdlAry);

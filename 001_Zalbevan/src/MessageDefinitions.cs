@@ -174,6 +174,43 @@ namespace Zalbevan
         }
 
         /// <summary>
+        /// Scans one action node's XML for its commands (button elements) or its adjustments
+        /// (encoder elements) and adds one PluginAction per element, grouped under the node's type.
+        /// An adjustment with a displayNameReset attribute has a reset, which is added as a
+        /// command under the reset name with that display name. The command and id attributes,
+        /// when present, give the input and output keys of the action's keyboard shortcut.
+        /// </summary>
+        private void ReadActions(String type, String xml, Boolean isCommand)
+        {
+            using (var xmlReader = System.Xml.XmlReader.Create(new System.IO.StringReader(xml)))
+            {
+                var xmlActionNodeName = isCommand ? XmlPluginLayoutItemButton : XmlPluginLayoutItemEncoder;
+                while (xmlReader.ReadToFollowing(xmlActionNodeName))
+                {
+                    var actionName = xmlReader.GetAttribute(XmlAttributeName);
+                    var displayName = xmlReader.GetAttribute(XmlAttributeDisplayName) ?? actionName?.MakeDisplayName();
+                    var resourcePrefix = xmlReader.GetAttribute(XmlAttributeResource) ?? "";
+                    var enabled = xmlReader.GetAttribute(XmlAttributeEnabled, false);
+                    var deviceType = xmlReader.GetAttribute(XmlAttributeDeviceType, (UInt32)DeviceType.All);
+                    var command = xmlReader.GetAttribute(XmlAttributeCommand);
+                    var keyboardShortcut = command != null ? ParseKeyboardCommand(command, xmlReader.GetAttribute(XmlAttributeId)) : null;
+                    var displayNameReset = isCommand ? null : xmlReader.GetAttribute(XmlAttributeDisplayNameReset);
+
+                    var pluginAction = new PluginAction(
+                        isCommand, actionName, displayName, resourcePrefix, type, enabled, displayNameReset != null, keyboardShortcut, null, (DeviceType)deviceType);
+                    this._pluginActions.Add(pluginAction);
+
+                    if (pluginAction.HasReset)
+                    {
+                        var pluginActionReset = new PluginAction(
+                            true, pluginAction.GetResetActionName(), displayNameReset, resourcePrefix, type, enabled, false, null, null, (DeviceType)deviceType);
+                        this._pluginActions.Add(pluginActionReset);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Scans one action node's XML for double-action elements and adds one PluginDoubleAction
         /// per element, plus a reset variant when the action reports HasReset.
         /// </summary>

@@ -16,6 +16,11 @@ namespace Zalbevan
     public static class ObjectExtensions
     {
         /// <summary>
+        /// The object as JSON through the AnyObjectJson settings (JsonHelpers.SerializeAnyObject).
+        /// </summary>
+        public static String SerializeAnyObject(this Object value) => JsonHelpers.SerializeAnyObject(value);
+
+        /// <summary>
         /// Copies each readable public instance property onto the writable public instance property
         /// of the same name on the target. Values are copied only when the two property types are
         /// exactly equal. Otherwise, if convertToString is set and the target property is a String,

@@ -1323,8 +1323,8 @@ namespace Zalbevan
                 Tracer.Trace($"Reading \"PluginConfiguration.xml\" file of plugin '{this.Name}'.");
 
                 // The XML is validated before it is parsed.
-                new PluginConfigurationValidator().Verify(xml);
-                var pluginConfiguration = new PluginConfiguration();
+                new PluginActionsVerifier().Verify(xml);
+                var pluginConfiguration = new MessageDefinitions();
                 pluginConfiguration.Read(this.Name, xml);
 
                 this.Info = new PluginInfo(pluginConfiguration.PluginInfo);
@@ -1573,7 +1573,7 @@ namespace Zalbevan
 
         private Boolean disposed;
 
-        private PluginActionImageChangedHandler actionImageChangedHandler;
+        private Bridge actionImageChangedHandler;
 
         private PluginCommandQueue commandQueue;
 
@@ -1631,6 +1631,7 @@ namespace Zalbevan
 
             this.KeyboardApi = new KeyboardApi(nativeApi.GetNativeKeyboard(), this.KeyboardShortcutSettings);
             this.ServiceEvents = new PluginServiceEvents(this.Name);
+            this.Localization = new PluginLocalizationEngine(this);
 
             // Load the Plugin configuration xml-files.
             this.LoadConfiguration();
@@ -2225,7 +2226,7 @@ namespace Zalbevan
                 // A single handler is created on first use and shared by all dynamic actions.
                 if (this.actionImageChangedHandler == null)
                 {
-                    this.actionImageChangedHandler = new PluginActionImageChangedHandler(this.PluginActionsChanged, 
+                    this.actionImageChangedHandler = new Bridge(this.PluginActionsChanged, 
                                                                                          this.OnActionImageChanged,
                                                                                          this.OnAdjustmentValueChanged,
                                                                                          this.OnActionStateChanged);
@@ -2379,7 +2380,7 @@ namespace Zalbevan
         /// <summary>
         /// This event is to be raised when a dynamic page action has been added or remmoved, using the DynamicCommand or DynamicAdjustment methods.
         /// </summary>
-        public event EventHandler<DynamicPageActionsChangedEventArgs> DynamicPageActionsChanged;
+        public event EventHandler<PluginDynamicPageActionsChangedEventArgs> DynamicPageActionsChanged;
 
         /// <summary>
         /// Make the plugin raise the event DynamicPageActionsChanged.
@@ -2387,7 +2388,7 @@ namespace Zalbevan
         /// <param name="pageName"></param>
         protected void OnDynamicPageActionsChanged(String pageName)
         {
-            this.DynamicPageActionsChanged?.Invoke(this, new DynamicPageActionsChangedEventArgs(this.Name, pageName));
+            this.DynamicPageActionsChanged?.Invoke(this, new PluginDynamicPageActionsChangedEventArgs(this.Name, pageName));
         }
 
         public PluginDynamicButtonPages DynamicButtonPages { get; } = new PluginDynamicButtonPages();

@@ -114,6 +114,37 @@ namespace Zalbevan
         }
 
         /// <summary>
+        /// Each command element (isCommand) or adjustment element yields one PluginAction grouped
+        /// under the button's type. An adjustment with hasReset="true" also yields its reset
+        /// command, named by GetResetActionName and labelled by the resetName attribute or the
+        /// action's reset display name. The metaKey and key attributes give the keyboard shortcut.
+        /// </summary>
+        private void ReadActions(String type, String content, Boolean isCommand)
+        {
+            using (var reader = XmlReader.Create(new StringReader(content)))
+            {
+                while (reader.ReadToFollowing(isCommand ? "command" : "adjustment"))
+                {
+                    var name = reader.GetAttribute("name");
+                    var displayName = reader.GetAttribute("displayName") ?? name?.MakeDisplayName();
+                    var desc = reader.GetAttribute("description") ?? "";
+                    var deviceType = (DeviceType)reader.GetAttribute("deviceType", UInt32.MaxValue);
+                    var hasParameter = reader.GetAttribute("hasParameter", false);
+                    var hasReset = !isCommand && reader.GetAttribute("hasReset", false);
+                    var keyboardShortcut = MakeKeyboardShortcut(reader.GetAttribute("metaKey"), reader.GetAttribute("key"));
+
+                    var action = new PluginAction(isCommand, name, displayName, desc, type, hasParameter, hasReset, keyboardShortcut, null, deviceType);
+                    this.PluginActions.Add(action);
+                    if (action.HasReset)
+                    {
+                        var resetDisplayName = reader.GetAttribute("resetName") ?? action.GetResetDisplayName();
+                        this.PluginActions.Add(new PluginAction(true, action.GetResetActionName(), resetDisplayName, desc, type, hasParameter, false, null, null, deviceType));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Each action element yields one PluginDoubleAction and, when it has a reset, a second one
         /// flagged as the reset with the reset action name.
         /// </summary>

@@ -17,7 +17,7 @@ namespace Zalbevan
         private bool _isEnabled;
         private Plugin _plugin;
         private INativeApi _nativeApi;
-        private readonly DictionaryNoCase<PluginActionParameter> _parametersDictionary;
+        private readonly DictionaryNoCase<PluginActionParameter> _parametersDictionary = new DictionaryNoCase<PluginActionParameter>();
         private Bridge _bridge;
         private bool _isInitialized;
 

@@ -299,6 +299,46 @@ namespace Zalbevan
         }
 
         /// <summary>
+        /// Reads each 'Workspace' element with the attributes PluginLayout2Workspace writes: the page
+        /// lists are names joined with ';', a missing autoTriggerEnabled means customizable and a
+        /// missing isPermanent means not permanent.
+        /// </summary>
+        private Boolean ReadWorkspaces(XmlReader xmlReader)
+        {
+            // Without any 'Workspace', AddMissingItems later supplies a default workspace.
+            if (!xmlReader.ReadToFollowing("Workspace"))
+            {
+                Tracer.Warning("'Workspace' element not found.");
+                return false;
+            }
+
+            do
+            {
+                var name = xmlReader.GetAttribute("name");
+                var displayName = xmlReader.GetAttribute("display-name");
+
+                if (String.IsNullOrEmpty(name))
+                {
+                    Tracer.Warning("'Workspace' element missing 'name' attribute");
+                    continue;
+                }
+
+                var workspace = this.Workspaces.CreateItem(name, displayName);
+                workspace.Init(
+                    xmlReader.GetAttribute("touchPages").SplitCsv(';'),
+                    xmlReader.GetAttribute("encoderPages").SplitCsv(';'),
+                    xmlReader.GetAttribute("wheelPages").SplitCsv(';'),
+                    xmlReader.GetAttribute("activateAction"),
+                    xmlReader.GetAttribute("activateParameter"),
+                    xmlReader.GetAttribute("autoTriggerEnabled", true),
+                    xmlReader.GetAttribute("isPermanent", false));
+            }
+            while (xmlReader.ReadToFollowing("Workspace"));
+
+            return true;
+        }
+
+        /// <summary>
         /// Returns null when there is no 'Parameters' element, and an empty dictionary when it has
         /// no usable entries.
         /// </summary>

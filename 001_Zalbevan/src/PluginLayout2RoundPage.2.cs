@@ -9,7 +9,8 @@ namespace Zalbevan
         /// Create a <see cref="PluginLayout2RoundPage"/> instance.
         /// </summary>
         public PluginLayout2RoundPage(PluginConfiguration2 pluginCollection)
-            : base("touchEncoderPage", "touchEncoderPage.RoundEncoders", pluginCollection)
+            // One button per encoder (Encoder1 to Encoder6), in both the default and the FN set.
+            : base("touchEncoderPage.RoundEncoders", 6, pluginCollection)
         {
         }
     }

@@ -9,7 +9,8 @@ namespace Zalbevan
         /// Create a <see cref="PluginLayout2SquarePage"/> instance.
         /// </summary>
         public PluginLayout2SquarePage(PluginConfiguration2 pluginCollection)
-            : base("touchEncoderPage", "touchEncoderPage.SquareEncoders", pluginCollection)
+            // One button per encoder (Encoder1 to Encoder6), in both the default and the FN set.
+            : base("touchEncoderPage.SquareEncoders", 6, pluginCollection)
         {
         }
     }

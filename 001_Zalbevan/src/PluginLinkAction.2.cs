@@ -64,6 +64,15 @@ namespace Zalbevan
         }
 
         /// <summary>
+        /// A link needs a name and the mode it switches to, plus at least one target in that mode:
+        /// a workspace or a touch, encoder or wheel page.
+        /// </summary>
+        public Boolean IsValid()
+            => !String.IsNullOrEmpty(this.Value) && !String.IsNullOrEmpty(this.ModeName) &&
+               (!String.IsNullOrEmpty(this.WorkspaceName) || !String.IsNullOrEmpty(this.TouchPageName) ||
+                !String.IsNullOrEmpty(this.EncoderPageName) || !String.IsNullOrEmpty(this.WheelPageName));
+
+        /// <summary>
         /// Every link goes into the "LinkActions" group with a null super group. Any of the target
         /// names may be null; they are stored unchecked and can be changed later through the public
         /// setters.

@@ -25,6 +25,9 @@ namespace Zalbevan
 		public static INativeApi LoadNativeApi()
 		{
 			var loader = new PluginLoader();
+			// The native API is not in a plugin assembly: the type is searched in the assembly
+			// already loaded that defines it.
+			loader._pluginAssembly = Array.Find(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetType("Zalbevan.NativeApi") != null);
 			// The explicit array passes one null constructor argument. A bare null would bind to
 			// the params array itself.
 			return loader.CreateInstanceByFullTypeName("Zalbevan.NativeApi", new object[] { null }) as INativeApi;
@@ -135,7 +138,7 @@ namespace Zalbevan
 		{
 			// Only public types are searched, and the first match in GetExportedTypes order wins,
 			// so a second matching class is ignored.
-			var types = _pluginAssembly.GetExportedTypes();
+			var types = _pluginAssembly?.GetExportedTypes() ?? Type.EmptyTypes;
 			foreach (var type in types)
 			{
 				if (typeSearchFunc(type))

@@ -63,7 +63,7 @@ namespace Zalbevan
         }
 
         /// <summary>
-        /// Plugin is assigned before any preference's OnLoad runs. From then on, Add throws.
+        /// Plugin is assigned before any preference's Load runs. From then on, Add throws.
         /// </summary>
         private void Load(Plugin plugin)
         {
@@ -75,8 +75,8 @@ namespace Zalbevan
                     PluginPreference preference = enumerator.Current;
                     using (ReflectionClass<PluginPreference> reflectionClass = new ReflectionClass<PluginPreference>(preference))
                     {
-                        reflectionClass.SetProperty("Plugin", this);
-                        reflectionClass.CallMethod("OnLoad", Array.Empty<object>());
+                        reflectionClass.SetProperty("Owner", this);
+                        reflectionClass.CallMethod("Load", Array.Empty<object>());
                         reflectionClass.Detach();
                     }
                 }
@@ -84,7 +84,7 @@ namespace Zalbevan
         }
 
         /// <summary>
-        /// Plugin is cleared only after every preference has run OnUnload.
+        /// Plugin is cleared only after every preference has run Unload.
         /// </summary>
         private void Unload()
         {
@@ -93,7 +93,7 @@ namespace Zalbevan
                 while (enumerator.MoveNext())
                 {
                     PluginPreference preference = enumerator.Current;
-                    preference.InvokeMethod("OnUnload", Array.Empty<object>());
+                    preference.InvokeMethod("Unload", Array.Empty<object>());
                 }
             }
             this.Plugin = null;

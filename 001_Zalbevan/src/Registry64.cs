@@ -44,6 +44,44 @@ namespace Zalbevan
         }
 
         /// <summary>
+        /// The parent key is opened with write access and must exist. An existing sub-key counts
+        /// as success with keyCreated false. A non-null defaultValue is written as the sub-key's
+        /// unnamed default value.
+        /// </summary>
+        public static bool CreateSubKey(Registry64Hive registryHive, string registryPath, string keyName, out bool keyCreated, string defaultValue = null)
+        {
+            keyCreated = false;
+            try
+            {
+                using (var registry = new Registry64(registryHive, registryPath, readOnly: false))
+                {
+                    var keyExisted = registry.SubKeyExists(keyName);
+                    if (!registry.CreateSubKey(keyName))
+                    {
+                        return false;
+                    }
+
+                    keyCreated = !keyExisted;
+                }
+
+                if (defaultValue == null)
+                {
+                    return true;
+                }
+
+                using (var subKey = new Registry64(registryHive, Registry64.Combine(registryPath, keyName), readOnly: false))
+                {
+                    return subKey.WriteValue(String.Empty, defaultValue);
+                }
+            }
+            catch (Exception ex)
+            {
+                Tracer.Warning(ex, $@"{nameof(Registry64.CreateSubKey)}(hive = {registryHive}, path = ""{registryPath}"", key = ""{keyName}"")");
+                return false;
+            }
+        }
+
+        /// <summary>
         /// The parent key is opened with write access because the removal goes through that handle;
         /// a missing parent makes the constructor throw, which is logged and reported as false.
         /// </summary>

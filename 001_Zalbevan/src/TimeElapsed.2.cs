@@ -30,7 +30,7 @@ namespace Zalbevan
 
         public Double TotalNanoseconds => (DateTime.Now.Ticks - this._startTicks) / (100.0 / TicksInNanosecond);
 
-        public Int64 TotalMilliseconds => (Int64)Math.Round(this.TotalNanoseconds / (TicksInMillisecond * 100));
+        public Int64 TotalMilliseconds => (Int64)Math.Round((DateTime.Now.Ticks - this._startTicks) / (Double)TicksInMillisecond);
 
         public Int64 TotalSeconds => this.TotalMilliseconds / 1000;
 

@@ -315,6 +315,32 @@ namespace Zalbevan
             Tracer.TraceCommon(ex, message, TraceType.Warning);
         }
 
+        /// <summary>
+        /// The message is built with StringExtensions.Format from the format and its arguments.
+        /// </summary>
+        public static void Warning(Exception ex, String format, params Object[] args)
+        {
+            if (IsEnabled() == false)
+            {
+                return;
+            }
+
+            Tracer.TraceCommon(ex, StringExtensions.Format(format, args), TraceType.Warning);
+        }
+
+        /// <summary>
+        /// The exception's own message serves as the message line.
+        /// </summary>
+        public static void Warning(Exception ex)
+        {
+            if (IsEnabled() == false)
+            {
+                return;
+            }
+
+            Tracer.TraceCommon(ex, ex?.Message, TraceType.Warning);
+        }
+
 
         public static void Error(String message)
         {
@@ -777,6 +803,25 @@ namespace Zalbevan
             // The final line reports whether the marker file actually exists after the create or
             // delete.
             Tracer.Trace($"EnableLogFilePermanently: completed, file exists:{IoHelpers.FileExists(enableFilePath)}");
+        }
+
+        /// <summary>
+        /// Called once from the static constructor. The marker file that EnableLogFilePermanently
+        /// leaves in the data directory turns file logging on for every run. The "-enablelogs"
+        /// argument turns it on for this run only, through the temp flag, so EnableLogFile(false)
+        /// cannot switch it off.
+        /// </summary>
+        private static void EnableLogFileIfRequired()
+        {
+            if (Tracer.IsEnabledInFile(Tracer.EnableLogsFileName))
+            {
+                Tracer.EnableLogFile(true);
+            }
+            else if (Tracer.IsEnabledInArgs(Tracer.EnableLogsFileName))
+            {
+                Tracer.EnableLogFile(true);
+                Tracer.isLogFileEnabledTemp = Tracer.isLogFileEnabled;
+            }
         }
 
         public static void EnableLogFile(Boolean enable)

@@ -4,6 +4,7 @@ namespace Zalbevan
     using System.Diagnostics;
     using System.IO;
     using System.Runtime.InteropServices;
+    using System.Security.Principal;
 
     public static class Win32Helpers
     {
@@ -12,6 +13,31 @@ namespace Zalbevan
         /// call replaces the value.
         /// </summary>
         public static Int32 GetLastError() => Marshal.GetLastWin32Error();
+
+        /// <summary>
+        /// True when the process token is in the Windows administrators role. Off Windows, and when
+        /// the identity cannot be read, the answer is false.
+        /// </summary>
+        public static Boolean IsAdministrator()
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                return false;
+            }
+
+            try
+            {
+                using (var identity = WindowsIdentity.GetCurrent())
+                {
+                    return new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
+                }
+            }
+            catch (Exception ex)
+            {
+                Tracer.Warning(ex, "IsAdministrator: cannot read the current identity");
+                return false;
+            }
+        }
 
         /// <summary>
         /// Each call expands the environment variables in the stored pattern again, so paths follow

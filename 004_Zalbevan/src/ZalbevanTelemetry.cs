@@ -65,6 +65,15 @@ namespace Zalbevan
             }
 
             var telemetryConfiguration = TelemetryConfiguration.CreateDefault();
+            // The endpoint is the SDK's connection-string setting, read by CreateDefault from the
+            // APPLICATIONINSIGHTS_CONNECTION_STRING environment variable
+            // ("InstrumentationKey=…;IngestionEndpoint=http://127.0.0.1:PORT/"). Without it nothing
+            // is sent, so the SDK's built-in address is never called.
+            if (string.IsNullOrEmpty(telemetryConfiguration.ConnectionString))
+            {
+                Tracer.Warning("Telemetry has no connection string, so nothing is sent");
+                telemetryConfiguration.DisableTelemetry = true;
+            }
             var telemetryProcessorChainBuilder = telemetryConfiguration.DefaultTelemetrySink.TelemetryProcessorChainBuilder;
             // The processor receives this instance, so it can call LogTelemetryItem for local
             // logging.

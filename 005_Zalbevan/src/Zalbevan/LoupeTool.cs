@@ -55,7 +55,7 @@ namespace Zalbevan
                 var mutexSecurity = new MutexSecurity();
                 mutexSecurity.AddAccessRule(mutexAccessRule);
 
-                using (var mtx = new Mutex(false, prefix + "Zalbevan.Mutex", out var createdNew, mutexSecurity))
+                using (var mtx = MutexAcl.Create(false, prefix + "Zalbevan.Mutex", out var createdNew, mutexSecurity))
                 {
                     var hasHandle = false;
                     try
@@ -153,7 +153,7 @@ namespace Zalbevan
                 return true;
             }
 
-            var launchPath = Path.Combine(Win32Helpers.GetProgramFiles32(), "Zalbevan Software", "Zalbevan.exe");
+            var launchPath = Path.Combine(Win32Helpers.GetProgramFiles32(), "Zalbevan Software");
 
             if (PrevLaunchDevAssembly(launchPath))
             {
@@ -184,7 +184,7 @@ namespace Zalbevan
             {
                 // OpenExisting throws when the event was never created; that is caught and logged,
                 // and the wait below still runs.
-                EventWaitHandle.OpenExisting(@"Global\Zalbevan.ShutdownEvent", EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify).Set();
+                EventWaitHandleAcl.OpenExisting(@"Global\Zalbevan.ShutdownEvent", EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify).Set();
             }
             catch (Exception ex)
             {

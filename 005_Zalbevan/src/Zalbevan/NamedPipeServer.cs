@@ -38,7 +38,7 @@ namespace Zalbevan
                 {
                     // Max one instance, so clients are served strictly one at a time; a new stream
                     // is built only after the inner loop breaks on an error.
-                    using (var pipe = new NamedPipeServerStream(this._serverName,
+                    using (var pipe = NamedPipeServerStreamAcl.Create(this._serverName,
                         PipeDirection.InOut,
                         1,
                         PipeTransmissionMode.Message,

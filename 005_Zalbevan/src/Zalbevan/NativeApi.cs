@@ -15,6 +15,20 @@ namespace Zalbevan
 
 		private bool _isDisposed;
 
+		/// <summary>
+		/// The loaders create it by type name with the host's GUI handle, which is null for a host
+		/// without a GUI.
+		/// </summary>
+		public NativeApi(INativeGui nativeGui)
+		{
+			this._nativeGui = nativeGui;
+			NativeApi.Helpers = new NativeApiHelpers(nativeGui);
+			// The process events come from one process watcher and one foreground watcher; a
+			// NativeEvents for a single process name can listen to the same two.
+			this._nativeProcessEvents = new NativeProcessEvents(new ProcessWatcher(), new ForegroundWatcher());
+			this._zalbevanOverlay = new NativeOverlay();
+		}
+
 		public void Start()
 		{
 			// start process notifications immediately

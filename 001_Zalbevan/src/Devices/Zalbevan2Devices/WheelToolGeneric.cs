@@ -200,6 +200,33 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             return -1;
         }
 
+        /// <summary>
+        /// A command slot runs at once, with a value change of 0. A slot holding an adjustment
+        /// becomes the Adjustment the wheel drives, with a redraw and a vibration. A negative index
+        /// or an empty slot does nothing.
+        /// </summary>
+        protected virtual void OnButtonClick(Int32 index)
+        {
+            var action = index < 0 ? null : this.Actions[index];
+            if (action == null || action.IsNone)
+            {
+                return;
+            }
+
+            if (action.IsCommand)
+            {
+                this.ExecuteAction(action, 0);
+                return;
+            }
+
+            if (!action.IsSameAs(this.Adjustment))
+            {
+                this.Adjustment = action;
+                this.Draw();
+                this.Vibrate(-1);
+            }
+        }
+
         protected virtual void OnButtonDoubleClick(Int32 index)
         {
             // A non-negative index addresses Actions directly, so overrides must return a value

@@ -147,7 +147,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
 
             builder.Translate(12, 12);
 
-            using (BitmapImage icon = this.GetActionImage(actualAction.ActionString))
+            using (BitmapImage icon = this.GetActionImage(actualAction.ActionString, PluginImageSize.Width90))
             {
                 builder.DrawImage(icon, x, y);
             }
@@ -169,20 +169,20 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             {
                 // An outer area gets one 72° arc swept backwards from startAngle, for example from
                 // 35° back to -37°.
-                builder.DrawArc(0, 0, 295.0f, startAngle, -72.0f, colour, this.ArcWidth);
+                builder.DrawArc(0, 0, 295, startAngle, -72.0f, colour, this.ArcWidth);
             }
             else if (isVertical)
             {
                 // The middle area gets two 36° arcs half a turn apart, covering 72–108° and
                 // 252–288°.
-                builder.DrawArc(0, 0, 295.0f, 72.0f, 36.0f, colour, this.ArcWidth);
-                builder.DrawArc(0, 0, 295.0f, 252.0f, 36.0f, colour, this.ArcWidth);
+                builder.DrawArc(0, 0, 295, 72.0f, 36.0f, colour, this.ArcWidth);
+                builder.DrawArc(0, 0, 295, 252.0f, 36.0f, colour, this.ArcWidth);
             }
             else
             {
                 // Horizontally, the two arcs cover 162–198° and 342–18°.
-                builder.DrawArc(0, 0, 295.0f, 162.0f, 36.0f, colour, this.ArcWidth);
-                builder.DrawArc(0, 0, 295.0f, 342.0f, 36.0f, colour, this.ArcWidth);
+                builder.DrawArc(0, 0, 295, 162.0f, 36.0f, colour, this.ArcWidth);
+                builder.DrawArc(0, 0, 295, 342.0f, 36.0f, colour, this.ArcWidth);
             }
         }
     }

@@ -8,6 +8,18 @@ namespace Zalbevan.Devices.Zalbevan2Devices
 
     public class WheelToolGenericAxes : WheelToolGeneric
     {
+        /// <summary>
+        /// Parameter names of this tool. The ratio lists hold one entry per line, which is how
+        /// GetParameters splits them, so kActionSeparator is a line break.
+        /// </summary>
+        public const String kIconRepeat = "WheelToolGenericAxes-IconRepeat";
+
+        public const String kActionsRatio = "WheelToolGenericAxes-ActionRatios";
+
+        public const String kAdjustmentRatio = "WheelToolGenericAxes-AdjustmentRatio";
+
+        public const String kActionSeparator = "\n";
+
         private Int32 adjustmentRatio;
 
         private Int32[] actionsRatio;
@@ -162,7 +174,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
         private void DrawTexts(Int32 action, Int32 x, Int32 y, Int32 size, BitmapBuilder builder)
         {
             // A null display name becomes an empty label.
-            var label = this.GetActionDisplayName(this.Actions[action].ActionString) ?? "";
+            var label = this.GetActionDisplayName(this.Actions[action].ActionString, PluginImageSize.Width90) ?? "";
 
             label = label.Replace("vol.", "volume");
 

@@ -88,7 +88,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             }
 
             // A null display name becomes an empty label.
-            var label = this.GetActionDisplayName(this.Actions[actionIndex].ActionString) ?? "";
+            var label = this.GetActionDisplayName(this.Actions[actionIndex].ActionString, PluginImageSize.Width90) ?? "";
 
             label = label.Replace("vol.", "volume");
 

@@ -165,6 +165,49 @@ namespace Zalbevan.EvleRa
             }
         }
 
+        /// <summary>
+        /// The service removes the plugin by its name, so this tool's executable path is not needed.
+        /// </summary>
+        public bool Uninstall(String pluginName, String executableFilePath) => this.Uninstall(pluginName);
+
+        /// <summary>
+        /// Loads the plugin assembly at <paramref name="pluginFilePath"/> and calls its plugin class's Uninstall(),
+        /// returning its result.
+        /// </summary>
+        public bool CallUninstallMethod(String pluginFilePath)
+        {
+            try
+            {
+                pluginFilePath = Path.GetFullPath(pluginFilePath);
+                this.WriteLine("Plugin assembly: " + pluginFilePath);
+
+                if (File.Exists(pluginFilePath) == false)
+                {
+                    return this.Error("Plugin assembly file doesn't exist.");
+                }
+
+                var pluginAssembly = new PluginAssemblyLoadContext(pluginFilePath).LoadFromAssemblyPath(pluginFilePath);
+                var pluginType = Array.Find(pluginAssembly.GetExportedTypes(), type => type.IsClass && !type.IsAbstract && type.IsInheritedFrom("Zalbevan.Plugin"));
+                if (pluginType == null)
+                {
+                    return this.Error("Plugin class not found from the plugin assembly.");
+                }
+
+                var plugin = Activator.CreateInstance(pluginType);
+                if ((Boolean)pluginType.GetMethod("Uninstall", Type.EmptyTypes).Invoke(plugin, null) == false)
+                {
+                    return this.Error($"Plugin {pluginType.Name} uninstall method failed.");
+                }
+
+                this.WriteLine($"Plugin {pluginType.Name} uninstall method succeeded.");
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return this.Error("Plugin uninstall method call failed.", ex);
+            }
+        }
+
         private bool WaitForInstallOrUninstall(String pluginName, Boolean install, Func<ControlBusClient, bool> installOrUninstallFunc)
         {
             var actionVerb = install ? "install" : "uninstall";
@@ -722,7 +765,7 @@ namespace Zalbevan.EvleRa
                 return true;
             }
             isSupported = true;
-            platfromDirectory = platfromDirectory.TrimStart('.', '/', Path.DirectorySeparatorChar).Trim().Replace('/', Path.DirectorySeparatorChar);
+            platfromDirectory = platfromDirectory.Replace('\\', '/').TrimStart('.', '/', Path.DirectorySeparatorChar).Trim().Replace('/', Path.DirectorySeparatorChar);
             className = Path.Combine(context.temporaryDirectory.DirectoryPath, platfromDirectory, context.metadata.PluginFileName);
 
             if (File.Exists(className))
@@ -742,6 +785,7 @@ namespace Zalbevan.EvleRa
             }
             else
             {
+                relativePath = relativePath.Replace('\\', '/');
                 FilePath = Path.Combine(context.temporaryDirectory.DirectoryPath, relativePath);
                 if (File.Exists(FilePath) == false)
                 {

@@ -1,0 +1,82 @@
+namespace Zalbevan
+{
+    using System;
+
+    /// <summary>
+    /// An action-editor action that runs as an adjustment (a dial) with the values the user entered
+    /// in its editor, optionally with a reset command registered under its reset name. Derive from
+    /// it, set Name, DisplayName, Description and GroupName and add the editor controls in the
+    /// constructor, and override <see cref="ApplyAdjustment"/> (and <see cref="RunCommand"/> for the reset).
+    /// </summary>
+    public abstract class ActionEditorAdjustment : ActionEditorAction
+    {
+        protected ActionEditorAdjustment(Boolean hasReset, DeviceType supportedDevices = DeviceType.All)
+            : base(false, hasReset, supportedDevices)
+        {
+        }
+
+        /// <summary>
+        /// The display name of the reset command; null gives the one derived from DisplayName
+        /// (GetResetDisplayName).
+        /// </summary>
+        public String ResetCommandDisplayName { get; protected set; }
+
+        /// <summary>
+        /// The reset companion of this adjustment: a command under <paramref name="name"/> that
+        /// shares the adjustment's description, reset group, devices, operating systems, modes and
+        /// visibility.
+        /// Running it runs this adjustment's <see cref="RunCommand"/>.
+        /// </summary>
+        public PluginAction CreateResetAction(String name, String displayName)
+        {
+            return new PluginAction(true, name, displayName, this.Description, this.ResetGroupName ?? this.GroupName, false, false, null, this.SuperGroupName, this.SupportedDevices)
+                .SetLocalize(this.Localize)
+                .SetSupportedOs(this.SupportedOs)
+                .SetSupportedModes(this.SupportedModes)
+                .SetHidden(this.IsHidden);
+        }
+
+        /// <summary>
+        /// Asks the host to fetch the value of this adjustment again.
+        /// </summary>
+        protected void AdjustmentValueChanged() => this.ActionEditorInterface?.AdjustmentValueChanged(this.Name);
+
+        /// <summary>
+        /// Tells the host the new value of this adjustment.
+        /// </summary>
+        protected void AdjustmentValueChanged(PluginAdjustmentValue adjustmentValue) => this.ActionEditorInterface?.AdjustmentValueChanged(this.Name, adjustmentValue);
+
+        // Handlers called by name from ActionEditorAdjustmentCollection.
+
+        /// <summary>
+        /// Called by name with the merged turn of the dial (negative turns left); true when applied.
+        /// </summary>
+        protected virtual Boolean ApplyAdjustment(ActionEditorActionParameters actionParameters, Int32 diff) => false;
+
+        /// <summary>
+        /// Called by name when the reset command runs; true when the adjustment was reset.
+        /// </summary>
+        protected virtual Boolean RunCommand(ActionEditorActionParameters actionParameters) => false;
+
+        /// <summary>
+        /// The name of the reset button.
+        /// </summary>
+        protected override String GetCommandDisplayName(ActionEditorActionParameters actionParameters) => this.ResetCommandDisplayName ?? this.GetResetDisplayName();
+
+        /// <summary>
+        /// The name shown for the dial with these parameters.
+        /// </summary>
+        protected virtual String GetAdjustmentDisplayName(ActionEditorActionParameters actionParameters) => this.DisplayName;
+
+        /// <summary>
+        /// The dial image for these parameters at the given pixel size; null when the adjustment
+        /// draws none.
+        /// </summary>
+        protected virtual BitmapImage GetAdjustmentImage(ActionEditorActionParameters actionParameters, Int32 imageWidth, Int32 imageHeight) => null;
+
+        /// <summary>
+        /// Handles a raw encoder turn or click; true when handled.
+        /// </summary>
+        protected virtual Boolean ProcessEncoderEvent(ActionEditorActionParameters actionParameters, DeviceEncoderEvent encoderEvent) => false;
+    }
+}
