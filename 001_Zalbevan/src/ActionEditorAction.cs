@@ -14,10 +14,10 @@ namespace Zalbevan
     {
         /// <summary>
         /// An action-editor action carries no parameter in its action string (the values travel
-        /// separately), and is registered by the Name its constructor sets.
+        /// separately). A null name gives the full name of the type.
         /// </summary>
-        protected ActionEditorAction(Boolean isCommand, Boolean hasReset, DeviceType supportedDevices)
-            : base(isCommand, null, null, null, null, false, hasReset, null, null, supportedDevices)
+        protected ActionEditorAction(Boolean isCommand, String name, String displayName, String description, String groupName, Boolean hasReset, DeviceType supportedDevices)
+            : base(isCommand, name, displayName, description, groupName, false, hasReset, null, null, supportedDevices)
         {
         }
 

@@ -2,6 +2,8 @@ namespace Zalbevan
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
+    using System.Text;
 
     /// <summary>
     /// The values the user entered in the controls of an action editor, keyed by control name
@@ -31,22 +33,24 @@ namespace Zalbevan
         public Int32 Count => this._parameters.Count;
 
         /// <summary>
-        /// A 64-bit hash of the whole set. Each name is hashed together with its value, so moving a
-        /// value to another control changes the hash; the pair hashes are summed, so the order of
-        /// the entries does not. Names are lowered first because they compare without case, and a
-        /// null value hashes apart from an empty one.
+        /// A 64-bit hash of the whole set: one text is made of the entries in name order and hashed
+        /// once, so the order the entries were added in does not count, but which control holds
+        /// which value does. Names are lowered, as they compare without case; each name and value
+        /// is preceded by its length, so no value can pass for further entries, and a null value
+        /// (length -1) differs from an empty one.
         /// </summary>
         public UInt64 GetHashCode64()
         {
-            var hash = (UInt64)0;
+            var text = new StringBuilder();
 
-            foreach (var parameter in this._parameters)
+            foreach (var parameter in this._parameters.OrderBy(parameter => parameter.Key, StringExtensions.StringComparerNoCase))
             {
                 var name = parameter.Key.ToLowerInvariant();
-                hash += (parameter.Value == null ? name : name + "=" + parameter.Value).GetKnuthHash();
+                text.Append(name.Length).Append(':').Append(name);
+                text.Append(parameter.Value?.Length ?? -1).Append(':').Append(parameter.Value);
             }
 
-            return hash;
+            return text.ToString().GetKnuthHash();
         }
     }
 }

@@ -5,13 +5,26 @@ namespace Zalbevan
     /// <summary>
     /// An action-editor action that runs as an adjustment (a dial) with the values the user entered
     /// in its editor, optionally with a reset command registered under its reset name. Derive from
-    /// it, set Name, DisplayName, Description and GroupName and add the editor controls in the
-    /// constructor, and override <see cref="ApplyAdjustment"/> (and <see cref="RunCommand"/> for the reset).
+    /// it, add the editor controls in the constructor (with ActionEditor.AddControlEx), and override
+    /// <see cref="ApplyAdjustment"/> (and <see cref="RunCommand"/> for the reset).
     /// </summary>
     public abstract class ActionEditorAdjustment : ActionEditorAction
     {
+        /// <summary>
+        /// An adjustment named after its type. The reset label (GetResetDisplayName) and reset
+        /// group are made from what the constructor is given, so an adjustment that sets
+        /// DisplayName afterwards gives its reset label through ResetCommandDisplayName.
+        /// </summary>
         protected ActionEditorAdjustment(Boolean hasReset, DeviceType supportedDevices = DeviceType.All)
-            : base(false, hasReset, supportedDevices)
+            : base(false, null, null, null, null, hasReset, supportedDevices)
+        {
+        }
+
+        /// <summary>
+        /// An adjustment named after its type.
+        /// </summary>
+        protected ActionEditorAdjustment(String displayName, String description, String groupName, Boolean hasReset, DeviceType supportedDevices = DeviceType.All)
+            : base(false, null, displayName, description, groupName, hasReset, supportedDevices)
         {
         }
 

@@ -5,6 +5,7 @@ namespace Zalbevan
     /// </summary>
     public enum ActionEditorControlType
     {
+        None = 0,
         Button,
         Checkbox,
         DirectorySelector,

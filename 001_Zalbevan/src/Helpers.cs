@@ -67,7 +67,7 @@ namespace Zalbevan
         /// application folder names.
         /// </summary>
         private static readonly String zalbevanDataDirectoryName = Path.Combine(
-            IsWindows() ? Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Library", "Application Support"),
+            IsWindows() ? Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "Application Support"),
             CompanyDirectoryName, ApplicationDirectoryName);
 
         /// <summary>

@@ -18,6 +18,11 @@ namespace Zalbevan
         {
         }
 
+        protected MultistateActionEditorCommand(String displayName, String description, String groupName, DeviceType supportedDevices = DeviceType.All)
+            : base(displayName, description, groupName, supportedDevices)
+        {
+        }
+
         /// <summary>
         /// The states in the order they were added; a state's position is its index.
         /// </summary>

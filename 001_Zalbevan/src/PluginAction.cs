@@ -48,7 +48,7 @@ namespace Zalbevan
         public Boolean IsWidget { get; private set; }
 
         /// <summary>
-        /// A null name is replaced by the full name of the runtime type, so every dynamic action
+        /// A null or empty name is replaced by the full name of the runtime type, so every dynamic action
         /// (which passes null) gets a unique name under which the plugin's action table keeps it.
         /// A null super group keeps the empty default of the base.
         /// </summary>

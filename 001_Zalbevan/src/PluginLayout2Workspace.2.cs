@@ -9,9 +9,9 @@ namespace Zalbevan
     /// </summary>
     public class PluginLayout2Workspace : PluginLayout2Item
     {
-        private readonly List<String> _touchPages;
-        private readonly List<String> _encoderPages;
-        private readonly List<String> _wheelPages;
+        private readonly List<String> _touchPages = new List<String>();
+        private readonly List<String> _encoderPages = new List<String>();
+        private readonly List<String> _wheelPages = new List<String>();
         private String _activateAction;
         private String _activateActionParameter;
         private Boolean _isCustomizable;

@@ -275,7 +275,7 @@ namespace Zalbevan.EvleRa
                 foreach (var childFileInfo in temporaryDirectory.DirectoryInfo.EnumerateFiles())
                 {
                     if (this._forbiddenBinaries.ContainsNoCase(childFileInfo.Name) ||
-                        this._forbiddenExtensions.ContainsNoCase(childFileInfo.Extension))
+                        this._forbiddenExtensions.Exists(extension => childFileInfo.Name.EndsWithNoCase(extension)))
                     {
                         Tracer.Trace("File filtered out: " + childFileInfo.Name);
                         IoHelpers.DeleteFile(childFileInfo.FullName);
