@@ -231,9 +231,9 @@ namespace Zalbevan.SimpleWebSocket
                     return false;
                 }
 
-                // The listening port always comes from NetworkHelpers.GetFreeTcpPort(), and a
+                // A port of zero or less is taken from NetworkHelpers.GetFreeTcpPort(), and a
                 // result of zero aborts the start.
-                var port = 0;
+                var port = fixedPort;
 
                 if (port <= 0)
                 {
