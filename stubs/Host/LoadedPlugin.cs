@@ -104,7 +104,7 @@ namespace Zalbevan.Host
                 return typedName;
             }
 
-            var matches = actions.Where(a => a.Name.EndsWith("." + typedName, StringComparison.OrdinalIgnoreCase) || (a.DisplayName?.EqualsNoCase(typedName) ?? false)).ToArray();
+            var matches = actions.Where(a => !PluginAction.IsResetAction(a.Name)).Where(a => a.Name.EndsWith("." + typedName, StringComparison.OrdinalIgnoreCase) || (a.DisplayName?.EqualsNoCase(typedName) ?? false)).ToArray();
             return matches.Length == 1 ? matches[0].Name : typedName;
         }
     }

@@ -232,7 +232,12 @@ namespace Zalbevan.Host
         {
             var plugin = loadedPlugin.Plugin;
             plugin.ActionImageChanged += (s, e) => Console.WriteLine($"[event] image changed: {e.PluginName} {e.ActionName} {e.ActionParameter}");
-            plugin.AdjustmentValueChanged += (s, e) => Console.WriteLine($"[event] value changed: {e.PluginName} {e.ActionName} {e.ActionParameter} = {e.AdjustmentValue?.GetValueString()}");
+            plugin.AdjustmentValueChanged += (s, e) =>
+            {
+                // Without a value in the event, the host asks the plugin for it, as the device does to redraw.
+                var value = e.AdjustmentValue ?? (plugin.TryGetAdjustmentValueProxy(e.ActionName, e.ActionParameter, out var current) ? current : null);
+                Console.WriteLine($"[event] value changed: {e.PluginName} {e.ActionName} {e.ActionParameter} = {value?.GetValueString()}");
+            };
             plugin.ActionStateChanged += (s, e) => Console.WriteLine($"[event] state changed: {e.PluginName} {e.ActionName} {e.ActionParameter} state {e.ActionStateIndex}");
             plugin.PluginActionsChangedRequest += (s, e) => Console.WriteLine($"[event] actions changed: {plugin.Name}");
             plugin.DynamicPageActionsChanged += (s, e) => Console.WriteLine($"[event] page actions changed: {e.PluginName} {e.PageName}");
