@@ -53,5 +53,17 @@ namespace Zalbevan
             parts.Add(this.VirtualKeyCode.ToString());
             return String.Join("+", parts);
         }
+
+        /// <summary>
+        /// Keys compare by value (ActionEditorKeyboardKeyParameter compares its keys with ==):
+        /// the same virtual key with the same modifiers.
+        /// </summary>
+        public override Boolean Equals(Object obj) => obj is KeyboardKey that && this.VirtualKeyCode == that.VirtualKeyCode && this.ModifierKey == that.ModifierKey;
+
+        public override Int32 GetHashCode() => HashCode.Combine(this.VirtualKeyCode, this.ModifierKey);
+
+        public static Boolean operator ==(KeyboardKey a, KeyboardKey b) => a?.Equals(b) ?? b is null;
+
+        public static Boolean operator !=(KeyboardKey a, KeyboardKey b) => !(a == b);
     }
 }
