@@ -25,6 +25,12 @@ namespace Zalbevan.Host
 
         public INativeApi NativeApi { get; }
 
+        /// <summary>
+        /// Raised after each load of a plugin package: its metadata, the plugin (null when it did
+        /// not load) and the time the load took.
+        /// </summary>
+        public event Action<PluginLibraryPackageMetadata, Plugin, TimeSpan> PluginLoadFinished;
+
         public PluginHost(String pluginsDirectory, String settingsFilePath)
         {
             this.PluginsDirectory = Path.GetFullPath(pluginsDirectory);
@@ -154,12 +160,14 @@ namespace Zalbevan.Host
                 return false;
             }
 
+            var stopwatch = System.Diagnostics.Stopwatch.StartNew();
             var folder = (Helpers.IsWindows() ? metadata.PluginFolderWin : metadata.PluginFolderMac) ?? "";
             var dllPath = Path.Combine(packageDirectory, folder.Replace('\\', '/').TrimStart('.', '/'), metadata.PluginFileName ?? "");
             var plugin = PluginLoader.Load(dllPath, this.NativeApi);
             if (plugin == null)
             {
                 Console.WriteLine($"Load: cannot load '{dllPath}'");
+                this.PluginLoadFinished?.Invoke(metadata, null, stopwatch.Elapsed);
                 return false;
             }
 
@@ -171,6 +179,7 @@ namespace Zalbevan.Host
             {
                 Console.WriteLine($"Load: plugin '{plugin.Name}' did not load");
                 plugin.Dispose();
+                this.PluginLoadFinished?.Invoke(metadata, null, stopwatch.Elapsed);
                 return false;
             }
 
@@ -182,6 +191,7 @@ namespace Zalbevan.Host
             }
 
             Console.WriteLine($"Loaded plugin '{plugin.Name}' ({plugin.GetActions().Length} actions, {loadedPlugin.Folders.Count} dynamic folders)");
+            this.PluginLoadFinished?.Invoke(metadata, plugin, stopwatch.Elapsed);
             return true;
         }
 

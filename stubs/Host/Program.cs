@@ -22,6 +22,8 @@ namespace Zalbevan.Host
 
             var commands = new HostCommands(host);
             DeviceCommands.Register(commands, host);
+            TelemetryCommands.Register(commands, host);
+            ActionModelCommands.Register(commands, host);
 
             using (var service = new HostService(host))
             {
