@@ -24,6 +24,7 @@ namespace Zalbevan.Host
             DeviceCommands.Register(commands, host);
             TelemetryCommands.Register(commands, host);
             ActionModelCommands.Register(commands, host);
+            BrowserCommands.Register(commands, host);
 
             using (var service = new HostService(host))
             {
