@@ -23,6 +23,9 @@ namespace Zalbevan.Host
             var commands = new HostCommands(host);
             DeviceCommands.Register(commands, host);
             EditorCommands.Register(commands, host);
+            TelemetryCommands.Register(commands, host);
+            ActionModelCommands.Register(commands, host);
+            BrowserCommands.Register(commands, host);
 
             using (var service = new HostService(host))
             {
