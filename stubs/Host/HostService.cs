@@ -55,6 +55,21 @@ namespace Zalbevan.Host
         }
 
         /// <summary>
+        /// Also ends the pipe loop, woken by one last ping, so the pipe is free for the next service.
+        /// </summary>
+        public override void Stop()
+        {
+            this.RequestStop();
+            if (this._pipeThread != null)
+            {
+                ZalbevanServiceNamedPipe.Ping();
+                this._pipeThread.Join(1000);
+            }
+
+            base.Stop();
+        }
+
+        /// <summary>
         /// On Windows the project's NamedPipeServer serves the pipe; elsewhere its access-control
         /// calls can't run, so the same line-in, line-out loop runs here on a plain pipe.
         /// </summary>

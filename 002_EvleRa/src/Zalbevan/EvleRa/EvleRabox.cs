@@ -272,7 +272,7 @@ namespace Zalbevan.EvleRa
                 Tracer.Trace("Plugin package files copy...");
                 temporaryDirectory.CopyAllFrom(binariesPath);
 
-                foreach (var childFileInfo in temporaryDirectory.DirectoryInfo.EnumerateFiles())
+                foreach (var childFileInfo in temporaryDirectory.DirectoryInfo.EnumerateFiles("*", SearchOption.AllDirectories))
                 {
                     if (this._forbiddenBinaries.ContainsNoCase(childFileInfo.Name) ||
                         this._forbiddenExtensions.Exists(extension => childFileInfo.Name.EndsWithNoCase(extension)))
