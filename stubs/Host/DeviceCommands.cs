@@ -44,7 +44,14 @@ namespace Zalbevan.Host
         private static (LoadedPlugin LoadedPlugin, String ActionName) Resolve(PluginHost host, String[] args)
         {
             var loadedPlugin = host.GetPlugin(HostCommands.Arg(args, 0));
-            return (loadedPlugin, loadedPlugin.ResolveActionName(HostCommands.Arg(args, 1)));
+            var actionName = loadedPlugin.ResolveActionName(HostCommands.Arg(args, 1));
+            if (!loadedPlugin.Plugin.TryGetAction(actionName, out _))
+            {
+                // Still routed, so the plugin's own answer to an unknown name shows.
+                Console.WriteLine($"Plugin '{loadedPlugin.Plugin.Name}' lists no action '{actionName}'");
+            }
+
+            return (loadedPlugin, actionName);
         }
 
         private static void Button(PluginHost host, String[] args, DeviceButtonEventType eventType)
@@ -62,6 +69,10 @@ namespace Zalbevan.Host
             {
                 plugin.EnqueueCommand(new ActionString(plugin.Name, actionName, parameter), null);
                 Console.WriteLine($"Command {actionName} queued");
+            }
+            else
+            {
+                Console.WriteLine($"{eventType} not handled by {actionName}");
             }
         }
 
@@ -98,7 +109,10 @@ namespace Zalbevan.Host
         {
             var (loadedPlugin, actionName) = Resolve(host, args);
             var actionString = new ActionString(loadedPlugin.Plugin.Name, actionName, HostCommands.OptionalArg(args, 2));
-            Console.WriteLine(loadedPlugin.Plugin.TryGetActionDisplayNameProxy(actionString, GetSize(HostCommands.OptionalArg(args, 3)), out var displayName)
+            var size = GetSize(HostCommands.OptionalArg(args, 3));
+
+            // The proxy answers for dynamic actions; page and folder commands are named by GetActionDisplayName.
+            Console.WriteLine(loadedPlugin.Plugin.TryGetActionDisplayNameProxy(actionString, size, out var displayName) || (displayName = loadedPlugin.Plugin.GetActionDisplayName(actionString, size)) != null
                 ? $"Display name: {displayName}"
                 : $"No display name for {actionName}");
         }
