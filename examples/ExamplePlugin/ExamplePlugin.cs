@@ -3,18 +3,60 @@ namespace Zalbevan.Example
     using System;
 
     /// <summary>
-    /// The example plugin: its actions are the classes beside it, found when the plugin loads.
+    /// The example plugin: its actions are the classes beside it, found when the plugin loads,
+    /// and "Say", a static action that the plugin class runs itself, whose parameters show the OS
+    /// and device filters.
     /// </summary>
     public class ExamplePlugin : Plugin
     {
+        public const String SayActionName = "Say";
+
         public override Boolean HasNoApplication => true;
 
         public override Boolean UsesApplicationApiOnly => true;
 
-        public override void Load() => this.OnPluginStatusChanged(Zalbevan.PluginStatus.Normal, "Example plugin is ready");
+        public override void Load()
+        {
+            this.AddAction(new PluginAction(true, SayActionName, "Say", "Shows its parameter as the plugin status", "Example", true, false), false);
+            this.OnPluginStatusChanged(Zalbevan.PluginStatus.Normal, "Example plugin is ready");
+        }
 
         public override void Unload()
         {
         }
+
+        public override PluginActionParameter[] GetActionParameterValues(String actionName)
+            => actionName.EqualsNoCase(SayActionName)
+                ? new[]
+                {
+                    new PluginActionParameter("hello", "Hello", "Say"),
+                    new PluginActionParameter("windows", "Hello Windows", "Say", "", ZalbevanOperatingSystem.Windows),
+                    new PluginActionParameter("mac", "Hello Mac", "Say", "", ZalbevanOperatingSystem.Mac),
+                    new PluginActionParameter("keypad", "Hello keypad", "", "Say", "", false, DeviceType.MXKeypad, ZalbevanOperatingSystem.All),
+                }
+                : null;
+
+        /// <summary>
+        /// Gets the commands that no dynamic action or folder took: "Say", and names the plugin
+        /// doesn't have (an assignment left from an older version), which it reports.
+        /// </summary>
+        public override void RunCommand(String commandName, String parameter)
+        {
+            if (commandName.EqualsNoCase(SayActionName))
+            {
+                this.OnPluginStatusChanged(Zalbevan.PluginStatus.Normal, this.GetActionParameter(commandName, parameter)?.DisplayName ?? parameter);
+            }
+            else
+            {
+                this.OnPluginStatusChanged(Zalbevan.PluginStatus.Warning, $"No action '{commandName}'");
+            }
+        }
+
+        /// <summary>
+        /// Gets the encoder turns that no dynamic adjustment took: the plugin has no static
+        /// adjustment, so it reports the name.
+        /// </summary>
+        public override void ApplyAdjustment(String adjustmentName, String parameter, Int32 diff)
+            => this.OnPluginStatusChanged(Zalbevan.PluginStatus.Warning, $"No action '{adjustmentName}'");
     }
 }
