@@ -23,7 +23,7 @@ namespace Zalbevan
         private const Int32 DefaultLargeLineHeight = 13;
         private const Int32 DefaultLargeSpaceHeight = 3;
 
-        private const Int32 DefaultOtherFontSize = 3;
+        private const Int32 DefaultOtherFontSize = 15;
 
         private Boolean disposedValue;
 
@@ -473,8 +473,8 @@ namespace Zalbevan
         }
 
         /// <summary>
-        /// For unlisted widths the font size scales the small font constant of 3, but line and
-        /// space heights scale the small-key values. At width 120 this gives (6, 26, 6).
+        /// For unlisted widths the font size, line and space heights scale the small-key values by
+        /// width / 60. At width 50 this gives (12, 10, 2), at width 120 (30, 26, 6).
         /// </summary>
         public static (Int32 fontSize, Int32 lineHeight, Int32 spaceHeight) GetDefaultFontMetrics(PluginImageSize pluginImageSize)
         {

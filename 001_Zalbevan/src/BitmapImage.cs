@@ -32,7 +32,6 @@ namespace Zalbevan
 
         private BitmapImage(Byte[] a) : base(a)
         {
-            this.IsSupportedFormat = true;
         }
 
         /// <summary>

@@ -1,12 +1,13 @@
 /*
- * Turns a bitmap image or a raw buffer of four bytes per pixel into packed 16-bit RGB565 bytes, or
- * 24-bit RGB888 bytes. The 565 output can optionally put the high byte first. The BitmapImage
- * extensions read the width, height and pixel bytes, then pass them to the format switch, which
- * calls the raw-buffer converters.
+ * Turns a bitmap image or a raw buffer of four bytes per pixel into packed 16-bit RGB565 bytes,
+ * 24-bit RGB888 bytes or a 32-bit BMP file. The 565 output can optionally put the high byte first.
+ * The BitmapImage extensions read the width, height and pixel bytes, then pass them to the format
+ * switch, which calls the raw-buffer converters.
  */
 namespace Zalbevan
 {
     using System;
+    using System.IO;
 
     public static class BitmapImageBytes
     {
@@ -129,10 +130,70 @@ namespace Zalbevan
             return bytes;
         }
 
+        /// <summary>
+        /// A BMP file of the pixels: the 14-byte file header, a 108-byte version 4 info header whose
+        /// bit masks keep the alpha channel (the 40-byte header has none), then the rows from the
+        /// bottom up, each pixel as the third, second, first and fourth input byte (blue, green, red,
+        /// alpha for the red-first pixels the decoder gives).
+        /// </summary>
+        public static Byte[] ConvertToBmp(Byte[] argbBytes, Int32 width, Int32 height)
+        {
+            argbBytes.CheckNullArgument(nameof(argbBytes));
+
+            const Int32 HeadersSize = 14 + 108;
+            var rowSize = width * 4;
+
+            using (var stream = new MemoryStream(HeadersSize + (rowSize * height)))
+            using (var writer = new BinaryWriter(stream))
+            {
+                // File header: "BM", the file size, two reserved words, where the pixels start.
+                writer.Write((UInt16)0x4D42);
+                writer.Write(HeadersSize + (rowSize * height));
+                writer.Write(0);
+                writer.Write(HeadersSize);
+
+                // Info header: its size, width, height (positive, so the rows run bottom-up), one
+                // plane, 32 bits per pixel, bit-field compression, the pixel bytes, 72 dpi, no
+                // palette; then the red, green, blue and alpha masks, the sRGB colour space and the
+                // 48 bytes of end points and gamma that sRGB leaves unused.
+                writer.Write(108);
+                writer.Write(width);
+                writer.Write(height);
+                writer.Write((UInt16)1);
+                writer.Write((UInt16)32);
+                writer.Write(3);
+                writer.Write(rowSize * height);
+                writer.Write(2835);
+                writer.Write(2835);
+                writer.Write(0L);
+                writer.Write(0x00FF0000);
+                writer.Write(0x0000FF00);
+                writer.Write(0x000000FF);
+                writer.Write(0xFF000000);
+                writer.Write(0x73524742);
+                writer.Write(new Byte[48]);
+
+                for (var row = height - 1; row >= 0; row--)
+                {
+                    for (var position = row * rowSize; position < (row + 1) * rowSize; position += 4)
+                    {
+                        writer.Write(new[] { argbBytes[position + 2], argbBytes[position + 1], argbBytes[position], argbBytes[position + 3] });
+                    }
+                }
+
+                writer.Flush();
+                return stream.ToArray();
+            }
+        }
+
         public static Byte[] ConvertToRgb(Byte[] argbBytes, Int32 width, Int32 height, BitmapImageFormat imageFormat)
         {
             switch (imageFormat)
             {
+                case BitmapImageFormat.Bmp:
+
+                    return ConvertToBmp(argbBytes, width, height);
+
                 case BitmapImageFormat.Rgb565:
 
                     return ConvertToRgb565(argbBytes, width, height, false);

@@ -485,8 +485,8 @@ namespace Zalbevan
 
         internal static Byte[] ToArray(this SKBitmap bitmap, BitmapImageFormat format)
         {
-            // Skia hasn't implemented an encoder for RGB565, so we'll convert the input file into 32 bit bytes first
-            if (format == BitmapImageFormat.Rgb565 || format == BitmapImageFormat.Rgb565Flip)
+            // Skia hasn't implemented an encoder for BMP, RGB565 or RGB888, so we'll convert the input file into 32 bit bytes first
+            if (format != BitmapImageFormat.Png)
             {
                 // The bitmap is encoded as PNG and decoded back to 32-bit pixels, then packed by
                 // ConvertToRgb using the bitmap's own width and height.
