@@ -22,7 +22,7 @@ namespace Zalbevan.Host
             commands.Add("turn", "turn <plugin> <action> <ticks> [parameter]", a => Turn(host, a));
             commands.Add("touch", "touch <plugin> <action> <Tap|TapRelease|DoubleTap|LongPress|Move> [dx] [dy] [parameter]", a => Touch(host, a));
             commands.Add("name", "name <plugin> <action> [parameter] [size]", a => Name(host, a));
-            commands.Add("image", "image <plugin> <action> [parameter] [size] [file.png]", a => Image(host, a));
+            commands.Add("image", "image <plugin> <action> [parameter] [size] [file.png|.bmp|.rgb565|.rgb888]", a => Image(host, a));
             commands.Add("value", "value <plugin> <action> [parameter]", a => Value(host, a));
             commands.Add("folder", "folder <plugin> <folder>              (opens a dynamic folder on the device)", a => OpenFolder(host, a));
             commands.Add("fpress", "fpress <button index>                 (presses a button of the open folder)", a => FolderPress(a));
@@ -111,13 +111,28 @@ namespace Zalbevan.Host
             var actionString = new ActionString(loadedPlugin.Plugin.Name, actionName, parameter);
             if (!loadedPlugin.Plugin.TryGetActionImageProxy(actionString, size, out var image) || image == null)
             {
+                // An action without a drawn image may name an image of an image library.
+                image = loadedPlugin.Plugin.TryGetActionLibraryImageProxy(actionString, out var imageName, out var libraryName) ? PluginImages.Instance.GetImage(imageName, libraryName, size) : null;
+            }
+
+            if (image == null)
+            {
                 Console.WriteLine($"No image for {actionName}");
                 return;
             }
 
+            if (!image.VerifyBitmapImage())
+            {
+                Console.WriteLine($"The image of {actionName} failed verification");
+                return;
+            }
+
+            // A vector image is drawn at the size asked for; the file's extension picks the format (.png, .bmp, .rgb565, .rgb888).
             var filePath = Path.GetFullPath(HostCommands.OptionalArg(args, 4) ?? $"{actionName.Split('.').Last()}-{size.GetSize()}.png");
-            File.WriteAllBytes(filePath, image.ToArray(BitmapImageFormat.Png));
-            Console.WriteLine($"Image {image.Width}x{image.Height} written to {filePath}");
+            var format = Enum.TryParse<BitmapImageFormat>(Path.GetExtension(filePath).TrimStart('.'), true, out var extensionFormat) ? extensionFormat : BitmapImageFormat.Png;
+            var bitmap = image.IsVectorImage ? image.VectorToBitmap(size) : image;
+            File.WriteAllBytes(filePath, bitmap.ToArray(format));
+            Console.WriteLine($"Image {bitmap.Width}x{bitmap.Height} written to {filePath} as {format}");
         }
 
         private static void Value(PluginHost host, String[] args)

@@ -174,6 +174,12 @@ namespace Zalbevan.Host
                 return false;
             }
 
+            // The plugin's image library, if it has one, is installed into the shared images folder and read from there.
+            if (PluginImages.InstallImageLibrary(plugin))
+            {
+                PluginImages.Instance.AddImageLibrary(Path.ChangeExtension(plugin.Name, "Images.ldi"));
+            }
+
             loadedPlugin.LoadDynamicFolders(this.OnFolderButtonNamesChanged, this.OnFolderImageChanged, this.OnFolderValueChanged, (action, parameter, diff) => this.OnGenericAction(loadedPlugin, action, parameter, diff));
 
             lock (this._lock)
