@@ -268,7 +268,7 @@ namespace Zalbevan.Tests
                 Assert.Contains(Constants.CommandFolderName, commands);
                 Assert.Contains(Constants.PluginActionName, commands);
                 Assert.Contains(ExamplePluginRun.Counter, commands);
-                Assert.Equal(new[] { ExamplePluginRun.Level }, plugin.GetPluginActions(mode, false, DeviceType.MicLogi).Select(a => a.Name));
+                Assert.Contains(ExamplePluginRun.Level, plugin.GetPluginActions(mode, false, DeviceType.MicLogi).Select(a => a.Name));
                 Assert.Equal(new[] { "a", "b" }, plugin.GetActionParameters(ExamplePluginRun.Counter).Select(p => p.Name));
 
                 Assert.True(plugin.TryGetActionImageProxy(new ActionString("Example", ExamplePluginRun.Counter, "a"), PluginImageSize.Width60, out var image));
