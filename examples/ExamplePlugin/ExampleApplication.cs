@@ -9,6 +9,6 @@ namespace Zalbevan.Example
     {
         protected override String GetProcessName() => "sleep";
 
-        protected override String GetBundleName() => null;
+        protected override String GetBundleName() => "sleep";
     }
 }

@@ -72,14 +72,22 @@ namespace Zalbevan.Host
                 {
                     using (var pipe = new NamedPipeServerStream(ZalbevanServiceNamedPipe.Name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte))
                     {
-                        pipe.WaitForConnection();
-                        var reader = new StreamReader(pipe);
-                        var writer = new StreamWriter(pipe);
-                        String message;
-                        while ((message = reader.ReadLine()) != null)
+                        // One pipe for every client, disconnected after each as NamedPipeServer does:
+                        // it keeps listening, so a client that connects before the next wait still
+                        // gets through within its short connect timeout.
+                        while (!this.IsStopRequested)
                         {
-                            this.OnPipeMessage(message.Trim(), reader, writer);
-                            writer.Flush();
+                            pipe.WaitForConnection();
+                            var reader = new StreamReader(pipe);
+                            var writer = new StreamWriter(pipe);
+                            String message;
+                            while ((message = reader.ReadLine()) != null)
+                            {
+                                this.OnPipeMessage(message.Trim(), reader, writer);
+                                writer.Flush();
+                            }
+
+                            pipe.Disconnect();
                         }
                     }
                 }

@@ -18,10 +18,10 @@ namespace Zalbevan.NewInputSender
         }
 
         public void SendKeyboardShortcut(VirtualKeyCode virtualKeyCode, ModifierKey modifierKey, Int32 keyboardLayoutId, KeyboardShortcutSettings keyboardShortcutSettings)
-            => InputSender.Send(this, $"Keyboard shortcut: key {virtualKeyCode}, modifiers {modifierKey}, layout 0x{keyboardLayoutId:X4}");
+            => InputSender.Send(this, $"Keyboard shortcut: key {virtualKeyCode}, modifiers {modifierKey}, layout {NativeKeyboard.GetLayoutText(keyboardLayoutId)}");
 
         public void SendKeyboardShortcut(Char character, ModifierKey modifierKey, Int32 keyboardLayoutId, KeyboardShortcutSettings keyboardShortcutSettings)
-            => InputSender.Send(this, $"Keyboard character: '{character}' (U+{(Int32)character:X4}), modifiers {modifierKey}, layout 0x{keyboardLayoutId:X4}");
+            => InputSender.Send(this, $"Keyboard character: '{character}' (U+{(Int32)character:X4}), modifiers {modifierKey}, layout {NativeKeyboard.GetLayoutText(keyboardLayoutId)}");
 
         public void SendKeyboardShortcuts(KeyboardKey[] keyboardKeys, Int32 count, Int32 keyboardLayoutId, KeyboardShortcutSettings keyboardShortcutSettings)
         {
@@ -30,5 +30,10 @@ namespace Zalbevan.NewInputSender
                 this.SendKeyboardShortcut(keyboardKeys[i].VirtualKeyCode, keyboardKeys[i].ModifierKey, keyboardLayoutId, keyboardShortcutSettings);
             }
         }
+
+        /// <summary>
+        /// KeyboardApi passes -1 when the caller names no layout: the current one is used then.
+        /// </summary>
+        private static String GetLayoutText(Int32 keyboardLayoutId) => keyboardLayoutId == -1 ? "current" : $"0x{keyboardLayoutId:X4}";
     }
 }

@@ -23,7 +23,8 @@ namespace SKModule
                 {
                     th32ProcessID = (UInt32)processes[i].ProcessId,
                     th32ParentProcessID = (UInt32)processes[i].ParentProcessId,
-                    szExeFile = processes[i].ProcessName + ".exe",
+                    // An executable already named "x.exe" (a launcher's copy of the host) keeps its one extension.
+                    szExeFile = processes[i].ProcessName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ? processes[i].ProcessName : processes[i].ProcessName + ".exe",
                 };
             }
             return processEntries;
