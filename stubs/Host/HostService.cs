@@ -49,7 +49,9 @@ namespace Zalbevan.Host
                 return false;
             }
 
-            this._pipeThread = new Thread(this.ServePipe) { IsBackground = true, Name = "HostService pipe" };
+            // The pipe listens before Start returns, so a client that comes right after finds it.
+            var pipe = Helpers.IsWindows() ? null : CreatePipe();
+            this._pipeThread = new Thread(() => this.ServePipe(pipe)) { IsBackground = true, Name = "HostService pipe" };
             this._pipeThread.Start();
             return true;
         }
@@ -73,7 +75,7 @@ namespace Zalbevan.Host
         /// On Windows the project's NamedPipeServer serves the pipe; elsewhere its access-control
         /// calls can't run, so the same line-in, line-out loop runs here on a plain pipe.
         /// </summary>
-        private void ServePipe()
+        private void ServePipe(NamedPipeServerStream firstPipe)
         {
             if (Helpers.IsWindows())
             {
@@ -85,16 +87,25 @@ namespace Zalbevan.Host
             {
                 try
                 {
-                    using (var pipe = new NamedPipeServerStream(ZalbevanServiceNamedPipe.Name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte))
+                    using (var pipe = firstPipe ?? CreatePipe())
                     {
-                        pipe.WaitForConnection();
-                        var reader = new StreamReader(pipe);
-                        var writer = new StreamWriter(pipe);
-                        String message;
-                        while ((message = reader.ReadLine()) != null)
+                        firstPipe = null;
+                        // One pipe for every client, disconnected after each as NamedPipeServer does:
+                        // it keeps listening, so a client that connects before the next wait still
+                        // gets through within its short connect timeout.
+                        while (!this.IsStopRequested)
                         {
-                            this.OnPipeMessage(message.Trim(), reader, writer);
-                            writer.Flush();
+                            pipe.WaitForConnection();
+                            var reader = new StreamReader(pipe);
+                            var writer = new StreamWriter(pipe);
+                            String message;
+                            while ((message = reader.ReadLine()) != null)
+                            {
+                                this.OnPipeMessage(message.Trim(), reader, writer);
+                                writer.Flush();
+                            }
+
+                            pipe.Disconnect();
                         }
                     }
                 }
@@ -104,6 +115,8 @@ namespace Zalbevan.Host
                 }
             }
         }
+
+        private static NamedPipeServerStream CreatePipe() => new NamedPipeServerStream(ZalbevanServiceNamedPipe.Name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte);
 
         private void OnPipeMessage(String message, StreamReader reader, StreamWriter writer)
         {

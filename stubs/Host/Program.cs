@@ -26,6 +26,7 @@ namespace Zalbevan.Host
             TelemetryCommands.Register(commands, host);
             ActionModelCommands.Register(commands, host);
             BrowserCommands.Register(commands, host);
+            NativeCommands.Register(commands, host);
 
             using (var service = new HostService(host))
             {
