@@ -20,20 +20,28 @@ namespace Zalbevan.Tests
                 watchdog.StartWatching();
 
                 File.WriteAllText(filePath, "one");
-                AssertNext(events, FileSystemWatchdogEventType.Added, filePath);
+                WaitFor(events, FileSystemWatchdogEventType.Added, filePath);
                 File.AppendAllText(filePath, " and two");
-                AssertNext(events, FileSystemWatchdogEventType.Changed, filePath);
+                WaitFor(events, FileSystemWatchdogEventType.Changed, filePath);
                 File.Delete(filePath);
-                AssertNext(events, FileSystemWatchdogEventType.Deleted, filePath);
+                WaitFor(events, FileSystemWatchdogEventType.Deleted, filePath);
             }
         }
 
-        private static void AssertNext(BlockingCollection<FileSystemWatchdogEventArgs> events, FileSystemWatchdogEventType eventType, String filePath)
+        /// <summary>
+        /// The watchdog hands each event on asynchronously, and one write can be reported by more
+        /// than one change, so other events of the file may come before the awaited one.
+        /// </summary>
+        private static void WaitFor(BlockingCollection<FileSystemWatchdogEventArgs> events, FileSystemWatchdogEventType eventType, String filePath)
         {
-            Assert.True(events.TryTake(out var e, TimeSpan.FromSeconds(10)), $"no {eventType} event");
-            Assert.Equal(eventType, e.EventType);
-            Assert.Equal(filePath, e.FilePath);
-            Assert.Equal("tag", e.Tag);
+            FileSystemWatchdogEventArgs e;
+            do
+            {
+                Assert.True(events.TryTake(out e, TimeSpan.FromSeconds(10)), $"no {eventType} event");
+                Assert.Equal(filePath, e.FilePath);
+                Assert.Equal("tag", e.Tag);
+            }
+            while (e.EventType != eventType);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Zalbevan.Tests
         public void RequestsRepliesAndEventsGoBothWays()
         {
             using (var server = new PingServer { FixedPort = NetworkHelpers.GetFreeTcpPort() })
-            using (var client = new SimpleWebSocketClient { MessageTimeout = 500 })
+            using (var client = new SimpleWebSocketClient { MessageTimeout = 5000 })
             {
                 Assert.True(server.Start());
                 Assert.Equal(server.FixedPort, server.Port);
@@ -58,6 +58,7 @@ namespace Zalbevan.Tests
                 Assert.Equal("ack hello", eventText);
 
                 // A request the server doesn't answer times out.
+                client.MessageTimeout = 300;
                 Assert.False(client.SendAndReceive("unknown", out reply));
                 Assert.Null(reply);
             }

@@ -83,6 +83,12 @@ namespace Zalbevan.SimpleWebSocket
                 {
                     Tracer.Trace($"Connected to the Web Socket server");
 
+                    // A message that reaches the server while it still opens the session is queued
+                    // and handed on through Delegate.BeginInvoke, which .NET does not support, so
+                    // the session drops; the answer to a ping comes once the server reads the
+                    // session, before the first message is sent.
+                    this._ws.Ping();
+
                     this._ws.OnMessage += this.OnWebSocketMessage;
                     this._ws.OnError += this.OnWebSocketError;
                     this._ws.OnClose += this.OnWebSocketClose;
