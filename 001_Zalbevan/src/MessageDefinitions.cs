@@ -403,7 +403,7 @@ namespace Zalbevan
                             // button pass land after the layout's own encoders.
                             this.ReadLayoutItems(subXmlContent, encoders: true, encodersList, buttonsList);
                             this.ReadLayoutItems(subXmlContent, encoders: false, encodersList, buttonsList);
-                            var layoutItem = new PluginModeLayout(layoutName, encodersList.ToArray(), buttonsList.ToArray());
+                            var layoutItem = new PluginModeLayout(layoutName, buttonsList.ToArray(), encodersList.ToArray());
                             // A layout that reuses an existing name overwrites it. Layouts that
                             // inherited from the earlier version keep their copied items.
                             this._layouts[layoutName] = layoutItem;

@@ -50,16 +50,21 @@ public class PluginModeLayout
     }
 
     /// <summary>
-    /// Only Command and Adjustment are accepted; any other control type throws ArgumentException.
+    /// Command and the button types give the command items, Adjustment and the encoder and dial
+    /// types the adjustment items; any other value throws ArgumentException.
     /// </summary>
     public PluginModeLayoutItem[] GetItems(DeviceControlType controlType)
     {
         switch (controlType)
         {
             case DeviceControlType.Command:
+            case DeviceControlType.Button:
+            case DeviceControlType.KeypadOrButton:
                 return this._commandItems;
 
             case DeviceControlType.Adjustment:
+            case DeviceControlType.Encoder:
+            case DeviceControlType.Dial:
                 return this._adjustmentItems;
 
             default:
@@ -68,11 +73,12 @@ public class PluginModeLayout
     }
 
     /// <summary>
-    /// Every control type other than Command goes to the adjustment list.
+    /// Command and the button types go to the command list, every other type to the adjustment
+    /// list.
     /// </summary>
     public void AddItems(DeviceControlType controlType, List<PluginModeLayoutItem> layoutItems)
     {
-        if (controlType == DeviceControlType.Command)
+        if (controlType is DeviceControlType.Command or DeviceControlType.Button or DeviceControlType.KeypadOrButton)
         {
             this._commandItems = this._commandItems.AddRange(layoutItems);
             return;
@@ -85,7 +91,7 @@ public class PluginModeLayout
     /// </summary>
     public void RemoveItem(DeviceControlType controlType, String actionName)
     {
-        if (controlType == DeviceControlType.Command)
+        if (controlType is DeviceControlType.Command or DeviceControlType.Button or DeviceControlType.KeypadOrButton)
         {
             this._commandItems = this._commandItems.RemoveAll(a => a.ActionName.EqualsNoCase(actionName));
             return;
