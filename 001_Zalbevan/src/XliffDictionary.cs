@@ -56,8 +56,13 @@ namespace Zalbevan
                 var key = "";
                 var src = "";
                 using var xmlReader2 = xmlReader.ReadSubtree();
-                while (xmlReader2.Read())
+                // ReadInnerXml leaves the reader on the node after the element it read, which may
+                // be the next element (a target right after its source), so that node is taken
+                // as it is instead of being skipped by another Read.
+                var atNextNode = false;
+                while (atNextNode || xmlReader2.Read())
                 {
+                    atNextNode = false;
                     switch (xmlReader2.NodeType)
                     {
                         case XmlNodeType.Element:
@@ -69,10 +74,12 @@ namespace Zalbevan
                             else if (xmlReader2.Name.EqualsNoCase("source"))
                             {
                                 src = xmlReader2.ReadInnerXml();
+                                atNextNode = true;
                             }
                             else if (xmlReader2.Name.EqualsNoCase("target"))
                             {
                                 var val = xmlReader2.ReadInnerXml();
+                                atNextNode = true;
                                 // An entry is stored only when the id, source and target are all
                                 // non-empty. The source must also appear before the target within
                                 // the unit.
