@@ -23,15 +23,17 @@ namespace Zalbevan
     public static partial class IoHelpers
     {
         /// <summary>
-        /// Characters rejected in a single name segment; read by FileNameHasInvalidChars and
+        /// Characters rejected in a single name segment, those of Windows (quotes, &lt; &gt; | : * ?, both
+        /// slashes and control characters) on every system; read by FileNameHasInvalidChars and
         /// ReplaceInvalidFileNameChars, and GetInvalidFileNameChars returns this same array
         /// instance.
         /// </summary>
-        private static readonly Char[] _invalidFileNameChars;
+        private static readonly Char[] _invalidFileNameChars = "\"<>|:*?\\/".Concat(Enumerable.Range(0, 32).Select(c => (Char)c)).ToArray();
         /// <summary>
         /// Names compared in IsSafeFileName against the part of a file name before its first dot.
         /// </summary>
-        private static readonly String[] _reservedWindowsDeviceNames;
+        private static readonly String[] _reservedWindowsDeviceNames = new[] { "CON", "PRN", "AUX", "NUL" }
+            .Concat(Enumerable.Range(1, 9).SelectMany(n => new[] { $"COM{n}", $"LPT{n}" })).ToArray();
 
         /// <summary>
         /// Prepended by FixWindowsLongPath. AppendLongPathPrefix and CanAppendWindowsLongPath use
