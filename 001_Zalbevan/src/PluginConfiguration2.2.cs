@@ -4,6 +4,7 @@ namespace Zalbevan
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Text;
     using System.Xml;
 
     public class PluginConfiguration2
@@ -23,6 +24,11 @@ namespace Zalbevan
         private readonly List<PluginLayout2> pluginLayouts = new List<PluginLayout2>();
         private readonly PluginConfiguration2Options options = new PluginConfiguration2Options();
         private String configurationFilePath;
+
+        /// <summary>
+        /// True while LoadXml runs; SaveFile writes nothing then.
+        /// </summary>
+        private volatile Boolean isLoading;
 
         public const String ConfigurationFileNamePostfix = "Configuration.xml";
 
@@ -410,9 +416,156 @@ namespace Zalbevan
             Helpers.BeginInvoke(modified, this, new EventArgs());
         }
 
-        public Boolean SaveLocal()
+        /// <summary>
+        /// Writes the configuration to the local file LoadLocal reads, so edits survive a restart.
+        /// </summary>
+        public Boolean SaveLocal() => this.SaveFile(this.configurationFilePath);
+
+        /// <summary>
+        /// Writes every section LoadXml reads, under the elements and attributes it reads them
+        /// from. Nothing is written while LoadXml runs: the pages and strings it creates ask for a
+        /// save before the rest is read, which would store a partial configuration. Returns false
+        /// then, without a file name, or when writing fails.
+        /// </summary>
+        public Boolean SaveFile(String xmlFileName)
         {
-            return true;
+            if (String.IsNullOrEmpty(xmlFileName) || this.isLoading)
+            {
+                return false;
+            }
+
+            try
+            {
+                using (var memoryStream = new MemoryStream())
+                {
+                    using (var xmlWriter = XmlWriter.Create(memoryStream, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) }))
+                    {
+                        xmlWriter.WriteStartElement("ZalbevanXmlPlugin");
+                        xmlWriter.WriteAttributeStringIfNotEmpty("Name", this.Name);
+                        this.PluginInfo.Save(xmlWriter);
+                        this.Options.Save(xmlWriter, "Info");
+
+                        // The mode names, which a load without a plugin takes from here.
+                        xmlWriter.WriteStartElement("ProfileModes");
+                        foreach (var pluginLayout in this.PluginLayouts)
+                        {
+                            xmlWriter.WriteStartElement("Layout");
+                            xmlWriter.WriteAttributeString("Name", pluginLayout.PluginModeName);
+                            xmlWriter.WriteEndElement();
+                        }
+
+                        xmlWriter.WriteEndElement();
+
+                        this.RoundPage.Save(xmlWriter);
+                        this.SquarePage.Save(xmlWriter);
+
+                        xmlWriter.WriteStartElement("Profile");
+                        foreach (var pluginLayout in this.PluginLayouts)
+                        {
+                            pluginLayout.Save(xmlWriter);
+                        }
+
+                        xmlWriter.WriteEndElement();
+
+                        this.ActionImages.Save(xmlWriter);
+                        this.ActionStrings.Save(xmlWriter);
+                        SaveMacros(xmlWriter, "MacroCommands", this.MacroCommands.GetParameters());
+                        SaveMacros(xmlWriter, "MacroAdjustments", this.MacroAdjustments.GetParameters());
+                        SaveMacros(xmlWriter, "UserMacroCommands", this.UserMacroCommands.GetParameters());
+                        SaveMacros(xmlWriter, "UserMacroAdjustments", this.UserMacroAdjustments.GetParameters());
+                        this.SaveLinks(xmlWriter);
+                        xmlWriter.WriteEndElement();
+                    }
+
+                    return IoHelpers.WriteBinaryFile(xmlFileName, memoryStream.ToArray());
+                }
+            }
+            catch (Exception ex)
+            {
+                Tracer.Warning(ex, "PluginConfiguration.SaveFile(): Failed to write file: " + xmlFileName);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// One Action per macro, with the attributes LoadMacros reads into each constructor
+        /// argument: Description holds the group and Group the super group. The section says
+        /// whether the actions are commands or adjustments.
+        /// </summary>
+        private static void SaveMacros(XmlWriter xmlWriter, String tagName, IEnumerable<PluginMacroAction> macros)
+        {
+            xmlWriter.WriteStartElement(tagName);
+            foreach (var macro in macros)
+            {
+                xmlWriter.WriteStartElement("Action");
+                xmlWriter.WriteAttributeString("Identity", macro.Value);
+                xmlWriter.WriteAttributeStringIfNotEmpty("DisplayName", macro.DisplayName);
+                xmlWriter.WriteAttributeStringIfNotEmpty("Description", macro.GroupName);
+                xmlWriter.WriteAttributeStringIfNotEmpty("Group", macro.SuperGroupName);
+                xmlWriter.WriteAttributeStringIfNotEmpty("Parameters", macro.ModeNames == null ? null : String.Join(",", macro.ModeNames));
+                xmlWriter.WriteAttributeStringIfNotEmpty("OperatingSystem", macro.SupportedOs == ZalbevanOperatingSystem.Windows ? "Windows" : macro.SupportedOs == ZalbevanOperatingSystem.MacOS ? "MacOS" : null);
+                if (macro is PluginMacroCommand macroCommand)
+                {
+                    SaveActionItems(xmlWriter, "ActionItems", macroCommand.Actions);
+                }
+                else if (macro is PluginMacroAdjustment macroAdjustment)
+                {
+                    SaveActionItems(xmlWriter, "ActionItems", macroAdjustment.ActionsBefore);
+                    SaveActionItems(xmlWriter, "ActionSuffixItems", macroAdjustment.ActionsLeft);
+                    SaveActionItems(xmlWriter, "ActionItemsFast", macroAdjustment.ActionsRight);
+                    SaveActionItems(xmlWriter, "ActionItemsSlow", macroAdjustment.ActionsReset);
+                }
+
+                xmlWriter.WriteEndElement();
+            }
+
+            xmlWriter.WriteEndElement();
+        }
+
+        /// <summary>
+        /// A null list writes no group, which ReadActionItemsGroup reads back as null.
+        /// </summary>
+        private static void SaveActionItems(XmlWriter xmlWriter, String tagName, PluginActionItem[] actionItems)
+        {
+            if (actionItems == null)
+            {
+                return;
+            }
+
+            xmlWriter.WriteStartElement(tagName);
+            foreach (var actionItem in actionItems)
+            {
+                xmlWriter.WriteStartElement("ActionItem");
+                xmlWriter.WriteAttributeString("Identity", actionItem.Name);
+                xmlWriter.WriteAttributeStringIfNotEmpty("Parameter", actionItem.Parameter);
+                xmlWriter.WriteEndElement();
+            }
+
+            xmlWriter.WriteEndElement();
+        }
+
+        /// <summary>
+        /// One Action per link, with the attributes LoadLinks reads into each constructor argument:
+        /// Description holds the mode, DescriptionFormat the workspace, Parameter the touch page,
+        /// Group the encoder page and Plugin the wheel page.
+        /// </summary>
+        private void SaveLinks(XmlWriter xmlWriter)
+        {
+            xmlWriter.WriteStartElement("ActionLinks");
+            foreach (var linkAction in this.LinkActions.GetParameters())
+            {
+                xmlWriter.WriteStartElement("Action");
+                xmlWriter.WriteAttributeString("Identity", linkAction.Value);
+                xmlWriter.WriteAttributeStringIfNotEmpty("DisplayName", linkAction.DisplayName);
+                xmlWriter.WriteAttributeStringIfNotEmpty("Description", linkAction.ModeName);
+                xmlWriter.WriteAttributeStringIfNotEmpty("DescriptionFormat", linkAction.WorkspaceName);
+                xmlWriter.WriteAttributeStringIfNotEmpty("Parameter", linkAction.TouchPageName);
+                xmlWriter.WriteAttributeStringIfNotEmpty("Group", linkAction.EncoderPageName);
+                xmlWriter.WriteAttributeStringIfNotEmpty("Plugin", linkAction.WheelPageName);
+                xmlWriter.WriteEndElement();
+            }
+
+            xmlWriter.WriteEndElement();
         }
 
         public Boolean LoadLocal() => this.LoadFile(this.configurationFilePath);
@@ -441,6 +594,19 @@ namespace Zalbevan
         }
 
         public Boolean LoadXml(String xml)
+        {
+            this.isLoading = true;
+            try
+            {
+                return this.ReadXml(xml);
+            }
+            finally
+            {
+                this.isLoading = false;
+            }
+        }
+
+        private Boolean ReadXml(String xml)
         {
             // Clear runs again here so a direct LoadXml call also starts empty.
             this.Clear();
@@ -800,13 +966,13 @@ namespace Zalbevan
         /// Example: the name "Foo" gives "Foo-30Configuration.xml" for a device type where
         /// IsZalbevan30 is true, and "FooConfiguration.xml" otherwise.
         /// </summary>
-        public String GetConfigurationFileName() => this.Name + (this.DeviceType.IsZalbevan30() ? "-30" : "") + "Configuration.xml";
+        public String GetConfigurationFileName() => (this.Name ?? this.Plugin?.Name) + (this.DeviceType.IsZalbevan30() ? "-30" : "") + "Configuration.xml";
 
         private void SetConfigurationFilePath()
         {
             var path = Path.Combine(Helpers.GetZalbevanDataDirectory(), "Config");
-            // The path is computed once, in the constructor, from the name PluginInfo holds at
-            // that moment. Loading a different name later does not change it.
+            // The path is computed once, in the constructor, before anything is loaded, so the
+            // name is the plugin's. Loading a different name later does not change it.
             this.configurationFilePath = Path.Combine(path, this.GetConfigurationFileName());
         }
     }

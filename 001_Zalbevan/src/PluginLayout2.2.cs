@@ -34,10 +34,10 @@ namespace Zalbevan
 
         public PluginLayout2(PluginConfiguration2 pluginConfiguration, String pluginName, String pluginModeName)
         {
-            this.touchPages = new PluginLayout2ItemList<PluginLayout2TouchPage>("TouchPage", this);
-            this.encoderPages = new PluginLayout2ItemList<PluginLayout2EncoderPage>("EncoderPage", this);
+            this.touchPages = new PluginLayout2ItemList<PluginLayout2TouchPage>("TouchPages", this);
+            this.encoderPages = new PluginLayout2ItemList<PluginLayout2EncoderPage>("EncoderPages", this);
             this.wheelPages = new PluginLayout2WheelPageList(this);
-            this.workspaces = new PluginLayout2ItemList<PluginLayout2Workspace>("Workspace", this);
+            this.workspaces = new PluginLayout2ItemList<PluginLayout2Workspace>("Workspaces", this);
 
             this.pluginConfiguration = pluginConfiguration;
             this.PluginName = pluginName;
@@ -278,10 +278,10 @@ namespace Zalbevan
             while (xmlReader.ReadToFollowing("WheelPage"))
             {
                 var name = xmlReader.GetAttribute("name");
-                var iconPath = xmlReader.GetAttribute("iconPath");
+                var displayName = xmlReader.GetAttribute("display-name");
                 var type = xmlReader.GetAttribute("type");
 
-                // Name and type are required, but iconPath may be absent.
+                // Name and type are required, but the display name may be absent.
                 if (String.IsNullOrEmpty(name) || String.IsNullOrEmpty(type))
                 {
                     Tracer.Warning("'WheelPage' element missing 'name' or 'type' attribute");
@@ -291,7 +291,7 @@ namespace Zalbevan
                 var parametersXml = xmlReader.ReadOuterXml();
 
                 parameters = this.ReadWheelPageParameters(parametersXml);
-                wheelPage = new PluginLayout2WheelPage(name, iconPath, type, parameters);
+                wheelPage = new PluginLayout2WheelPage(name, displayName, type, parameters);
                 this.WheelPages.Add(wheelPage);
             }
 

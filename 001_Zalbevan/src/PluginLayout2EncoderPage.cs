@@ -22,7 +22,7 @@ public class PluginLayout2EncoderPage : PluginLayout2Page
     /// <param name="name">Name of the page.</param>
     /// <param name="displayName">Display name of the page.</param>
     public PluginLayout2EncoderPage(string name, string displayName)
-        : base("encoderPage", 38, name, displayName)
+        : base("EncoderPage", 38, name, displayName)
     {
         // Adjustments have the same 38 slots as the commands and are saved under "adjustments".
         this.adjustments = new PluginLayout2PageItems("adjustments", 38);

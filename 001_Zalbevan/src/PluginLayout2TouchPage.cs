@@ -12,6 +12,6 @@ public class PluginLayout2TouchPage : PluginLayout2Page
     /// <param name="name">Name of the page.</param>
     /// <param name="displayName">Display name of the page.</param>
     public PluginLayout2TouchPage(string name, string displayName)
-        : base("touchPage", 27, name, displayName)
+        : base("TouchPage", 27, name, displayName)
     { }
 }

@@ -29,7 +29,7 @@ namespace Zalbevan
         private readonly Dictionary<String, String> parameters = new Dictionary<String, String>();
 
         public PluginLayout2WheelPage(String name, String displayName, String templateName, Dictionary<String, String> parameters)
-            : base("wheelPage", name, displayName)
+            : base("WheelPage", name, displayName)
         {
             this.templateName = templateName;
             this.Parameters.Clear();
@@ -57,16 +57,16 @@ namespace Zalbevan
         {
             // This attribute must come before the parameters child element, because XmlWriter
             // rejects attributes written after child content.
-            xmlWriter.WriteAttributeString("templateName", this.TemplateName);
+            xmlWriter.WriteAttributeString("type", this.TemplateName);
 
             // No parameters element is written when the page has none.
             if (this.Parameters.Count > 0)
             {
-                xmlWriter.WriteStartElement("parameters");
+                xmlWriter.WriteStartElement("Parameters");
 
                 foreach (var p in this.Parameters)
                 {
-                    xmlWriter.WriteStartElement("parameter");
+                    xmlWriter.WriteStartElement("Parameter");
 
                     xmlWriter.WriteAttributeString("name", p.Key);
 

@@ -14,7 +14,7 @@ public class PluginLayout2WheelPageList : PluginLayout2ItemList<PluginLayout2Whe
     /// </summary>
     /// <param name="pluginLayout">Plugin layout that contains the wheel pages.</param>
     public PluginLayout2WheelPageList(PluginLayout2 pluginLayout)
-        : base("wheelPages", pluginLayout)
+        : base("ReferencedWheelPages", pluginLayout)
     { }
 
     /// <summary>

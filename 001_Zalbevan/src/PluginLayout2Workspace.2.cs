@@ -80,7 +80,7 @@ namespace Zalbevan
         /// Creates a <see cref="PluginLayout2Workspace"/> instance.
         /// </summary>
         public PluginLayout2Workspace(String name, String displayName)
-            : base("workspaceEx", name, displayName)
+            : base("Workspace", name, displayName)
         {
         }
 
