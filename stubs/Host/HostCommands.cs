@@ -71,27 +71,31 @@ namespace Zalbevan.Host
         public static String OptionalArg(String[] args, Int32 index) => index < args.Length ? args[index] : null;
 
         /// <summary>
-        /// Splits on spaces; a part in double quotes may hold spaces.
+        /// Splits on spaces; a part in double quotes may hold spaces or be empty.
         /// </summary>
         private static String[] Split(String line)
         {
             var parts = new List<String>();
             var current = "";
             var quoted = false;
+            var hadQuotes = false;
             foreach (var c in line.Trim() + " ")
             {
                 if (c == '"')
                 {
                     quoted = !quoted;
+                    hadQuotes = true;
                 }
                 else if (c == ' ' && !quoted)
                 {
-                    if (current.Length > 0)
+                    // "" is an empty part (an action without a parameter, say), not no part.
+                    if (current.Length > 0 || hadQuotes)
                     {
                         parts.Add(current);
                     }
 
                     current = "";
+                    hadQuotes = false;
                 }
                 else
                 {

@@ -60,7 +60,9 @@ namespace Zalbevan.Host
         private void Save()
         {
             IoHelpers.EnsureDirectoryExists(System.IO.Path.GetDirectoryName(this._filePath));
-            JsonHelpers.SerializeAnyObjectToFile(this._settings, this._filePath);
+            // Plain Newtonsoft settings keep the plugin and setting names as they are (the helpers'
+            // camel-case names would turn "Example" into "example", which no lookup finds).
+            IoHelpers.WriteTextFile(this._filePath, Newtonsoft.Json.JsonConvert.SerializeObject(this._settings));
         }
     }
 }
