@@ -26,7 +26,8 @@ namespace Zalbevan.Tests
             Assert.NotNull(plugin);
             Assert.Equal("ExampleApplication", plugin.ClientApplication.GetType().Name);
             Assert.Same(nativeApi, plugin.NativeApi);
-            Assert.Empty(plugin.GetActions());
+            // Only what its PluginConfiguration.xml declares: the dynamic actions come with TryLoad.
+            Assert.Equal(new[] { "Wave" }, plugin.GetActions().Select(a => a.Name));
             plugin.Dispose();
         }
 

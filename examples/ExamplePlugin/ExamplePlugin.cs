@@ -4,12 +4,15 @@ namespace Zalbevan.Example
 
     /// <summary>
     /// The example plugin: its actions are the classes beside it, found when the plugin loads,
-    /// and "Say", a static action that the plugin class runs itself, whose parameters show the OS
-    /// and device filters.
+    /// those its PluginConfiguration.xml declares, and "Say", a static action that the plugin class
+    /// runs itself, whose parameters show the OS and device filters.
     /// </summary>
     public class ExamplePlugin : Plugin
     {
         public const String SayActionName = "Say";
+
+        // Preferences are added before the plugin loads; the collection is closed from then on.
+        public ExamplePlugin() => this.PluginPreferences.Add(new ExampleAccount());
 
         public override Boolean HasNoApplication => true;
 
@@ -37,14 +40,19 @@ namespace Zalbevan.Example
                 : null;
 
         /// <summary>
-        /// Gets the commands that no dynamic action or folder took: "Say", and names the plugin
-        /// doesn't have (an assignment left from an older version), which it reports.
+        /// Gets the commands that no dynamic action or folder took: "Say", "Wave" (declared in
+        /// PluginConfiguration.xml), and names the plugin doesn't have (an assignment left from an
+        /// older version), which it reports.
         /// </summary>
         public override void RunCommand(String commandName, String parameter)
         {
             if (commandName.EqualsNoCase(SayActionName))
             {
                 this.OnPluginStatusChanged(Zalbevan.PluginStatus.Normal, this.GetActionParameter(commandName, parameter)?.DisplayName ?? parameter);
+            }
+            else if (commandName == "Wave")
+            {
+                this.OnPluginStatusChanged(Zalbevan.PluginStatus.Normal, "Waved");
             }
             else
             {

@@ -27,6 +27,7 @@ namespace Zalbevan.Host
             ActionModelCommands.Register(commands, host);
             BrowserCommands.Register(commands, host);
             NativeCommands.Register(commands, host);
+            ConfigCommands.Register(commands, host);
 
             using (var service = new HostService(host))
             {
