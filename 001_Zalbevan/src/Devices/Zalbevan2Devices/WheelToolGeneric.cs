@@ -56,9 +56,9 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             parameters.Clear();
             var actionString = ActionString.NoAction;
             parameters.Add(AdjustmentParameterName, actionString);
-            // With two slots this gives two NoAction entries joined by "; ". With zero slots it
-            // gives an empty string, and GetActions then adds no padding.
-            var actions = this.NumberOfActions == 0 ? "" : String.Join("; ", Enumerable.Repeat(actionString, this.NumberOfActions));
+            // With two slots this gives two NoAction entries, one per line, as GetParameters splits
+            // them. With zero slots it gives an empty string, and GetActions then adds no padding.
+            var actions = this.NumberOfActions == 0 ? "" : String.Join("\n", Enumerable.Repeat(actionString, this.NumberOfActions));
             parameters.Add(ActionsParameterName, actions);
             // Parses the new defaults at once, so Adjustment and Actions are filled even before
             // OnInit runs.
@@ -191,6 +191,23 @@ namespace Zalbevan.Devices.Zalbevan2Devices
                 // An empty Adjustment ignores the turn; otherwise the raw click count is the value
                 // change.
                 this.ExecuteAction(this.Adjustment.ActionString, deviceEncoderEvent.Clicks);
+            }
+        }
+
+        /// <summary>
+        /// A tap or a double tap is hit-tested at its position, and the slot index goes to
+        /// OnButtonClick or OnButtonDoubleClick; other gestures are ignored.
+        /// </summary>
+        protected override void OnTouchEvent(DeviceTouchEvent deviceTouchEvent)
+        {
+            switch (deviceTouchEvent.EventType)
+            {
+                case DeviceTouchEventType.Tap:
+                    this.OnButtonClick(this.GetButtonIndex(deviceTouchEvent.X, deviceTouchEvent.Y));
+                    break;
+                case DeviceTouchEventType.DoubleTap:
+                    this.OnButtonDoubleClick(this.GetButtonIndex(deviceTouchEvent.X, deviceTouchEvent.Y));
+                    break;
             }
         }
 
