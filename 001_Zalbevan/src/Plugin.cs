@@ -1621,7 +1621,8 @@ namespace Zalbevan
         private void InternalLoad(INativeApi nativeApi, ClientApplication clientApplication)
         {
             // The order is: native API and client application first, then the configuration (which
-            // sets Info and Modes), then the default mode, then the queues.
+            // sets Info and Modes), then the default mode, then the per-device layouts (read per
+            // mode), then the queues.
             this.NativeApi = nativeApi;
             this.NativeMethods = this.NativeApi.GetNativeMethods();
             this.NativeGui = this.NativeApi.GetNativeGui();
@@ -1635,9 +1636,6 @@ namespace Zalbevan
 
             // Load the Plugin configuration xml-files.
             this.LoadConfiguration();
-            this.LoadConfiguration2();
-            // Overrides any version the configuration files supplied.
-            this.Info.Version = this.Assembly.GetName().Version.ToString();
 
             // If there are no plugin modes declared in the PluginConfiguration.xml file, then auto install one.
             if (this.Modes == null)
@@ -1647,6 +1645,10 @@ namespace Zalbevan
                     new PluginMode(this.Name, "Default", "Default mode name", "", true, default(String), default(PluginMode[]))
                 };
             }
+
+            this.LoadConfiguration2();
+            // Overrides any version the configuration files supplied.
+            this.Info.Version = this.Assembly.GetName().Version.ToString();
 
             // Instantiate the queues associated to the rotational and non-rotational devices.
             this.commandQueue = new PluginCommandQueue(this.Name, this.ProcessCommandQueue, this.MaxCommandQueueSize);
