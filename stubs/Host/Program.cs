@@ -22,6 +22,7 @@ namespace Zalbevan.Host
 
             var commands = new HostCommands(host);
             DeviceCommands.Register(commands, host);
+            WheelCommands.Register(commands, host);
 
             using (var service = new HostService(host))
             {
