@@ -1,0 +1,182 @@
+namespace Zalbevan.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Threading;
+
+    using Xunit;
+
+    using Zalbevan.Devices.Zalbevan2Devices;
+    using Zalbevan.Host;
+
+    public class WheelToolTests
+    {
+        private static readonly String Level = ActionString.ToString("Test", "Level", null);
+
+        private static readonly String Volume = ActionString.ToString("Test", "Volume", null);
+
+        private static String Command(Int32 index) => ActionString.ToString("Test", "Command", $"{index}");
+
+        /// <summary>
+        /// The example's wheel page, opened by the host: a dial turn drives the page's adjustment
+        /// and a tap on the top-left segment runs that slot's command in the plugin.
+        /// </summary>
+        [Fact]
+        public void ExampleWheelPageTurnsAndTapsIntoThePluginsActions()
+        {
+            var directory = TestPaths.NewTemporaryDirectory();
+            var host = new PluginHost(Path.Combine(directory, "plugins"), Path.Combine(directory, "settings.json"));
+            try
+            {
+                Assert.True(host.LoadPlugin(TestPaths.ExamplePackageDirectory));
+                var plugin = host.GetPlugin("Example").Plugin;
+                using var levelChanged = new ManualResetEventSlim();
+                using var counterChanged = new ManualResetEventSlim();
+                plugin.AdjustmentValueChanged += (s, e) => levelChanged.Set();
+                plugin.ActionImageChanged += (s, e) => { if (e.ActionName.EndsWith("CounterCommand") && e.ActionParameter == "a") counterChanged.Set(); };
+
+                var commands = new HostCommands(host);
+                WheelCommands.Register(commands, host);
+                var framePath = Path.Combine(directory, "wheel.png");
+                commands.Execute($"wheel Example ExampleWheel {framePath}");
+                commands.Execute("wturn 3");
+                commands.Execute("wtap 100 100");
+
+                Assert.True(levelChanged.Wait(TimeSpan.FromSeconds(20)) && counterChanged.Wait(TimeSpan.FromSeconds(20)));
+                Assert.True(plugin.TryGetAdjustmentValueProxy("Zalbevan.Example.LevelAdjustment", null, out var value));
+                Assert.Equal("3", value.GetValueString());
+                Assert.True(plugin.TryGetActionDisplayNameProxy(new ActionString("Example", "Zalbevan.Example.CounterCommand", "a"), PluginImageSize.Width90, out var counterName));
+                Assert.Equal("Count 1", counterName);
+                Assert.True(File.Exists(framePath));
+                commands.Execute("wclose");
+            }
+            finally
+            {
+                host.UnloadAll();
+            }
+        }
+
+        [Fact]
+        public void ClockDrawsFramesOfTheDisplaySize()
+        {
+            using var tool = new WheelToolAnalogClock();
+            using var drawn = new ManualResetEventSlim();
+            var size = (0, 0);
+            tool.DrawRequest += (s, e) => { size = (e.Image.Width, e.Image.Height); drawn.Set(); };
+            tool.Init(null, null, null, null);
+            tool.Start();
+
+            Assert.True(drawn.Wait(TimeSpan.FromSeconds(20)));
+            tool.Stop();
+            Assert.Equal((310, 310), size);
+        }
+
+        /// <summary>
+        /// Every slot holds a command, so a tap runs the command of the slot its position hits.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(WheelToolGeneric1x1), 600, 600, 0)]
+        [InlineData(typeof(WheelToolGeneric2x1.WheelToolGeneric2x1Horizontal), 318, 600, 0)]
+        [InlineData(typeof(WheelToolGeneric2x1.WheelToolGeneric2x1Horizontal), 319, 0, 1)]
+        [InlineData(typeof(WheelToolGeneric2x1.WheelToolGeneric2x1Vertical), 600, 318, 0)]
+        [InlineData(typeof(WheelToolGeneric2x1.WheelToolGeneric2x1Vertical), 0, 319, 1)]
+        [InlineData(typeof(WheelToolGeneric2x2), 318, 318, 0)]
+        [InlineData(typeof(WheelToolGeneric2x2), 319, 318, 1)]
+        [InlineData(typeof(WheelToolGeneric2x2), 319, 319, 2)]
+        [InlineData(typeof(WheelToolGeneric2x2), 318, 319, 3)]
+        [InlineData(typeof(WheelToolGeneric2x2Cross), 319, 30, 0)]
+        [InlineData(typeof(WheelToolGeneric2x2Cross), 600, 319, 1)]
+        [InlineData(typeof(WheelToolGeneric2x2Cross), 419, 600, 2)]
+        [InlineData(typeof(WheelToolGeneric2x2Cross), 519, 600, 1)]
+        [InlineData(typeof(WheelToolGeneric2x2Cross), 30, 319, 3)]
+        [InlineData(typeof(WheelToolGeneric3x1.WheelToolGeneric3x1Horizontal), 368, 0, 0)]
+        [InlineData(typeof(WheelToolGeneric3x1.WheelToolGeneric3x1Horizontal), 369, 0, 1)]
+        [InlineData(typeof(WheelToolGeneric3x1.WheelToolGeneric3x1Horizontal), 587, 0, 2)]
+        [InlineData(typeof(WheelToolGeneric3x1.WheelToolGeneric3x1Vertical), 0, 586, 1)]
+        public void TapRunsTheCommandOfTheHitSegment(Type toolType, Int32 x, Int32 y, Int32 slot)
+        {
+            var tool = (WheelToolGeneric)Activator.CreateInstance(toolType);
+            var requests = Start(tool, Level, Enumerable.Range(0, tool.NumberOfActions).Select(Command).ToArray());
+
+            tool.ProcessTouchEvent(new DeviceTouchEvent(DeviceTouchEventType.Tap, x: x, y: y));
+
+            Assert.Equal(new[] { (Command(slot), 0) }, requests);
+        }
+
+        /// <summary>
+        /// A plain turn passes its ticks to the adjustment as they are; a turn with Fn held moves
+        /// the adjustment one adjustable slot on in the turn's direction, however many ticks,
+        /// skipping commands and wrapping at the ends; it stays when no other slot is adjustable.
+        /// </summary>
+        [Fact]
+        public void TurnAdjustsByTicksAndFnTurnStepsToTheNextAdjustableSlot()
+        {
+            var tool = new WheelToolGeneric2x2();
+            var requests = Start(tool, Level, Level, Command(1), Volume, Command(3));
+            var fn = (Int32)DeviceControlModifier.Function;
+
+            tool.ProcessEncoderEvent(new DeviceEncoderEvent(-4));
+            tool.ProcessEncoderEvent(new DeviceEncoderEvent(5, DeviceControlCode.Null, fn));
+            tool.ProcessEncoderEvent(new DeviceEncoderEvent(2));
+            tool.ProcessEncoderEvent(new DeviceEncoderEvent(1, DeviceControlCode.Null, fn));
+            tool.ProcessEncoderEvent(new DeviceEncoderEvent(3));
+            tool.ProcessEncoderEvent(new DeviceEncoderEvent(-1, DeviceControlCode.Null, fn));
+            tool.ProcessEncoderEvent(new DeviceEncoderEvent(1));
+            Assert.Equal(new[] { (Level, -4), (Volume, 2), (Level, 3), (Volume, 1) }, requests);
+
+            var single = new WheelToolGeneric2x1.WheelToolGeneric2x1Horizontal();
+            requests = Start(single, Level, Level, Command(1));
+            single.ProcessEncoderEvent(new DeviceEncoderEvent(1, DeviceControlCode.Null, fn));
+            single.ProcessEncoderEvent(new DeviceEncoderEvent(1));
+            Assert.Equal(new[] { (Level, 1) }, requests);
+        }
+
+        /// <summary>
+        /// Double taps reset the adjustment of the tapped slot; a tap on an adjustment selects it for
+        /// the dial; slots left empty, as the default parameters leave them, do nothing.
+        /// </summary>
+        [Fact]
+        public void DoubleTapResetsAndEmptySlotsDoNothing()
+        {
+            var tool = new WheelToolGeneric2x2();
+            var requests = Start(tool, Level, Command(0), Volume);
+
+            tool.ProcessTouchEvent(new DeviceTouchEvent(DeviceTouchEventType.DoubleTap, x: 400, y: 100));
+            tool.ProcessTouchEvent(new DeviceTouchEvent(DeviceTouchEventType.Tap, x: 400, y: 100));
+            tool.ProcessEncoderEvent(new DeviceEncoderEvent(2));
+            tool.ProcessTouchEvent(new DeviceTouchEvent(DeviceTouchEventType.Tap, x: 400, y: 400));
+            Assert.Equal(new[] { (new ActionString(Volume).ToResetString(), 0), (Volume, 2) }, requests);
+
+            var empty = new WheelToolGeneric2x1.WheelToolGeneric2x1Horizontal();
+            requests = Start(empty, null);
+            empty.ProcessTouchEvent(new DeviceTouchEvent(DeviceTouchEventType.Tap, x: 0, y: 0));
+            empty.ProcessTouchEvent(new DeviceTouchEvent(DeviceTouchEventType.DoubleTap, x: 600, y: 0));
+            empty.ProcessEncoderEvent(new DeviceEncoderEvent(1));
+            Assert.Empty(requests);
+        }
+
+        /// <summary>
+        /// Starts a generic tool on the given adjustment and slots (default parameters when the
+        /// adjustment is null); "Level" and "Volume" are adjustments, "Command" is a command. Returns
+        /// the execute requests it raises.
+        /// </summary>
+        private static List<(String, Int32)> Start(WheelToolGeneric tool, String adjustment, params String[] actions)
+        {
+            var requests = new List<(String, Int32)>();
+            tool.SetActions(
+                actionString => new ActionString(actionString).PluginName == "Test" ? new PluginAction(new ActionString(actionString).ActionName == "Command", new ActionString(actionString).ActionName, null, null, null, false, true) : null,
+                (actionString, size) => null,
+                (actionString, size) => null);
+            tool.ExecuteRequest += (s, e) => requests.Add((e.ActionName, e.ValueDiff));
+            tool.Init(null, null, null, adjustment == null ? null : new Dictionary<String, String>
+            {
+                [WheelToolGeneric.AdjustmentParameterName] = adjustment,
+                [WheelToolGeneric.ActionsParameterName] = String.Join("\n", actions),
+            });
+            tool.Start();
+            return requests;
+        }
+    }
+}
