@@ -37,7 +37,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
         }
 
         public WheelToolGenericAxes()
-            : base("Axial Adjustment [4800] PREVIEW", "imgAxialAdjustment", 1)
+            : base("Axial Adjustment [4800] PREVIEW", "imgAxialAdjustment", 2)
         {
             this.LockOnStart = false;
         }
@@ -95,8 +95,8 @@ namespace Zalbevan.Devices.Zalbevan2Devices
                 case DeviceTouchEventType.Start:
                 {
                     this.ExecuteResetAction(this.Adjustment);
-                    // Actions[0] and Actions[1] are both read here, so at least two actions must
-                    // be configured.
+                    // Actions[0] and Actions[1] are both read here: the tool has one slot per
+                    // axis.
                     this.ExecuteResetAction(this.Actions[0]);
                     this.ExecuteResetAction(this.Actions[1]);
                     break;
