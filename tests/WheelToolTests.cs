@@ -134,6 +134,27 @@ namespace Zalbevan.Tests
         }
 
         /// <summary>
+        /// On the axes tool a pan's horizontal distance drives slot 0 and its vertical distance,
+        /// sign flipped, slot 1, each scaled by its ratio: times a ratio above 1, divided (truncated)
+        /// by one below -1.
+        /// </summary>
+        [Fact]
+        public void AxesPanStepsByTheRatioOfEachAxis()
+        {
+            var tool = new WheelToolGenericAxes();
+            var requests = Start(tool, Level);
+            tool.UpdateParameters(new Dictionary<String, String>
+            {
+                [WheelToolGeneric.ActionsParameterName] = Level + "\n" + Volume,
+                [WheelToolGenericAxes.kActionsRatio] = "3\n-2",
+            });
+
+            tool.ProcessTouchEvent(new DeviceTouchEvent(DeviceTouchEventType.Move, 5, 5));
+
+            Assert.Equal(new[] { (Level, 15), (Volume, -2) }, requests);
+        }
+
+        /// <summary>
         /// Double taps reset the adjustment of the tapped slot; a tap on an adjustment selects it for
         /// the dial; slots left empty, as the default parameters leave them, do nothing.
         /// </summary>
