@@ -28,6 +28,7 @@ namespace Zalbevan.Host
             BrowserCommands.Register(commands, host);
             NativeCommands.Register(commands, host);
             ConfigCommands.Register(commands, host);
+            WheelCommands.Register(commands, host);
 
             using (var service = new HostService(host))
             {
