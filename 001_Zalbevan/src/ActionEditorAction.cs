@@ -89,7 +89,7 @@ namespace Zalbevan
         protected virtual BitmapImage GetCommandImage(ActionEditorActionParameters actionParameters, Int32 imageWidth, Int32 imageHeight) => null;
 
         /// <summary>
-        /// Handles a press, release or long press; true when handled.
+        /// Handles a press or release; true when handled.
         /// </summary>
         protected virtual Boolean ProcessButtonEvent2(ActionEditorActionParameters actionParameters, DeviceButtonEvent2 buttonEvent) => false;
 

@@ -11,9 +11,8 @@ namespace Zalbevan
     public abstract class ActionEditorAdjustment : ActionEditorAction
     {
         /// <summary>
-        /// An adjustment named after its type. The reset label (GetResetDisplayName) and reset
-        /// group are made from what the constructor is given, so an adjustment that sets
-        /// DisplayName afterwards gives its reset label through ResetCommandDisplayName.
+        /// An adjustment named after its type; set DisplayName, Description and GroupName in the
+        /// constructor.
         /// </summary>
         protected ActionEditorAdjustment(Boolean hasReset, DeviceType supportedDevices = DeviceType.All)
             : base(false, null, null, null, null, hasReset, supportedDevices)

@@ -6,7 +6,6 @@ namespace Zalbevan
     public enum BitmapRotation
     {
         None = 0,
-        Rotation0 = None,
         Deg0 = None,
         Rotate90 = 90,
         Rotate180 = 180,

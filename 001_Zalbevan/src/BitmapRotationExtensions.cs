@@ -8,7 +8,7 @@ namespace Zalbevan
     public static class BitmapRotationExtensions
     {
         /// <summary>
-        /// True when the image is drawn as it is; Rotation0 and Deg0 are the same value as None.
+        /// True when the image is drawn as it is; Deg0 is the same value as None.
         /// </summary>
         public static Boolean IsNone(this BitmapRotation bitmapRotation) => bitmapRotation == BitmapRotation.None;
 

@@ -79,7 +79,7 @@ namespace Zalbevan
         }
 
         /// <summary>
-        /// The process name of the application on Windows (for example "notepad.exe"); null when
+        /// The process name of the application on Windows (for example "editor.exe"); null when
         /// the subclass names none.
         /// </summary>
         protected virtual String GetProcessName() => null;

@@ -3,7 +3,7 @@ namespace Zalbevan
     using System;
 
     /// <summary>
-    /// A button event (press, release, long press) given to ProcessButtonEvent2.
+    /// A button event (press or release) given to ProcessButtonEvent2.
     /// </summary>
     public class DeviceButtonEvent2 : DeviceControlEvent
     {

@@ -8,7 +8,6 @@ namespace Zalbevan
     {
         /// <summary>An unknown control name; also the default value.</summary>
         Null = 0,
-        Undefined = Null,
         Button1,
         Button2,
         Button3,

@@ -8,13 +8,9 @@ namespace Zalbevan
         None = 0,
         Start,
         Move,
-        PanMove = Move,
-        PanContinue = Move,
         Tap,
-        TapPress = Tap,
         TapRelease,
         DoubleTap,
-        DoubleTapRelease = DoubleTap,
         LongPress,
         End,
     }

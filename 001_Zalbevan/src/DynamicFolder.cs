@@ -3,8 +3,7 @@ namespace Zalbevan
     using System;
 
     /// <summary>
-    /// Names of the generic actions a dynamic folder sends to the host, in the form of
-    /// "dynamicfolder.navigate.left" and "dynamicfolder.navigate.right" (PluginDynamicFolder).
+    /// Names of the generic actions a dynamic folder sends to the host (PluginDynamicFolder).
     /// </summary>
     public static class DynamicFolder
     {

@@ -6,9 +6,7 @@ namespace Zalbevan
     public enum FileSystemWatchdogEventType
     {
         None = 0,
-        Unknown = None,
         Added,
-        Created = Added,
         Changed,
         Deleted,
     }

@@ -17,6 +17,4 @@ namespace Zalbevan
 
         NativeUsbDevice[] GetSerialUsbDevices();
     }
-
-    public delegate void NativeUsbEventsProcessEventHandler(String usbDeviceId, Int32 vendorId, Int32 productId);
 }

@@ -7,6 +7,5 @@ namespace Zalbevan
     {
         Left,
         Right,
-        Middle,
     }
 }

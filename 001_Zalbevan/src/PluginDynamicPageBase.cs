@@ -48,8 +48,6 @@ namespace Zalbevan
 
         protected INativeApi NativeApi { get; private set; }
 
-        protected PluginLogFile Log => this.Plugin?.Log;
-
         internal void Init(Plugin plugin, INativeApi nativeApi)
         {
             this.Plugin = plugin ?? throw new ArgumentNullException(nameof(plugin));

@@ -31,11 +31,6 @@ namespace Zalbevan
             this._plugin = plugin ?? throw new ArgumentNullException(nameof(plugin));
         }
 
-        /// <summary>
-        /// The language of the loaded table (for example "de-DE"); null before Load.
-        /// </summary>
-        public String LanguageCode { get; private set; }
-
         public Int32 Count => this._translations?.Count ?? 0;
 
         /// <summary>
@@ -73,7 +68,6 @@ namespace Zalbevan
                 translations[key] = xliffDictionary[key];
             }
 
-            this.LanguageCode = culture.Name;
             this._translations = translations;
             Tracer.Trace($"Plugin '{this._plugin.Name}' loaded {translations.Count} localized strings for '{culture.Name}'");
         }
@@ -84,7 +78,6 @@ namespace Zalbevan
         public void Unload()
         {
             this._translations = null;
-            this.LanguageCode = null;
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace Zalbevan
         public String SettingValue { get; set; }
 
         /// <summary>
-        /// Whether the setting was stored online as well (Set requests).
+        /// Whether the host should back the setting up online as well (Set requests).
         /// </summary>
         public Boolean BackupOnline { get; }
 

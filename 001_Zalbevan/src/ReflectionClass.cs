@@ -17,11 +17,6 @@ namespace Zalbevan
         }
 
         /// <summary>
-        /// The attached instance; null after Detach.
-        /// </summary>
-        public T Instance => this._instance;
-
-        /// <summary>
         /// Sets a property that has a setter, declared on the instance's type or a base type.
         /// </summary>
         public void SetProperty(String name, Object value)

@@ -10,7 +10,6 @@ namespace Zalbevan
     public enum ZalbevanOperatingSystem
     {
         None = 0,
-        Unknown = 0,
         Windows = 1,
         Macintosh = 2,
         Mac = Macintosh,

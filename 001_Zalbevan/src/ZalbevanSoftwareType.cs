@@ -6,7 +6,6 @@ namespace Zalbevan
     public enum ZalbevanSoftwareType
     {
         None = 0,
-        Release = None,
         Beta,
         Internal,
     }
