@@ -6,14 +6,9 @@ internal static partial class MarshalHelper
 {
     public static IntPtr ToNSString(string value)
     {
-        if (!TryGetNSString(value, out var o)) return IntPtr.Zero;
+        if (!InteropHelpers.TryGetNSString(value, out var o)) return IntPtr.Zero;
         return o;
     }
-
-    /// <summary>
-    /// The same conversion as InteropHelpers.TryGetNSString.
-    /// </summary>
-    public static bool TryGetNSString(string value, out IntPtr o) => InteropHelpers.TryGetNSString(value, out o);
 
     public static IntPtr ToNSArray(IntPtr[] value)
     {

@@ -3,7 +3,6 @@ namespace Zalbevan.Devices.Zalbevan2Devices
     using System;
     using System.Timers;
 
-
     public abstract class WheelToolGeneric2x1 : WheelToolGeneric
     {
         /// <summary>

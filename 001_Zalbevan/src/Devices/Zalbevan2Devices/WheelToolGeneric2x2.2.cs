@@ -2,7 +2,6 @@ namespace Zalbevan.Devices.Zalbevan2Devices
 {
     using System;
 
-
     /// <summary>
     /// Four-slot tools. Slot order runs clockwise: quadrants from top-left when not vertical, axes
     /// from top when vertical.
