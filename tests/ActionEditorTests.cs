@@ -2,13 +2,10 @@ namespace Zalbevan.Tests
 {
     using System;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
     using System.Threading;
 
     using Xunit;
-
-    using Zalbevan.Host;
 
     /// <summary>
     /// Action-editor actions: the example's command and adjustment driven through the plugin's
@@ -21,21 +18,12 @@ namespace Zalbevan.Tests
         private static ActionEditorActionParameters Parameters(params (String Name, String Value)[] values)
             => new ActionEditorActionParameters(values.ToDictionary(v => v.Name, v => v.Value));
 
-        private static PluginHost LoadExample(out Plugin plugin)
-        {
-            var directory = TestPaths.NewTemporaryDirectory();
-            var host = new PluginHost(Path.Combine(directory, "plugins"), Path.Combine(directory, "settings.json"));
-            Assert.True(host.LoadPlugin(TestPaths.ExamplePackageDirectory));
-            plugin = host.GetPlugin("Example").Plugin;
-            return host;
-        }
-
         [Fact]
         public void CommandRunsWithTheEnteredValues()
         {
-            var host = LoadExample(out var plugin);
-            try
+            using (var example = new ExampleHost())
             {
+                var plugin = example.Plugin;
                 const String name = "Zalbevan.Example.StatusMessageCommand";
                 Assert.True(plugin.TryGetActionEditorAction(name, out var action));
                 Assert.Equal(new[] { "message", "status" }, action.GetControls().Select(c => c.Name));
@@ -62,18 +50,14 @@ namespace Zalbevan.Tests
                 Assert.True(changed.Wait(Timeout));
                 Assert.Equal((PluginStatus.Warning, "Disk full"), (plugin.PluginStatus.Status, plugin.PluginStatus.Message));
             }
-            finally
-            {
-                host.UnloadAll();
-            }
         }
 
         [Fact]
         public void AdjustmentRunsWithTheEnteredValuesAndResets()
         {
-            var host = LoadExample(out var plugin);
-            try
+            using (var example = new ExampleHost())
             {
+                var plugin = example.Plugin;
                 const String name = "Zalbevan.Example.StepAdjustment";
                 var values = new List<String>();
                 using var changed = new SemaphoreSlim(0);
@@ -90,10 +74,6 @@ namespace Zalbevan.Tests
 
                 Assert.Equal(new[] { $"{name}=15", $"{name}=0" }, values);
             }
-            finally
-            {
-                host.UnloadAll();
-            }
         }
 
         [Fact]
@@ -109,27 +89,6 @@ namespace Zalbevan.Tests
             Assert.False(a.IsSameAs(Parameters(("message", "x"))));
             Assert.True(((ActionEditorActionParameters)null).IsSameAs(null));
             Assert.False(Parameters().IsSameAs(null));
-        }
-
-        [Fact]
-        public void AdjustmentQueueMergesTurnsOfTheSameParameterSet()
-        {
-            using var queue = new PluginAdjustmentQueue("Test", () => { }, 10, 0);
-            var actionString = new ActionString("Test", "Step", null);
-
-            queue.EnqueueOrUpdate(actionString, Parameters(("a", "1"), ("b", "2")), 2);
-            queue.EnqueueOrUpdate(actionString, Parameters(("B", "2"), ("A", "1")), 3);
-            queue.EnqueueOrUpdate(actionString, Parameters(("a", "2"), ("b", "1")), 1);
-            queue.EnqueueOrUpdate(actionString, null, 4);
-            queue.EnqueueOrUpdate(actionString, null, -1);
-
-            var dequeued = new List<(String, Int32)>();
-            while (queue.TryDequeue(out _, out var parameters, out var diff))
-            {
-                dequeued.Add((parameters == null ? "none" : String.Join(",", parameters.Parameters.OrderBy(p => p.Key).Select(p => p.Value)), diff));
-            }
-
-            Assert.Equal(new[] { ("1,2", 5), ("2,1", 1), ("none", 3) }, dequeued);
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace Zalbevan.Tests
                 Assert.Equal("ExampleBrowser", sent[1].PluginName);
                 Assert.Equal("pageCount", sent[1].Message.Name);
                 Assert.Equal("2", sent[1].Message.Parameters["count"]);
-                Assert.Equal("WebExtensions@@Chrome", WebExtensionPlugin.GetChannelName(plugin.BrowserName));
+                Assert.Equal("WebExtensions@@Browser", WebExtensionPlugin.GetChannelName(plugin.BrowserName));
             }
             finally
             {

@@ -13,7 +13,7 @@ namespace Zalbevan.Tests
     using Zalbevan.EvleRa;
 
     /// <summary>
-    /// The EvleRa commands that need no service: generate, pack, verify, metadata, yaml, u2; install when no
+    /// The EvleRa commands that need no service: generate, pack, verify (with yaml), metadata, u2; install when no
     /// service runs; and the command line's help and missing-option exits.
     /// </summary>
     public class EvleRaTests
@@ -159,7 +159,7 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
-        public void VerifyAcceptsTheExamplePackage()
+        public void VerifyAcceptsTheExamplePackageAndKeepsItsYaml()
         {
             var tool = new EvleRabox();
 
@@ -168,6 +168,8 @@ namespace Zalbevan.Tests
             Assert.True(data.ZalbevanPluginMetadata.IsWindowsSupported);
             Assert.True(data.ZalbevanPluginMetadata.IsMacSupported);
             Assert.NotNull(data.ZalbevanPluginMetadata.Icon256x256);
+            // The yaml command prints the metadata text as the package holds it.
+            Assert.Equal(File.ReadAllText(Path.Combine(TestPaths.ExamplePackageDirectory, "metadata", "PluginMetadata.yaml")), data.MetadataYamlString);
         }
 
         [Fact]
@@ -181,14 +183,6 @@ namespace Zalbevan.Tests
             var json = JObject.Parse(output.Split('\n').Single(line => line.StartsWith("{")));
             Assert.Equal("Example", json.Value<String>("name"));
             Assert.Equal(16, Convert.FromBase64String(json.Value<String>("icon256x256")).Length);
-        }
-
-        [Fact]
-        public void YamlGivesThePackagesMetadataText()
-        {
-            Assert.True(new EvleRabox().Verify(MakeExamplePackage(), out var data));
-
-            Assert.Equal(File.ReadAllText(Path.Combine(TestPaths.ExamplePackageDirectory, "metadata", "PluginMetadata.yaml")), data.MetadataYamlString);
         }
 
         [Fact]

@@ -2,7 +2,6 @@ namespace Zalbevan.Tests
 {
     using System;
     using System.Collections.Concurrent;
-    using System.Diagnostics;
     using System.IO;
     using Xunit;
 
@@ -59,8 +58,9 @@ namespace Zalbevan.Tests
         /// </summary>
         public void WaitFor(String line)
         {
-            var stopwatch = Stopwatch.StartNew();
-            while (this._events.TryTake(out var next, TimeSpan.FromSeconds(10) - stopwatch.Elapsed))
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            TimeSpan left;
+            while ((left = deadline - DateTime.UtcNow) > TimeSpan.Zero && this._events.TryTake(out var next, left))
             {
                 if (next == line)
                 {

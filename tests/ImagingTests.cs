@@ -6,43 +6,17 @@ namespace Zalbevan.Tests
 
     using Xunit;
 
-    using Zalbevan.Host;
-
-    /// <summary>
-    /// The example plugin, loaded once by the host the way the host software loads it (which also
-    /// installs the plugin's image library).
-    /// </summary>
-    public sealed class ExamplePluginFixture : IDisposable
+    public class ImagingTests
     {
-        public PluginHost Host { get; }
-
-        public Plugin Plugin { get; }
-
-        public ExamplePluginFixture()
-        {
-            var directory = TestPaths.NewTemporaryDirectory();
-            this.Host = new PluginHost(Path.Combine(directory, "plugins"), Path.Combine(directory, "settings.json"));
-            Assert.True(this.Host.LoadPlugin(TestPaths.ExamplePackageDirectory));
-            this.Plugin = this.Host.GetPlugin("Example").Plugin;
-        }
-
-        public void Dispose() => this.Host.UnloadAll();
-    }
-
-    public class ImagingTests : IClassFixture<ExamplePluginFixture>
-    {
-        private readonly Plugin _plugin;
-
-        public ImagingTests(ExamplePluginFixture fixture) => this._plugin = fixture.Plugin;
-
-        private ActionString Action(String className, String parameter = null) => new ActionString(this._plugin.Name, "Zalbevan.Example." + className, parameter);
+        private static ActionString Action(String className, String parameter = null) => new ActionString("Example", "Zalbevan.Example." + className, parameter);
 
         private static Byte[] Pixel(Byte[] rgbaBytes, Int32 width, Int32 x, Int32 y) => rgbaBytes.Skip(((y * width) + x) * 4).Take(4).ToArray();
 
         [Fact]
         public void CommandImageIsDrawnWithTextAndEncoded()
         {
-            Assert.True(this._plugin.TryGetActionImageProxy(this.Action("CounterCommand", "a"), PluginImageSize.Width50, out var image));
+            using var example = new ExampleHost();
+            Assert.True(example.Plugin.TryGetActionImageProxy(Action("CounterCommand", "a"), PluginImageSize.Width50, out var image));
 
             // BitmapBuilder's own format is BMP; the host turns it into PNG and the device's RGB565.
             Assert.Equal(new Byte[] { (Byte)'B', (Byte)'M' }, image.ToArray().Take(2));
@@ -61,7 +35,8 @@ namespace Zalbevan.Tests
         [Fact]
         public void SvgImageIsDrawnAtTheSizeAskedFor()
         {
-            Assert.True(this._plugin.TryGetActionImageProxy(this.Action("LogoCommand"), PluginImageSize.Width60, out var image));
+            using var example = new ExampleHost();
+            Assert.True(example.Plugin.TryGetActionImageProxy(Action("LogoCommand"), PluginImageSize.Width60, out var image));
             Assert.True(image.IsVectorImage);
             Assert.True(image.VerifyBitmapImage());
 
@@ -78,7 +53,8 @@ namespace Zalbevan.Tests
         [Fact]
         public void LibraryImageComesFromTheInstalledLibrary()
         {
-            Assert.True(this._plugin.TryGetActionLibraryImageProxy(this.Action("StarCommand"), out var imageName, out var libraryName));
+            using var example = new ExampleHost();
+            Assert.True(example.Plugin.TryGetActionLibraryImageProxy(Action("StarCommand"), out var imageName, out var libraryName));
             Assert.Equal(("Star.png", "Example.Images.ldi"), (imageName, libraryName));
 
             foreach (var size in new[] { PluginImageSize.Width50, PluginImageSize.Width60, PluginImageSize.Width90 })
@@ -93,10 +69,11 @@ namespace Zalbevan.Tests
         [Fact]
         public void CorruptImageFileFailsVerification()
         {
+            using var example = new ExampleHost();
             var filePath = Path.Combine(TestPaths.NewTemporaryDirectory(), "corrupt.png");
             File.WriteAllBytes(filePath, new Byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 1, 2, 3, 4, 5, 6, 7, 8 });
 
-            Assert.True(this._plugin.TryGetActionImageProxy(this.Action("PictureCommand", filePath), PluginImageSize.Width60, out var image));
+            Assert.True(example.Plugin.TryGetActionImageProxy(Action("PictureCommand", filePath), PluginImageSize.Width60, out var image));
 
             // The unreadable bytes are swapped for the notification picture, which verification refuses.
             Assert.False(image.IsSupportedFormat);
@@ -154,11 +131,17 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
-        public void SizesMapToPixelsFoldersAndFonts()
+        public void SizesMapToPixelsFoldersButtonsAndFonts()
         {
             Assert.Equal(new[] { 50, 60, 90 }, new[] { PluginImageSize.Width50, PluginImageSize.Width60, PluginImageSize.Width90 }.Select(s => s.GetSize()));
             Assert.Equal(new[] { "50x50", "60x60", "90x90", "90x90" }, new[] { PluginImageSize.Width50, PluginImageSize.Width60, PluginImageSize.Width90, PluginImageSize.None }.Select(s => s.GetFolderName()));
+            Assert.Equal((52, 52), (PluginImageSize.Width50.GetButtonWidth(), PluginImageSize.Width50.GetButtonHeight()));
             Assert.Equal((60, 52), (PluginImageSize.Width60.GetButtonWidth(), PluginImageSize.Width60.GetButtonHeight()));
+            Assert.Equal(PluginImageSize.Width60, "Width60".GetImageSize());
+            Assert.Equal(PluginImageSize.None, "Large".GetImageSize());
+            Assert.Equal(PluginImageSize.Width90, DeviceType.MuteBox.GetDefaultPluginImageSize());
+            Assert.Equal(PluginImageSize.None, DeviceType.DialPad.GetDefaultPluginImageSize());
+            Assert.Equal(PluginImageSize.Width50, DeviceType.Zalbevan1.GetDefaultPluginImageSize());
             Assert.Equal((15, 13, 3), BitmapBuilder.GetDefaultFontMetrics(PluginImageSize.Width90));
             Assert.Equal((12, 10, 2), BitmapBuilder.GetDefaultFontMetrics(PluginImageSize.Width50));
             Assert.Equal(12, BitmapBuilder.GetDefaultFontSize(PluginImageSize.Width50));
@@ -167,9 +150,10 @@ namespace Zalbevan.Tests
         [Fact]
         public void LibraryWithWrongChecksumOrLengthIsRefused()
         {
+            using var example = new ExampleHost();
             var directory = TestPaths.NewTemporaryDirectory();
             var filePath = Path.Combine(directory, "Images", "Example.Images.ldi");
-            this._plugin.Assembly.ExtractFile(this._plugin.Assembly.FindFile("Images.ldi"), filePath);
+            example.Plugin.Assembly.ExtractFile(example.Plugin.Assembly.FindFile("Images.ldi"), filePath);
             Assert.True(new PluginImageLibraryReader().Read(filePath));
 
             var bytes = File.ReadAllBytes(filePath);

@@ -10,13 +10,12 @@ namespace Zalbevan.Tests
 
     using Xunit;
 
-    using Zalbevan.Host;
     using Zalbevan.NewInputSender;
 
     /// <summary>
     /// The native API as plugins reach it: the example's keyboard commands through KeyboardApi to
-    /// the native keyboard, a client application following its process, device controls; then the
-    /// rules of shortcut text, key names, modifier labels and device ids.
+    /// the native keyboard, a client application following its process; then the rules of shortcut
+    /// text, key names, modifier labels, device ids and device controls.
     /// </summary>
     [Collection("ForegroundWindow")]
     public class NativeApiTests
@@ -49,26 +48,18 @@ namespace Zalbevan.Tests
             return sent;
         }
 
-        private static PluginHost LoadExample(out Plugin plugin)
-        {
-            var directory = TestPaths.NewTemporaryDirectory();
-            var host = new PluginHost(Path.Combine(directory, "plugins"), Path.Combine(directory, "settings.json"));
-            Assert.True(host.LoadPlugin(TestPaths.ExamplePackageDirectory));
-            plugin = host.GetPlugin("Example").Plugin;
-            return host;
-        }
-
         [Fact]
         public void ShortcutAndTextCommandsReachTheNativeKeyboard()
         {
-            var host = LoadExample(out var plugin);
+            using var example = new ExampleHost();
+            var plugin = example.Plugin;
             var sent = new BlockingCollection<String>();
             EventHandler<String> onInputSent = (s, input) => sent.Add(input);
             InputSender.InputSent += onInputSent;
             try
             {
                 // The host's native API is 005's, found by PluginLoader.
-                Assert.IsType<NativeApi>(host.NativeApi);
+                Assert.IsType<NativeApi>(example.Host.NativeApi);
 
                 plugin.EnqueueCommand(new ActionString("Example", "Zalbevan.Example.ShortcutCommand", "{Ctrl}{Shift}A"), null);
                 Assert.True(sent.TryTake(out var shortcut, Timeout));
@@ -86,7 +77,6 @@ namespace Zalbevan.Tests
             finally
             {
                 InputSender.InputSent -= onInputSent;
-                host.UnloadAll();
             }
         }
 
@@ -146,30 +136,11 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
-        public void DeviceControlsAndDevicesAreClassified()
-        {
-            // A control as the configuration writes it reads back as the same control.
-            var control = "Button3,Function,CustomMode".GetDeviceControl(DeviceControlType.Button);
-            Assert.Equal(new DeviceControl(DeviceControlCode.Button3, DeviceControlModifier.Function | DeviceControlModifier.CustomMode, DeviceControlType.Button), control);
-            Assert.Equal("Button3,Function,CustomMode", control.ToPluginConfigurationXmlString());
-            Assert.Equal("Fn-Button3-cm", control.DisplayName);
-
-            // A code tagged for one device belongs to that device only; an untagged one to all.
-            Assert.True(DeviceControlCode.Crop.IsDeviceControl(DeviceType.ZalbevanCt));
-            Assert.False(DeviceControlCode.Crop.IsDeviceControl(DeviceType.Zalbevan1));
-            Assert.True(DeviceControlCode.Button1.IsDeviceControl(DeviceType.Zalbevan1));
-
-            Assert.True(@"USB\VID_2EC2&PID_0006\6&1".IsZalbevan1Device());
-            Assert.True(DeviceHelpers.IsZalbevan1Device(0x2EC2, 0x0005));
-        }
-
-        [Fact]
         public void ShortcutTextIsParsedUntilItsFirstFault()
         {
-            var host = LoadExample(out var plugin);
-            try
+            using (var example = new ExampleHost())
             {
-                String[] Send(String text) => SentInput(() => plugin.KeyboardApi.SendShortcut(text)).ToArray();
+                String[] Send(String text) => SentInput(() => example.Plugin.KeyboardApi.SendShortcut(text)).ToArray();
 
                 // Modifiers add up and apply to the next key only; letters go lowercase; braced
                 // key names are keys.
@@ -190,10 +161,6 @@ namespace Zalbevan.Tests
                 Assert.Single(Send("a}b"));
                 Assert.Single(Send("a{Ct{rl}b"));
                 Assert.Single(Send("a{Ctrl"));
-            }
-            finally
-            {
-                host.UnloadAll();
             }
         }
 
@@ -259,6 +226,8 @@ namespace Zalbevan.Tests
         public void DeviceIdsAreClassified()
         {
             // The product counts only with the vendor.
+            Assert.True(@"USB\VID_2EC2&PID_0006\6&1".IsZalbevan1Device());
+            Assert.True(DeviceHelpers.IsZalbevan1Device(0x2EC2, 0x0005));
             Assert.True(@"USB\VID_2EC2&PID_0005".IsZalbevanDevice());
             Assert.False(@"USB\VID_2EC2&PID_0007".IsZalbevan1Device());
             Assert.False(@"USB\VID_1234&PID_0005".IsZalbevan1Device());
@@ -277,6 +246,10 @@ namespace Zalbevan.Tests
         [Fact]
         public void DeviceControlTextRoundTrips()
         {
+            // A control as the configuration writes it reads back as the same control.
+            var control = "Button3,Function,CustomMode".GetDeviceControl(DeviceControlType.Button);
+            Assert.Equal(new DeviceControl(DeviceControlCode.Button3, DeviceControlModifier.Function | DeviceControlModifier.CustomMode, DeviceControlType.Button), control);
+            Assert.Equal("Fn-Button3-cm", control.DisplayName);
             foreach (var text in new[] { "Encoder2", "Wheel,Function", "CustomMode3,CustomMode" })
             {
                 Assert.Equal(text, text.GetDeviceControl(DeviceControlType.Encoder).ToPluginConfigurationXmlString());
@@ -291,6 +264,11 @@ namespace Zalbevan.Tests
             var controls = new Dictionary<DeviceControl, String> { ["Wheel,Function".GetDeviceControl(DeviceControlType.Encoder)] = "wheel" };
             Assert.True(controls.ContainsKey(new DeviceControl(DeviceControlCode.Wheel, DeviceControlModifier.Function, DeviceControlType.Encoder)));
             Assert.False(controls.ContainsKey(new DeviceControl(DeviceControlCode.Wheel, DeviceControlModifier.Function, DeviceControlType.Button)));
+
+            // A code tagged for one device belongs to that device only; an untagged one to all.
+            Assert.True(DeviceControlCode.Crop.IsDeviceControl(DeviceType.ZalbevanCt));
+            Assert.False(DeviceControlCode.Crop.IsDeviceControl(DeviceType.Zalbevan1));
+            Assert.True(DeviceControlCode.Button1.IsDeviceControl(DeviceType.Zalbevan1));
 
             Assert.True(DeviceControlCode.CustomMode5.IsCustomModeControl());
             Assert.False(DeviceControlCode.CustomModeControl1.IsCustomModeControl());

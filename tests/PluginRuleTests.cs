@@ -1,13 +1,14 @@
 namespace Zalbevan.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using Xunit;
 
     /// <summary>
     /// The rules a plugin run rests on: loading failures, reset naming, mode, device and OS
-    /// filters, image sizes, the merging of encoder ticks and names a plugin doesn't have.
+    /// filters, the merging of encoder ticks and names a plugin doesn't have.
     /// </summary>
     public class PluginRuleTests
     {
@@ -93,26 +94,12 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
-        public void ImageSizesMapToPixelsFoldersAndButtons()
+        public void AdjustmentQueueMergesTicksPerActionAndParameters()
         {
-            Assert.Equal(new[] { 50, 60, 90 }, new[] { PluginImageSize.Width50, PluginImageSize.Width60, PluginImageSize.Width90 }.Select(s => s.GetSize()));
-            Assert.Equal("50x50", PluginImageSize.Width50.GetFolderName());
-            Assert.Equal("90x90", PluginImageSize.None.GetFolderName());
-            Assert.Equal((52, 52), (PluginImageSize.Width50.GetButtonWidth(), PluginImageSize.Width50.GetButtonHeight()));
-            Assert.Equal((60, 52), (PluginImageSize.Width60.GetButtonWidth(), PluginImageSize.Width60.GetButtonHeight()));
-            Assert.Equal(PluginImageSize.Width60, "Width60".GetImageSize());
-            Assert.Equal(PluginImageSize.None, "Large".GetImageSize());
+            ActionEditorActionParameters Parameters(params (String Name, String Value)[] values) => new ActionEditorActionParameters(values.ToDictionary(v => v.Name, v => v.Value));
 
-            Assert.Equal(PluginImageSize.Width90, DeviceType.MuteBox.GetDefaultPluginImageSize());
-            Assert.Equal(PluginImageSize.None, DeviceType.DialPad.GetDefaultPluginImageSize());
-            Assert.Equal(PluginImageSize.Width50, DeviceType.Zalbevan1.GetDefaultPluginImageSize());
-        }
-
-        [Fact]
-        public void AdjustmentQueueMergesTicksPerActionAndParameter()
-        {
             // The queue's worker does nothing here, so what is queued stays for TryDequeue.
-            using (var queue = new PluginAdjustmentQueue("Test", () => { }, 3, 0))
+            using (var queue = new PluginAdjustmentQueue("Test", () => { }, 5, 0))
             {
                 var level = new ActionString("Test", "Level", null);
                 var other = new ActionString("Test", "Other", null);
@@ -122,14 +109,20 @@ namespace Zalbevan.Tests
                 queue.EnqueueOrUpdate(other, null, -1);
                 queue.EnqueueOrUpdate(level, null, 0);
                 queue.EnqueueOrUpdate(new ActionString("Test", "Level", "x"), null, 1);
-                queue.EnqueueOrUpdate(new ActionString("Test", "Fourth", null), null, 1);
+                // Editor values merge when they are the same set, in any order and case.
+                queue.EnqueueOrUpdate(level, Parameters(("a", "1"), ("b", "2")), 2);
+                queue.EnqueueOrUpdate(level, Parameters(("B", "2"), ("A", "1")), 3);
+                queue.EnqueueOrUpdate(level, Parameters(("a", "2"), ("b", "1")), 1);
+                queue.EnqueueOrUpdate(new ActionString("Test", "Sixth", null), null, 1);
 
-                Assert.Equal(3, queue.Count);
-                Assert.True(queue.TryDequeue(out var actionString, out var diff));
-                Assert.Equal((level.ToString(), 5), (actionString.ToString(), diff));
-                Assert.True(queue.TryDequeue(out actionString, out diff));
-                Assert.Equal(("Level", "x", 1), (actionString.ActionName, actionString.ActionParameter, diff));
-                Assert.False(queue.TryDequeue(out _, out _));
+                Assert.Equal(5, queue.Count);
+                var dequeued = new List<(String, String, Int32)>();
+                while (queue.TryDequeue(out var actionString, out var parameters, out var diff))
+                {
+                    dequeued.Add((actionString.ToString(), parameters == null ? null : String.Join(",", parameters.Parameters.OrderBy(p => p.Key).Select(p => p.Value)), diff));
+                }
+
+                Assert.Equal(new[] { (level.ToString(), (String)null, 5), (new ActionString("Test", "Level", "x").ToString(), null, 1), (level.ToString(), "1,2", 5), (level.ToString(), "2,1", 1) }, dequeued);
             }
         }
 

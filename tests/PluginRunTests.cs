@@ -3,7 +3,6 @@ namespace Zalbevan.Tests
     using System;
     using System.Linq;
     using System.Reflection;
-    using System.Threading;
     using System.Threading.Tasks;
     using Xunit;
 
@@ -187,15 +186,21 @@ namespace Zalbevan.Tests
         }
 
         // Job 17: a plugin asks the host to run a generic action, and generic actions' parameters
-        // are offered for names the plugin doesn't have.
+        // are offered for names the plugin doesn't have. Job 34: the request, like the plugin's
+        // other change notices, comes on the thread pool (status changes come at once: job 13).
         [Fact]
         public void GenericActionsAreAskedForAndOffered()
         {
             using (var run = new ExamplePluginRun())
             {
+                var requestThread = new TaskCompletionSource<Int32>();
+                run.Plugin.ExecuteGenericActionRequest += (s, e) => requestThread.TrySetResult(Environment.CurrentManagedThreadId);
+
                 run.Plugin.ExecuteGenericAction(CommonStrings.AdjustVolumeToggleMuteCommand, "x", 2);
 
                 run.WaitFor($"generic {CommonStrings.AdjustVolumeToggleMuteCommand} x 2");
+                Assert.True(requestThread.Task.Wait(TimeSpan.FromSeconds(30)));
+                Assert.NotEqual(Environment.CurrentManagedThreadId, requestThread.Task.Result);
                 Assert.Equal(GenericActions.GetActionParameters(CommonStrings.AdjustVolumeToggleMuteCommand).Select(p => p.Name),
                     run.Plugin.GetActionParameters(CommonStrings.AdjustVolumeToggleMuteCommand).Select(p => p.Name));
             }
@@ -275,28 +280,6 @@ namespace Zalbevan.Tests
                 Assert.True(plugin.TryGetActionImageProxy(new ActionString("Example", ExamplePluginRun.Counter, "a"), PluginImageSize.Width60, out var image));
                 Assert.Equal((60, 60), (image.Width, image.Height));
                 Assert.Equal("0", run.Value(ExamplePluginRun.Level));
-            }
-        }
-
-        // Job 34: the plugin's change notices come on the thread pool; status changes come at
-        // once on the caller's thread.
-        [Fact]
-        public void NotificationsComeAsyncAndStatusSynchronously()
-        {
-            using (var run = new ExamplePluginRun())
-            {
-                var caller = Thread.CurrentThread.ManagedThreadId;
-                var genericThread = new TaskCompletionSource<Int32>();
-                var statusThread = 0;
-                run.Plugin.ExecuteGenericActionRequest += (s, e) => genericThread.TrySetResult(Thread.CurrentThread.ManagedThreadId);
-                run.Plugin.PluginStatusChanged += (s, e) => statusThread = Thread.CurrentThread.ManagedThreadId;
-
-                run.Plugin.ExecuteGenericAction(DynamicFolder.Close, null, 0);
-                run.Plugin.OnPluginStatusChanged(PluginStatus.Warning, "Check");
-
-                Assert.Equal(caller, statusThread);
-                Assert.True(genericThread.Task.Wait(TimeSpan.FromSeconds(10)));
-                Assert.NotEqual(caller, genericThread.Task.Result);
             }
         }
     }

@@ -37,21 +37,24 @@ namespace Zalbevan.Tests
 
         public void Dispose() => ZalbevanSettings.Instance.Set("EnableTelemetry", StoredSetting);
 
-        private static JObject WaitForEvent(String name, String id)
+        /// <summary>
+        /// Flushes the telemetry until an item that matches has arrived, or 30 seconds pass.
+        /// </summary>
+        private static JObject WaitForItem(Func<JObject, Boolean> match)
         {
             var deadline = DateTime.UtcNow.AddSeconds(30);
-            while (DateTime.UtcNow < deadline)
+            JObject item = null;
+            while (item == null && DateTime.UtcNow < deadline)
             {
                 ZalbevanTelemetry.Instance.Flush();
-                var item = Receiver.WaitForItem(i => (String)i.SelectToken("data.baseData.name") == name && (String)i.SelectToken("data.baseData.properties.Id") == id, TimeSpan.FromMilliseconds(250));
-                if (item != null)
-                {
-                    return item;
-                }
+                item = Receiver.WaitForItem(match, TimeSpan.FromMilliseconds(250));
             }
 
-            return null;
+            return item;
         }
+
+        private static JObject WaitForEvent(String name, String id)
+            => WaitForItem(i => (String)i.SelectToken("data.baseData.name") == name && (String)i.SelectToken("data.baseData.properties.Id") == id);
 
         private static Boolean Arrived(String id) => Receiver.Items.Any(i => (String)i.SelectToken("data.baseData.properties.Id") == id);
 
@@ -91,13 +94,7 @@ namespace Zalbevan.Tests
 
             ZalbevanTelemetry.Instance.TrackObjectEvent(ZalbevanTelemetryEventType.PluginNotLoaded, metadata, "Plugin");
 
-            var deadline = DateTime.UtcNow.AddSeconds(30);
-            JObject item = null;
-            while (item == null && DateTime.UtcNow < deadline)
-            {
-                ZalbevanTelemetry.Instance.Flush();
-                item = Receiver.WaitForItem(i => (String)i.SelectToken("data.baseData.properties.PluginVersion") == this._id, TimeSpan.FromMilliseconds(250));
-            }
+            var item = WaitForItem(i => (String)i.SelectToken("data.baseData.properties.PluginVersion") == this._id);
 
             Assert.NotNull(item);
             var properties = (JObject)item.SelectToken("data.baseData.properties");
@@ -111,21 +108,14 @@ namespace Zalbevan.Tests
         [Fact]
         public void ActionListingShowsParameterAndStateModelsAsJson()
         {
-            var host = new PluginHost(TestPaths.NewTemporaryDirectory(), System.IO.Path.Combine(TestPaths.NewTemporaryDirectory(), "settings.json"));
-            try
+            using (var example = new ExampleHost())
             {
-                Assert.True(host.LoadPlugin(TestPaths.ExamplePackageDirectory));
-
-                var actions = JArray.Parse(ActionModelCommands.GetActionsJson(host.GetPlugin("Example").Plugin));
+                var actions = JArray.Parse(ActionModelCommands.GetActionsJson(example.Plugin));
 
                 var counter = actions.Single(a => (String)a.SelectToken("action.name") == "Zalbevan.Example.CounterCommand");
                 Assert.Equal(new[] { "a:Counter A", "b:Counter B" }, counter["parameters"].Select(p => $"{p["name"]}:{p["displayName"]}"));
                 var color = actions.Single(a => (String)a.SelectToken("action.name") == "Zalbevan.Example.ColorCommand");
                 Assert.Equal(new[] { "Red:The colour red", "Green:The colour green", "Blue:The colour blue" }, color["states"].Select(s => $"{s["displayName"]}:{s["description"]}"));
-            }
-            finally
-            {
-                host.UnloadAll();
             }
         }
     }

@@ -26,20 +26,17 @@ namespace Zalbevan.Tests
         [Fact]
         public void ExampleWheelPageTurnsAndTapsIntoThePluginsActions()
         {
-            var directory = TestPaths.NewTemporaryDirectory();
-            var host = new PluginHost(Path.Combine(directory, "plugins"), Path.Combine(directory, "settings.json"));
-            try
+            using (var example = new ExampleHost())
             {
-                Assert.True(host.LoadPlugin(TestPaths.ExamplePackageDirectory));
-                var plugin = host.GetPlugin("Example").Plugin;
+                var plugin = example.Plugin;
                 using var levelChanged = new ManualResetEventSlim();
                 using var counterChanged = new ManualResetEventSlim();
                 plugin.AdjustmentValueChanged += (s, e) => levelChanged.Set();
                 plugin.ActionImageChanged += (s, e) => { if (e.ActionName.EndsWith("CounterCommand") && e.ActionParameter == "a") counterChanged.Set(); };
 
-                var commands = new HostCommands(host);
-                WheelCommands.Register(commands, host);
-                var framePath = Path.Combine(directory, "wheel.png");
+                var commands = example.Commands;
+                WheelCommands.Register(commands, example.Host);
+                var framePath = Path.Combine(example.Directory, "wheel.png");
                 commands.Execute($"wheel Example ExampleWheel {framePath}");
                 commands.Execute("wturn 3");
                 commands.Execute("wtap 100 100");
@@ -51,10 +48,6 @@ namespace Zalbevan.Tests
                 Assert.Equal("Count 1", counterName);
                 Assert.True(File.Exists(framePath));
                 commands.Execute("wclose");
-            }
-            finally
-            {
-                host.UnloadAll();
             }
         }
 

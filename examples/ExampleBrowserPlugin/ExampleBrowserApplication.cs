@@ -7,7 +7,7 @@ namespace Zalbevan.Example.Browser
     /// </summary>
     public class ExampleBrowserApplication : ClientApplication
     {
-        protected override String GetProcessName() => "chrome";
+        protected override String GetProcessName() => "browser";
 
         protected override String GetBundleName() => null;
     }

@@ -13,7 +13,7 @@ namespace Zalbevan.Example.Browser
         private readonly DictionaryNoCase<Int32> _pageCounts = new DictionaryNoCase<Int32>();
 
         public ExampleBrowserPlugin()
-            : base("Chrome")
+            : base("Browser")
         {
         }
 

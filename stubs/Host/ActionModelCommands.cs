@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): the plugin-host service's action models for its user interface.
 namespace Zalbevan.Host
 {
     using System;

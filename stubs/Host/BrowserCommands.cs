@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): its relay between browser extensions and their plugins.
 namespace Zalbevan.Host
 {
     using System;

@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): its layout editor, settings panel, callback URLs, language and icons.
 namespace Zalbevan.Host
 {
     using System;
@@ -25,7 +26,6 @@ namespace Zalbevan.Host
             commands.Add("language", "language <code>                       (the user interface language, e.g. de-DE)", a => SetLanguage(host, HostCommands.Arg(a, 0)));
             commands.Add("profile", "profile <plugin> [action]             (its profile actions, or the tree of one)", a => Profile(host, a));
             commands.Add("icon", "icon <plugin> <action> [parameter] [file.png]   (the action's icon from the plugin package)", a => Icon(host, a));
-            commands.Add("package", "package <plugin>                      (the folders of its installed package)", a => PrintPackage(GetPlugin(host, a)));
         }
 
         private static Plugin GetPlugin(PluginHost host, String[] args) => host.GetPlugin(HostCommands.Arg(args, 0)).Plugin;
@@ -254,16 +254,6 @@ namespace Zalbevan.Host
             var filePath = Path.GetFullPath(HostCommands.OptionalArg(args, 3) ?? $"{actionString.ActionName.Split('.').Last()}-icon.png");
             File.WriteAllBytes(filePath, icon.ToArray(BitmapImageFormat.Png));
             Console.WriteLine($"Icon {icon.Width}x{icon.Height} written to {filePath}");
-        }
-
-        private static void PrintPackage(Plugin plugin)
-        {
-            var package = plugin.PluginPackage;
-            Console.WriteLine($"Package folder: {package.PluginPackageDirectoryPath}");
-            Console.WriteLine($"  metadata: {package.PluginMetadataDirectoryPath ?? "none"}");
-            Console.WriteLine($"  action icons: {package.ActionIconsDirectoryInfo?.FullName ?? "none"}");
-            Console.WriteLine($"  action symbols: {package.ActionSymbolsDirectoryInfo?.FullName ?? "none"}");
-            Console.WriteLine($"  localization: {package.LocalizationDirectoryInfo?.FullName ?? "none"}");
         }
     }
 }

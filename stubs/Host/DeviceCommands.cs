@@ -1,9 +1,9 @@
+// Part of the stand-in for the host software (see Program.cs): the device's buttons, encoders, touch screen and folders.
 namespace Zalbevan.Host
 {
     using System;
     using System.IO;
     using System.Linq;
-    using System.Threading;
 
     /// <summary>
     /// The commands that stand in for the device: buttons, encoders and the touch screen route
@@ -28,7 +28,6 @@ namespace Zalbevan.Host
             commands.Add("fpress", "fpress <button index>                 (presses a button of the open folder)", a => FolderPress(a));
             commands.Add("fturn", "fturn <encoder index> <ticks>         (turns an encoder of the open folder)", a => FolderTurn(a));
             commands.Add("fclose", "fclose", _ => CloseFolder());
-            commands.Add("wait", "wait <milliseconds>                   (lets the plugin's queues run)", a => Thread.Sleep(Int32.Parse(HostCommands.Arg(a, 0))));
         }
 
         private static void ListActions(LoadedPlugin loadedPlugin)

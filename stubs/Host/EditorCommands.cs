@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): its configuration screen of action-editor actions.
 namespace Zalbevan.Host
 {
     using System;

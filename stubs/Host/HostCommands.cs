@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): typed commands in place of the device and the host's screens.
 namespace Zalbevan.Host
 {
     using System;
@@ -16,8 +17,6 @@ namespace Zalbevan.Host
         public HostCommands(PluginHost host)
         {
             this.Add("help", "help", _ => this.PrintHelp());
-            this.Add("plugins", "plugins", _ => host.PrintPlugins());
-            this.Add("load", "load                                  (loads the installed plugins that aren't loaded)", _ => host.LoadInstalledPlugins());
             this.Add("unload", "unload <plugin>", a => host.UnloadPlugin(Arg(a, 0)));
         }
 

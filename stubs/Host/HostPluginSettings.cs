@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): its store of plugin settings.
 namespace Zalbevan.Host
 {
     using System;

@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): its background service, with the named pipe and the control bus.
 namespace Zalbevan.Host
 {
     using System;

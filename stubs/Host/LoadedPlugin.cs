@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): what it keeps beside each loaded plugin.
 namespace Zalbevan.Host
 {
     using System;

@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): the operating system around the plugins (input, foreground, processes).
 namespace Zalbevan.Host
 {
     using System;

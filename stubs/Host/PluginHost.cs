@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): its plugins, installed and loaded as the host software does.
 namespace Zalbevan.Host
 {
     using System;
@@ -233,15 +234,6 @@ namespace Zalbevan.Host
             }
 
             this.NativeApi.Stop();
-        }
-
-        public void PrintPlugins()
-        {
-            foreach (var loadedPlugin in this.Plugins)
-            {
-                var plugin = loadedPlugin.Plugin;
-                Console.WriteLine($"{plugin.Name}: {plugin.GetActions().Length} actions, status {plugin.PluginStatus?.Status}, folder '{loadedPlugin.PackageDirectory}'");
-            }
         }
 
         private void Subscribe(LoadedPlugin loadedPlugin)

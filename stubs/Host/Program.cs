@@ -4,7 +4,7 @@
 // plugins folder, loads each installed plugin through PluginLoader with the native API, and takes
 // typed commands in place of the device's buttons, encoders and screen.
 //
-// Start: dotnet run --project stubs/Host -- [-plugins=DIR] [-settings=FILE]
+// Start: dotnet run --project stubs/Host -- [-plugins=DIR] [-settings=FILE] [-enablelogs]
 namespace Zalbevan.Host
 {
     using System;

@@ -1,3 +1,4 @@
+// Part of the stand-in for the host software (see Program.cs): the dial and its round display.
 namespace Zalbevan.Host
 {
     using System;
@@ -32,9 +33,8 @@ namespace Zalbevan.Host
             commands.Add("wturn", "wturn <ticks> [fn]                    (turns the dial, Fn held with 'fn')", a => Input(t => t.ProcessEncoderEvent(new DeviceEncoderEvent(Int32.Parse(HostCommands.Arg(a, 0)), DeviceControlCode.Null,
                 HostCommands.OptionalArg(a, 1).EqualsNoCase("fn") ? (Int32)DeviceControlModifier.Function : 0))));
             commands.Add("wtap", "wtap <x> <y>                          (taps the dial's display there)", a => Touch(DeviceTouchEventType.Tap, 0, 0, Int32.Parse(HostCommands.Arg(a, 0)), Int32.Parse(HostCommands.Arg(a, 1))));
-            commands.Add("wdoubletap", "wdoubletap <x> <y>", a => Touch(DeviceTouchEventType.DoubleTap, 0, 0, Int32.Parse(HostCommands.Arg(a, 0)), Int32.Parse(HostCommands.Arg(a, 1))));
             commands.Add("wpan", "wpan <dx> <dy>                        (moves a finger on the display)", a => Touch(DeviceTouchEventType.Move, Int32.Parse(HostCommands.Arg(a, 0)), Int32.Parse(HostCommands.Arg(a, 1)), 0, 0));
-            commands.Add("wtouch", "wtouch <Start|LongPress|End|...> [x] [y]", a => Touch(Enum.Parse<DeviceTouchEventType>(HostCommands.Arg(a, 0), true), 0, 0,
+            commands.Add("wtouch", "wtouch <DoubleTap|LongPress|Start|End|...> [x] [y]", a => Touch(Enum.Parse<DeviceTouchEventType>(HostCommands.Arg(a, 0), true), 0, 0,
                 Int32.Parse(HostCommands.OptionalArg(a, 1) ?? "0"), Int32.Parse(HostCommands.OptionalArg(a, 2) ?? "0")));
             commands.Add("wclose", "wclose                                (stops the wheel tool)", _ => Close());
         }

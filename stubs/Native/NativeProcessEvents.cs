@@ -126,10 +126,10 @@ namespace Zalbevan
 
                 if (this._activeProcessId != 0)
                 {
-                    deactivatedProcess = this.GetProcess(this._activeProcessId, null);
+                    deactivatedProcess = this.GetProcess(this._activeProcessId);
                 }
                 this._activeProcessId = e.ProcessId;
-                activatedProcess = this.GetProcess(e.ProcessId, null);
+                activatedProcess = this.GetProcess(e.ProcessId);
             }
 
             // The process that loses the front is reported before the one that gains it.
@@ -144,7 +144,7 @@ namespace Zalbevan
         /// The known process with this id; a process not known yet is looked up and remembered.
         /// Called under the lock.
         /// </summary>
-        private NativeProcess GetProcess(Int32 processId, String processName)
+        private NativeProcess GetProcess(Int32 processId)
         {
             if (this._processes.TryGetValue(processId, out var process))
             {
@@ -153,8 +153,8 @@ namespace Zalbevan
 
             if (!NativeApiHelpers.TryGetProcess(processId, out process))
             {
-                // Gone already: only what the caller knows is left.
-                process = new NativeProcess(processId, 0, processName ?? this.ProcessWatcher.GetProcessName(processId), null);
+                // Gone already: only the name the process watcher knows is left.
+                process = new NativeProcess(processId, 0, this.ProcessWatcher.GetProcessName(processId), null);
             }
             this._processes[processId] = process;
             return process;

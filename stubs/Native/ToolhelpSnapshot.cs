@@ -1,7 +1,7 @@
 // Stand-in for the Windows Toolhelp process snapshot (kernel32 CreateToolhelp32Snapshot and
 // Process32First/Next), which Win32ApiHelpers calls on Windows. Elsewhere it gives the same entries for
 // this machine's real processes, in the Windows shape: szExeFile is the process name with ".exe", as
-// Toolhelp reports "notepad.exe", so the callers that strip or compare the extension work unchanged.
+// Toolhelp reports "editor.exe", so the callers that strip or compare the extension work unchanged.
 namespace SKModule
 {
     using System;

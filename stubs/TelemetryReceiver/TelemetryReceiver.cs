@@ -1,3 +1,4 @@
+// Part of the stand-in for the telemetry ingestion service (see Program.cs): the loopback listener that takes the posts.
 namespace Zalbevan.TelemetryReceiver
 {
     using System;

@@ -10,7 +10,7 @@ namespace Zalbevan.${ZalbevanPluginApplicationName}
     public class ${ZalbevanApplicationName} : ClientApplication
     {
         /// <summary>
-        /// The process name of the application on Windows, e.g. "notepad.exe"; null for none.
+        /// The process name of the application on Windows, e.g. "editor.exe"; null for none.
         /// </summary>
         protected override String GetProcessName() => null;
 

@@ -28,7 +28,7 @@ namespace SKModule
 
         /// <summary>
         /// One process of a Toolhelp snapshot (the Win32 PROCESSENTRY32W layout); szExeFile is the
-        /// executable's file name, such as "notepad.exe".
+        /// executable's file name, such as "editor.exe".
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         public struct PROCESSENTRY32
