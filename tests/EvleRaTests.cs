@@ -25,7 +25,8 @@ namespace Zalbevan.Tests
         internal static String MakeExamplePackage(Func<String, String> editYaml = null, params String[] removedEntries)
         {
             var packagePath = Path.Combine(TestPaths.NewTemporaryDirectory(), "Example.lplug4");
-            Assert.True(new EvleRabox().Pack(TestPaths.ExamplePackageDirectory, packagePath));
+            var tool = new EvleRabox();
+            Assert.True(tool.Pack(TestPaths.ExamplePackageDirectory, packagePath), tool.GetLastErrorMessage());
 
             using var zip = ZipFile.Open(packagePath, ZipArchiveMode.Update);
             if (editYaml != null)
