@@ -445,6 +445,8 @@ namespace Zalbevan.Devices.Zalbevan2Devices
         /// </summary>
         private readonly Object _lockObject = new Object();
 
+        private Boolean _isDisposed;
+
         public WheelToolAnalogClock()
             : base("WheelToolAnalogClock_DisplayName", "WheelToolAnalogClock_GroupName", 1)
         {
@@ -508,6 +510,12 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             BitmapImage result;
             try
             {
+                // A tick that comes after Dispose finds the builder released.
+                if (this._isDisposed)
+                {
+                    return null;
+                }
+
                 this.DrawAnalogClock(isStarted);
                 // The image is taken inside the lock so the next frame cannot start changing the
                 // builder first.
@@ -560,8 +568,14 @@ namespace Zalbevan.Devices.Zalbevan2Devices
         /// </summary>
         public void Dispose()
         {
-            this._clockImage.Dispose();
-            this._bitmapBuilder.Dispose();
+            // Under the frame lock, so a tick still drawing finishes before the builder goes.
+            lock (this._lockObject)
+            {
+                this._isDisposed = true;
+                this._clockImage.Dispose();
+                this._bitmapBuilder.Dispose();
+            }
+
             this._drawTimer.Stop();
             this._drawTimer.Dispose();
         }
