@@ -49,6 +49,12 @@ namespace Zalbevan.Tests
                 plugin.EnqueueCommand(new ActionString(plugin.Name, name, null), Parameters(("message", "Disk full"), ("status", "Warning")));
                 Assert.True(changed.Wait(Timeout));
                 Assert.Equal((PluginStatus.Warning, "Disk full"), (plugin.PluginStatus.Status, plugin.PluginStatus.Message));
+
+                // The device names and draws the action with the saved values.
+                Assert.True(plugin.ActionEditorCommands.TryGetCommandDisplayName(name, Parameters(("message", "Disk full")), out var displayName));
+                Assert.Equal("Disk full", displayName);
+                Assert.True(plugin.ActionEditorCommands.TryGetCommandImage(name, Parameters(("message", "Disk full")), PluginImageSize.Width60, out var image));
+                Assert.Equal(60, image.Width);
             }
         }
 

@@ -141,29 +141,66 @@ namespace Zalbevan.Tests
 
                 Assert.Equal("6 (picked)", folder.GetCommandDisplayName("2", PluginImageSize.Width90));
                 Assert.Equal("3", folder.GetAdjustmentValue("step"));
+
+                // "Done" closes the folder: the host gets a generic action request.
+                folder.RunCommand("done");
                 Assert.Equal(new[]
                 {
                     $"image DynamicFolderCommand#{ExamplePluginRun.Numbers} 2",
                     $"value DynamicFolderAdjustment#{ExamplePluginRun.Numbers} step",
                     $"names DynamicFolder#{ExamplePluginRun.Numbers} Button",
+                    $"generic {DynamicFolder.Close}",
                 }, calls);
             }
         }
 
-        // Job 7: a command folder is offered as the parameter of the one "Command Folder" action,
-        // and its page command runs and is named by the folder.
+        // Job 7: a command folder is offered as the parameter of the one "Command Folder" action;
+        // the button opens the folder, whose buttons are its command's parameters, and a command
+        // runs and is named by the folder.
         [Fact]
         public void CommandFolderRunsItsCommands()
         {
             using (var run = new ExamplePluginRun())
             {
-                var folder = Assert.Single(run.Plugin.GetActionParameters(Constants.CommandFolderName));
+                var folder = Assert.IsAssignableFrom<PluginCommandFolder>(Assert.Single(run.Plugin.GetActionParameters(Constants.CommandFolderName)));
                 Assert.Equal("Tools", folder.DisplayName);
+                Assert.Same(folder, run.Plugin.GetActionParameter(Constants.CommandFolderName, ExamplePluginRun.Tools));
+                Assert.Equal(new[] { "hammer", "saw" }, run.Plugin.GetActionParameters(folder.CommandName).Select(p => p.Value));
 
-                run.Plugin.EnqueueCommand(new ActionString("Example", PluginDynamicPageBase.CommandNamePrefix + ExamplePluginRun.Tools, "hammer"), null);
+                run.Plugin.EnqueueCommand(new ActionString("Example", folder.CommandName, "hammer"), null);
 
                 run.WaitFor("status Normal Tool 'hammer' ran");
-                Assert.Equal("Tool hammer", run.DisplayName(PluginDynamicPageBase.CommandNamePrefix + ExamplePluginRun.Tools, "hammer"));
+                Assert.Equal("Tool hammer", run.DisplayName(folder.CommandName, "hammer"));
+            }
+        }
+
+        // Job 7: a button page's commands and an encoder page's dials are picked by parameter;
+        // the pages run, name, draw and value them, and report a parameter they don't have.
+        [Fact]
+        public void ButtonAndEncoderPagesTakeInput()
+        {
+            using (var run = new ExamplePluginRun())
+            {
+                var plugin = run.Plugin;
+                const String lights = PluginDynamicPageBase.CommandNamePrefix + "Zalbevan.Example.LightsPage";
+                const String mixer = PluginDynamicEncoderPage.AdjustmentNamePrefix + "Zalbevan.Example.MixerPage";
+                Assert.Equal(new[] { "kitchen", "hall" }, plugin.GetActionParameters(lights).Select(p => p.Value));
+                Assert.True(plugin.HasAction(mixer));
+
+                plugin.EnqueueCommand(new ActionString("Example", lights, "hall"), null);
+                run.WaitFor($"image {lights} hall");
+                Assert.Equal("hall on", run.DisplayName(lights, "hall"));
+                Assert.True(plugin.TryGetActionImageProxy(new ActionString("Example", lights, "hall"), PluginImageSize.Width60, out var image));
+                Assert.Equal(60, image.Width);
+                plugin.EnqueueCommand(new ActionString("Example", lights, "attic"), null);
+                run.WaitFor("status Warning No light 'attic'");
+
+                plugin.EnqueueAdjustment(new ActionString("Example", mixer, "music"), null, 5);
+                plugin.EnqueueAdjustment(new ActionString("Example", mixer, "music"), null, -2);
+                plugin.EnqueueAdjustment(new ActionString("Example", mixer, "bass"), null, 1);
+                run.WaitFor("status Warning No channel 'bass'");
+                Assert.True(plugin.TryGetAdjustmentValueProxy(mixer, "music", out var value));
+                Assert.Equal("3", value.GetValueString());
             }
         }
 

@@ -1,6 +1,7 @@
 namespace Zalbevan.Example
 {
     using System;
+    using System.Linq;
 
     /// <summary>
     /// The example plugin: its actions are the classes beside it, found when the plugin loads,
@@ -37,7 +38,20 @@ namespace Zalbevan.Example
                     new PluginActionParameter("mac", "Hello Mac", "Say", "", ZalbevanOperatingSystem.Mac),
                     new PluginActionParameter("keypad", "Hello keypad", "", "Say", "", false, DeviceType.MXKeypad, ZalbevanOperatingSystem.All),
                 }
+                : GetPageParameters(actionName);
+
+        /// <summary>
+        /// The commands of a page, and the dials of an encoder page, are picked by parameter: these
+        /// are the ones each page has.
+        /// </summary>
+        private static PluginActionParameter[] GetPageParameters(String actionName)
+        {
+            var values = actionName.EqualsNoCase(PluginDynamicPageBase.CommandNamePrefix + typeof(ToolsFolder).FullName) ? ToolsFolder.Tools
+                : actionName.EqualsNoCase(PluginDynamicPageBase.CommandNamePrefix + typeof(LightsPage).FullName) ? LightsPage.Lights
+                : actionName.EqualsNoCase(PluginDynamicPageBase.CommandNamePrefix + typeof(MixerPage).FullName) || actionName.EqualsNoCase(PluginDynamicEncoderPage.AdjustmentNamePrefix + typeof(MixerPage).FullName) ? MixerPage.Channels
                 : null;
+            return values?.Select(value => new PluginActionParameter(value, value, "")).ToArray();
+        }
 
         /// <summary>
         /// Gets the commands that no dynamic action or folder took: "Say", "Wave" (declared in

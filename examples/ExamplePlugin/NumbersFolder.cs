@@ -5,10 +5,12 @@ namespace Zalbevan.Example
 
     /// <summary>
     /// A dynamic folder: its buttons pick a number and its encoder sets the step the numbers are
-    /// shown with; the first button goes back up.
+    /// shown with; the first button goes back up and the last one, "Done", closes the folder.
     /// </summary>
     public class NumbersFolder : PluginDynamicFolder
     {
+        private const String DoneParameter = "done";
+
         private String _selected;
 
         private Int32 _step = 1;
@@ -28,15 +30,22 @@ namespace Zalbevan.Example
         public override Boolean Deactivate() => true;
 
         public override IEnumerable<String> GetButtonPressActionNames(DeviceType deviceType)
-            => new[] { PluginDynamicFolder.NavigateUpActionName, this.CreateCommandName("1"), this.CreateCommandName("2"), this.CreateCommandName("3") };
+            => new[] { PluginDynamicFolder.NavigateUpActionName, this.CreateCommandName("1"), this.CreateCommandName("2"), this.CreateCommandName("3"), this.CreateCommandName(DoneParameter) };
 
         public override IEnumerable<String> GetEncoderRotateActionNames(DeviceType deviceType) => new[] { this.CreateAdjustmentName("step") };
 
         public override String GetCommandDisplayName(String actionParameter, PluginImageSize imageSize)
-            => $"{Int32.Parse(actionParameter) * this._step}{(actionParameter == this._selected ? " (picked)" : "")}";
+            => actionParameter == DoneParameter ? "Done" : $"{Int32.Parse(actionParameter) * this._step}{(actionParameter == this._selected ? " (picked)" : "")}";
 
         public override void RunCommand(String actionParameter)
         {
+            // The host gets the closing as a generic action request.
+            if (actionParameter == DoneParameter)
+            {
+                this.Close();
+                return;
+            }
+
             var previous = this._selected;
             this._selected = actionParameter;
             if (previous != null)

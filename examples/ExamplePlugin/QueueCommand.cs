@@ -36,7 +36,7 @@ namespace Zalbevan.Example
 
         protected override void RunCommand(String actionParameter)
         {
-            this._done.Clear();
+            // Only the queue's thread touches the done list: each press's items come after the last press's.
             for (var item = 1; item <= ItemCount; item++)
             {
                 this._queue.Enqueue(item);
@@ -49,6 +49,7 @@ namespace Zalbevan.Example
             if (this._done.Count == ItemCount)
             {
                 this.Plugin.OnPluginStatusChanged(PluginStatus.Normal, $"Queue done in order: {String.Join(" ", this._done)}");
+                this._done.Clear();
             }
         }
     }

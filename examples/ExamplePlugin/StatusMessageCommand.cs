@@ -45,6 +45,16 @@ namespace Zalbevan.Example
         protected override String GetCommandDisplayName(ActionEditorActionParameters actionParameters)
             => actionParameters?.Parameters.TryGetValue(MessageControl, out var message) == true ? message : this.DisplayName;
 
+        protected override BitmapImage GetCommandImage(ActionEditorActionParameters actionParameters, Int32 imageWidth, Int32 imageHeight)
+        {
+            using (var bitmapBuilder = new BitmapBuilder(imageWidth, imageHeight))
+            {
+                bitmapBuilder.Clear(BitmapColor.Black);
+                bitmapBuilder.DrawText(this.GetCommandDisplayName(actionParameters), BitmapColor.White);
+                return bitmapBuilder.ToImage();
+            }
+        }
+
         protected override Boolean RunCommand(ActionEditorActionParameters actionParameters)
         {
             if (!actionParameters.Parameters.TryGetValue(MessageControl, out var message) || String.IsNullOrWhiteSpace(message))

@@ -8,6 +8,8 @@ namespace Zalbevan.Example
     /// </summary>
     public class ToolsFolder : PluginCommandFolder
     {
+        public static readonly String[] Tools = { "hammer", "saw" };
+
         public ToolsFolder()
         {
             this.DisplayName = "Tools";

@@ -14,6 +14,8 @@ namespace Zalbevan.Host
     {
         private static LoadedPlugin folderPlugin;
 
+        private static (Plugin Plugin, PluginCommandFolder Folder) commandFolder;
+
         public static void Register(HostCommands commands, PluginHost host)
         {
             commands.Add("actions", "actions <plugin>", a => ListActions(host.GetPlugin(HostCommands.Arg(a, 0))));
@@ -25,7 +27,7 @@ namespace Zalbevan.Host
             commands.Add("image", "image <plugin> <action> [parameter] [size] [file.png|.bmp|.rgb565|.rgb888]", a => Image(host, a));
             commands.Add("value", "value <plugin> <action> [parameter]", a => Value(host, a));
             commands.Add("folder", "folder <plugin> <folder>              (opens a dynamic folder on the device)", a => OpenFolder(host, a));
-            commands.Add("fpress", "fpress <button index>                 (presses a button of the open folder)", a => FolderPress(a));
+            commands.Add("fpress", "fpress <button index>                 (presses a button of the open folder or command folder)", a => FolderPress(a));
             commands.Add("fturn", "fturn <encoder index> <ticks>         (turns an encoder of the open folder)", a => FolderTurn(a));
             commands.Add("fclose", "fclose", _ => CloseFolder());
         }
@@ -58,6 +60,15 @@ namespace Zalbevan.Host
             var (loadedPlugin, actionName) = Resolve(host, args);
             var parameter = HostCommands.OptionalArg(args, 2);
             var plugin = loadedPlugin.Plugin;
+
+            // The command-folder button opens the folder its parameter names, as the device does.
+            if (eventType == DeviceButtonEventType.Press && actionName.EqualsNoCase(Constants.CommandFolderName) && plugin.CommandFolders.TryGetPage(parameter, out var folder))
+            {
+                CloseFolder();
+                commandFolder = (plugin, folder);
+                PrintCommandFolder();
+                return;
+            }
 
             // The button event goes to the action first; a press it doesn't handle runs the command.
             if (plugin.TryProcessButtonEvent(actionName, parameter, new DeviceButtonEvent2(eventType)))
@@ -109,9 +120,14 @@ namespace Zalbevan.Host
             var (loadedPlugin, actionName) = Resolve(host, args);
             var actionString = new ActionString(loadedPlugin.Plugin.Name, actionName, HostCommands.OptionalArg(args, 2));
             var size = GetSize(HostCommands.OptionalArg(args, 3));
+            var plugin = loadedPlugin.Plugin;
 
-            // The proxy answers for dynamic actions; page and folder commands are named by GetActionDisplayName.
-            Console.WriteLine(loadedPlugin.Plugin.TryGetActionDisplayNameProxy(actionString, size, out var displayName) || (displayName = loadedPlugin.Plugin.GetActionDisplayName(actionString, size)) != null
+            // An action-editor action is named with the values saved in its editor; the proxy answers for dynamic actions;
+            // page and folder commands are named by GetActionDisplayName.
+            var displayName = default(String);
+            var found = EditorCommands.TryGetSavedParameters(plugin, actionName, out var saved)
+                        && (plugin.ActionEditorCommands.TryGetCommandDisplayName(actionName, saved, out displayName) || plugin.ActionEditorAdjustments.TryGetAdjustmentDisplayName(actionName, saved, out displayName));
+            Console.WriteLine(found || plugin.TryGetActionDisplayNameProxy(actionString, size, out displayName) || (displayName = plugin.GetActionDisplayName(actionString, size)) != null
                 ? $"Display name: {displayName}"
                 : $"No display name for {actionName}");
         }
@@ -122,7 +138,13 @@ namespace Zalbevan.Host
             var parameter = HostCommands.OptionalArg(args, 2);
             var size = GetSize(HostCommands.OptionalArg(args, 3));
             var actionString = new ActionString(loadedPlugin.Plugin.Name, actionName, parameter);
-            if (!loadedPlugin.Plugin.TryGetActionImageProxy(actionString, size, out var image) || image == null)
+            var plugin = loadedPlugin.Plugin;
+
+            // An action-editor action is drawn with the values saved in its editor.
+            var image = default(BitmapImage);
+            var found = EditorCommands.TryGetSavedParameters(plugin, actionName, out var saved)
+                        && (plugin.ActionEditorCommands.TryGetCommandImage(actionName, saved, size, out image) || plugin.ActionEditorAdjustments.TryGetAdjustmentImage(actionName, saved, size, out image));
+            if (!found && (!plugin.TryGetActionImageProxy(actionString, size, out image) || image == null))
             {
                 // An action without a drawn image may name an image of an image library.
                 image = loadedPlugin.Plugin.TryGetActionLibraryImageProxy(actionString, out var imageName, out var libraryName) ? PluginImages.Instance.GetImage(imageName, libraryName, size) : null;
@@ -195,8 +217,32 @@ namespace Zalbevan.Host
                 : folder.GetAdjustmentDisplayName(actionString.ActionParameter, PluginImageSize.Width90);
         }
 
+        /// <summary>
+        /// The buttons of the open command folder: one for each parameter the plugin gives the folder's command.
+        /// </summary>
+        private static ActionString[] GetCommandFolderButtons()
+            => commandFolder.Plugin.GetActionParameters(commandFolder.Folder.CommandName, LoadedPlugin.Device).Select(p => new ActionString(commandFolder.Plugin.Name, commandFolder.Folder.CommandName, p.Value)).ToArray();
+
+        private static void PrintCommandFolder()
+        {
+            Console.WriteLine($"Command folder {commandFolder.Folder.DisplayName}:");
+            var buttons = GetCommandFolderButtons();
+            for (var i = 0; i < buttons.Length; i++)
+            {
+                Console.WriteLine($"  button {i}: {commandFolder.Plugin.GetActionDisplayName(buttons[i], PluginImageSize.Width90)}");
+            }
+        }
+
         private static void FolderPress(String[] args)
         {
+            if (commandFolder.Folder != null)
+            {
+                var button = GetCommandFolderButtons()[Int32.Parse(HostCommands.Arg(args, 0))];
+                commandFolder.Plugin.EnqueueCommand(button, null);
+                Console.WriteLine($"Command {button.ActionParameter} of folder {commandFolder.Folder.DisplayName} queued");
+                return;
+            }
+
             var folder = folderPlugin?.OpenFolder ?? throw new InvalidOperationException("No folder is open");
             var actionString = new ActionString(folderPlugin.GetFolderButtons()[Int32.Parse(HostCommands.Arg(args, 0))]);
             if (actionString.ActionName.EqualsNoCase(folder.CommandName))
@@ -237,6 +283,12 @@ namespace Zalbevan.Host
 
         private static void CloseFolder()
         {
+            if (commandFolder.Folder != null)
+            {
+                Console.WriteLine($"Command folder {commandFolder.Folder.DisplayName} closed");
+                commandFolder = default;
+            }
+
             if (folderPlugin != null)
             {
                 Console.WriteLine($"Folder {folderPlugin.OpenFolder?.DisplayName} closed");

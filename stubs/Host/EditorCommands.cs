@@ -74,6 +74,13 @@ namespace Zalbevan.Host
             editorPlugin.ActionEditorControlsInvalidated += OnControlsInvalidated;
             Apply(action.ActionEditorStarted(States));
             Apply(action.ControlsStateRequested(States));
+
+            // The screen shows each list box with its items, and with the item the plugin selects.
+            foreach (var listbox in action.GetControls().OfType<ActionEditorListbox>())
+            {
+                Items(listbox.Name);
+            }
+
             Print();
         }
 
@@ -194,6 +201,12 @@ namespace Zalbevan.Host
         }
 
         private static String Describe(ActionEditorActionParameters parameters) => String.Join(", ", parameters.Parameters.Select(p => $"{p.Key}='{p.Value}'"));
+
+        /// <summary>
+        /// The values saved for an action-editor action: the device names and draws the action with them.
+        /// </summary>
+        public static Boolean TryGetSavedParameters(Plugin plugin, String actionName, out ActionEditorActionParameters parameters)
+            => savedParameters.TryGetValue(Key(plugin, actionName), out parameters);
 
         private static (Plugin Plugin, String ActionName, ActionEditorActionParameters Parameters) Resolve(PluginHost host, String[] args)
         {

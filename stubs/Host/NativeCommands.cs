@@ -3,6 +3,7 @@ namespace Zalbevan.Host
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
 
     using Zalbevan.NewInputSender;
 
@@ -22,7 +23,7 @@ namespace Zalbevan.Host
             InputSender.InputSent += (s, input) => Console.WriteLine($"[input] {input}");
             commands.Add("foreground", "foreground <process id|process name>  (brings the process to the front)", a => Foreground(host, HostCommands.Arg(a, 0)));
             commands.Add("app", "app <plugin>                          (the plugin's client application; its changes are printed from then on)", a => App(host.GetPlugin(HostCommands.Arg(a, 0))));
-            commands.Add("overlay", "overlay <text> [secondary text]        (shows an on-screen notice on the native overlay)", a => host.NativeApi.GetNativeOverlay()?.Show(HostCommands.Arg(a, 0), null, HostCommands.OptionalArg(a, 1)));
+            commands.Add("overlay", "overlay <text> [secondary text] [icon] (shows an on-screen notice on the native overlay, with an image file as its icon)", a => host.NativeApi.GetNativeOverlay()?.Show(HostCommands.Arg(a, 0), HostCommands.OptionalArg(a, 2) is String icon ? File.ReadAllBytes(icon) : null, HostCommands.OptionalArg(a, 1)));
             commands.Add("watch", "watch <process name>                  (prints that process's start, exit, activation and deactivation)", a => Watch(host, HostCommands.Arg(a, 0)));
         }
 

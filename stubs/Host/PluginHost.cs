@@ -190,7 +190,8 @@ namespace Zalbevan.Host
                 PluginImages.Instance.AddImageLibrary(Path.ChangeExtension(plugin.Name, "Images.ldi"));
             }
 
-            loadedPlugin.LoadDynamicFolders(this.OnFolderButtonNamesChanged, this.OnFolderImageChanged, this.OnFolderValueChanged, (action, parameter, diff) => this.OnGenericAction(loadedPlugin, action, parameter, diff));
+            // A folder's generic action requests go through the plugin's ExecuteGenericActionRequest event.
+            loadedPlugin.LoadDynamicFolders(this.OnFolderButtonNamesChanged, this.OnFolderImageChanged, this.OnFolderValueChanged, plugin.ExecuteGenericAction);
 
             lock (this._lock)
             {
@@ -267,8 +268,9 @@ namespace Zalbevan.Host
         private void OnGenericAction(LoadedPlugin loadedPlugin, String actionName, String actionParameter, Int32 diff)
         {
             Console.WriteLine($"[event] generic action: {actionName} {actionParameter} {diff}");
-            if (actionName.EqualsNoCase(DynamicFolder.Close) || actionName.EqualsNoCase(DynamicFolder.NavigateUp))
+            if ((actionName.EqualsNoCase(DynamicFolder.Close) || actionName.EqualsNoCase(DynamicFolder.NavigateUp)) && loadedPlugin.OpenFolder != null)
             {
+                Console.WriteLine($"Folder {loadedPlugin.OpenFolder.DisplayName} closed");
                 loadedPlugin.CloseFolder();
             }
         }
