@@ -7,6 +7,7 @@ namespace Zalbevan
     {
         None = 0,
         Deg0 = None,
+        Rotation0 = None,
         Rotate90 = 90,
         Rotate180 = 180,
         Rotate270 = 270,

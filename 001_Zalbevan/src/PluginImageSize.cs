@@ -9,6 +9,7 @@ namespace Zalbevan
         None = 0,
         Width50 = 50,
         Width60 = 60,
+        PluginImageSize60 = Width60,
         Width70 = 70,
         Width85 = 85,
         Width90 = 90,
