@@ -124,10 +124,8 @@ namespace Zalbevan.Host
 
             // An action-editor action is named with the values saved in its editor; the proxy answers for dynamic actions;
             // page and folder commands are named by GetActionDisplayName.
-            var displayName = default(String);
-            var found = EditorCommands.TryGetSavedParameters(plugin, actionName, out var saved)
-                        && (plugin.ActionEditorCommands.TryGetCommandDisplayName(actionName, saved, out displayName) || plugin.ActionEditorAdjustments.TryGetAdjustmentDisplayName(actionName, saved, out displayName));
-            Console.WriteLine(found || plugin.TryGetActionDisplayNameProxy(actionString, size, out displayName) || (displayName = plugin.GetActionDisplayName(actionString, size)) != null
+            Console.WriteLine(EditorCommands.TryGetDisplayName(plugin, actionName, out var displayName) || plugin.TryGetActionDisplayNameProxy(actionString, size, out displayName)
+                              || (displayName = plugin.GetActionDisplayName(actionString, size)) != null
                 ? $"Display name: {displayName}"
                 : $"No display name for {actionName}");
         }
@@ -141,13 +139,10 @@ namespace Zalbevan.Host
             var plugin = loadedPlugin.Plugin;
 
             // An action-editor action is drawn with the values saved in its editor.
-            var image = default(BitmapImage);
-            var found = EditorCommands.TryGetSavedParameters(plugin, actionName, out var saved)
-                        && (plugin.ActionEditorCommands.TryGetCommandImage(actionName, saved, size, out image) || plugin.ActionEditorAdjustments.TryGetAdjustmentImage(actionName, saved, size, out image));
-            if (!found && (!plugin.TryGetActionImageProxy(actionString, size, out image) || image == null))
+            if (!EditorCommands.TryGetImage(plugin, actionName, size, out var image) && (!plugin.TryGetActionImageProxy(actionString, size, out image) || image == null))
             {
                 // An action without a drawn image may name an image of an image library.
-                image = loadedPlugin.Plugin.TryGetActionLibraryImageProxy(actionString, out var imageName, out var libraryName) ? PluginImages.Instance.GetImage(imageName, libraryName, size) : null;
+                image = plugin.TryGetActionLibraryImageProxy(actionString, out var imageName, out var libraryName) ? PluginImages.Instance.GetImage(imageName, libraryName, size) : null;
             }
 
             if (image == null)

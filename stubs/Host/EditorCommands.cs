@@ -203,10 +203,24 @@ namespace Zalbevan.Host
         private static String Describe(ActionEditorActionParameters parameters) => String.Join(", ", parameters.Parameters.Select(p => $"{p.Key}='{p.Value}'"));
 
         /// <summary>
-        /// The values saved for an action-editor action: the device names and draws the action with them.
+        /// The name of an action-editor action with the values saved in its editor, as the device shows it.
         /// </summary>
-        public static Boolean TryGetSavedParameters(Plugin plugin, String actionName, out ActionEditorActionParameters parameters)
-            => savedParameters.TryGetValue(Key(plugin, actionName), out parameters);
+        public static Boolean TryGetDisplayName(Plugin plugin, String actionName, out String displayName)
+        {
+            displayName = null;
+            return savedParameters.TryGetValue(Key(plugin, actionName), out var saved)
+                   && (plugin.ActionEditorCommands.TryGetCommandDisplayName(actionName, saved, out displayName) || plugin.ActionEditorAdjustments.TryGetAdjustmentDisplayName(actionName, saved, out displayName));
+        }
+
+        /// <summary>
+        /// The image of an action-editor action drawn with the values saved in its editor.
+        /// </summary>
+        public static Boolean TryGetImage(Plugin plugin, String actionName, PluginImageSize imageSize, out BitmapImage image)
+        {
+            image = null;
+            return savedParameters.TryGetValue(Key(plugin, actionName), out var saved)
+                   && (plugin.ActionEditorCommands.TryGetCommandImage(actionName, saved, imageSize, out image) || plugin.ActionEditorAdjustments.TryGetAdjustmentImage(actionName, saved, imageSize, out image));
+        }
 
         private static (Plugin Plugin, String ActionName, ActionEditorActionParameters Parameters) Resolve(PluginHost host, String[] args)
         {
