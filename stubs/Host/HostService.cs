@@ -58,7 +58,7 @@ namespace Zalbevan.Host
         }
 
         /// <summary>
-        /// Also ends the pipe loop, woken by one last ping, so the pipe is free for the next service.
+        /// Off Windows, also ends the pipe loop, woken by one last ping, so the pipe is free for the next service.
         /// </summary>
         public override void Stop()
         {

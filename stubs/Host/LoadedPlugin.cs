@@ -7,7 +7,7 @@ namespace Zalbevan.Host
     using System.Reflection;
 
     /// <summary>
-    /// One loaded plugin with what the host keeps beside it: its package folder, its dynamic
+    /// One loaded plugin with what the host keeps beside it: its dynamic
     /// folders (found, initialized and loaded the way PluginDynamicFolder expects its host to) and
     /// the folder the device shows now.
     /// </summary>
@@ -20,16 +20,13 @@ namespace Zalbevan.Host
 
         public Plugin Plugin { get; }
 
-        public String PackageDirectory { get; }
-
         public List<PluginDynamicFolder> Folders { get; } = new List<PluginDynamicFolder>();
 
         public PluginDynamicFolder OpenFolder { get; private set; }
 
-        public LoadedPlugin(Plugin plugin, String packageDirectory)
+        public LoadedPlugin(Plugin plugin)
         {
             this.Plugin = plugin;
-            this.PackageDirectory = packageDirectory;
         }
 
         public void LoadDynamicFolders(Action<String, String, DeviceControlType> buttonActionNamesChanged, Action<String, String, String> commandImageChanged,

@@ -39,9 +39,9 @@ namespace Zalbevan.Host
             this.Settings = new HostPluginSettings(settingsFilePath);
 
             // The native API is the one PluginLoader finds by type name among the loaded
-            // assemblies (005's NativeApi); the dummy one when there is none.
+            // assemblies (005's NativeApi).
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(NativeApi).TypeHandle);
-            this.NativeApi = PluginLoader.LoadNativeApi() ?? NativeApiLoader.LoadDummy();
+            this.NativeApi = PluginLoader.LoadNativeApi();
             this.NativeApi.Start();
         }
 
@@ -173,7 +173,7 @@ namespace Zalbevan.Host
             }
 
             typeof(PluginPackage).GetMethod("Init", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin.PluginPackage, new Object[] { packageDirectory });
-            var loadedPlugin = new LoadedPlugin(plugin, packageDirectory);
+            var loadedPlugin = new LoadedPlugin(plugin);
             this.Subscribe(loadedPlugin);
 
             if (!plugin.CanLoad() || !plugin.TryLoad())

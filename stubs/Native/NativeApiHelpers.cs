@@ -1,5 +1,5 @@
-// Stand-in for the shared helpers of the Windows native layer, which is not rebuilt here. It keeps the
-// host's GUI handle and takes the process snapshot that the other stand-ins report from: this machine's
+// Stand-in for the shared helpers of the Windows native layer, which is not rebuilt here. It takes the
+// process snapshot that the other stand-ins report from: this machine's
 // real processes through System.Diagnostics.Process, with parent ids and executable paths read from
 // /proc where the system has it (elsewhere the parent id is 0 and the path is the main module's).
 namespace Zalbevan
@@ -10,17 +10,10 @@ namespace Zalbevan
     using System.IO;
 
     /// <summary>
-    /// Helpers shared by the native-layer stand-ins: the host's GUI handle and the process snapshot.
+    /// Helpers shared by the native-layer stand-ins: the process snapshot.
     /// </summary>
     public class NativeApiHelpers
     {
-        public INativeGui NativeGui { get; }
-
-        public NativeApiHelpers(INativeGui nativeGui)
-        {
-            this.NativeGui = nativeGui;
-        }
-
         /// <summary>
         /// The processes that run now; a process that exits while the snapshot is taken is left out.
         /// </summary>

@@ -22,7 +22,6 @@ namespace Zalbevan
 		public NativeApi(INativeGui nativeGui)
 		{
 			this._nativeGui = nativeGui;
-			NativeApi.Helpers = new NativeApiHelpers(nativeGui);
 			// The process events come from one process watcher and one foreground watcher; a
 			// NativeEvents for a single process name can listen to the same two.
 			this._nativeProcessEvents = new NativeProcessEvents(new ProcessWatcher(), new ForegroundWatcher());
