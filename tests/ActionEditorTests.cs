@@ -15,7 +15,7 @@ namespace Zalbevan.Tests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
-        private static ActionEditorActionParameters Parameters(params (String Name, String Value)[] values)
+        internal static ActionEditorActionParameters Parameters(params (String Name, String Value)[] values)
             => new ActionEditorActionParameters(values.ToDictionary(v => v.Name, v => v.Value));
 
         [Fact]

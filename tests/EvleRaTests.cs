@@ -191,7 +191,7 @@ namespace Zalbevan.Tests
         {
             var tool = new EvleRabox();
 
-            Assert.True(tool.CallUninstallMethod(Path.Combine(TestPaths.ExamplePackageDirectory, "win", "ExamplePlugin.dll")), tool.GetLastErrorMessage());
+            Assert.True(tool.CallUninstallMethod(ExamplePluginRun.DllPath), tool.GetLastErrorMessage());
 
             Assert.False(tool.CallUninstallMethod(typeof(EvleRabox).Assembly.Location));
             Assert.Contains("Plugin class not found", tool.GetLastErrorMessage());

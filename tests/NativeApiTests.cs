@@ -85,7 +85,7 @@ namespace Zalbevan.Tests
         /// </summary>
         private class TestApplication : ClientApplication
         {
-            public String ProcessName { get; } = "zbv" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            public String ProcessName { get; } = ProcessWatcherTests.NewProcessName();
 
             protected override String[] GetProcessNames() => new[] { this.ProcessName };
         }

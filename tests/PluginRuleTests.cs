@@ -96,8 +96,6 @@ namespace Zalbevan.Tests
         [Fact]
         public void AdjustmentQueueMergesTicksPerActionAndParameters()
         {
-            ActionEditorActionParameters Parameters(params (String Name, String Value)[] values) => new ActionEditorActionParameters(values.ToDictionary(v => v.Name, v => v.Value));
-
             // The queue's worker does nothing here, so what is queued stays for TryDequeue.
             using (var queue = new PluginAdjustmentQueue("Test", () => { }, 5, 0))
             {
@@ -110,9 +108,9 @@ namespace Zalbevan.Tests
                 queue.EnqueueOrUpdate(level, null, 0);
                 queue.EnqueueOrUpdate(new ActionString("Test", "Level", "x"), null, 1);
                 // Editor values merge when they are the same set, in any order and case.
-                queue.EnqueueOrUpdate(level, Parameters(("a", "1"), ("b", "2")), 2);
-                queue.EnqueueOrUpdate(level, Parameters(("B", "2"), ("A", "1")), 3);
-                queue.EnqueueOrUpdate(level, Parameters(("a", "2"), ("b", "1")), 1);
+                queue.EnqueueOrUpdate(level, ActionEditorTests.Parameters(("a", "1"), ("b", "2")), 2);
+                queue.EnqueueOrUpdate(level, ActionEditorTests.Parameters(("B", "2"), ("A", "1")), 3);
+                queue.EnqueueOrUpdate(level, ActionEditorTests.Parameters(("a", "2"), ("b", "1")), 1);
                 queue.EnqueueOrUpdate(new ActionString("Test", "Sixth", null), null, 1);
 
                 Assert.Equal(5, queue.Count);

@@ -19,7 +19,7 @@ namespace Zalbevan.Tests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
-        private static String NewProcessName() => "zbv" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        internal static String NewProcessName() => "zbv" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>
         /// Started watchers with NativeEvents listening for one name; each event is queued as
