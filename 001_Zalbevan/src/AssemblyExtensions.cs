@@ -70,23 +70,10 @@ namespace Zalbevan
 
             foreach (var type in types)
             {
-                if (type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && DerivesFrom(type, baseTypeFullName))
+                if (type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && type.IsInheritedFrom(baseTypeFullName))
                 {
                     yield return type;
                 }
-            }
-
-            static Boolean DerivesFrom(Type type, String baseTypeFullName)
-            {
-                for (var baseType = type.BaseType; baseType != null; baseType = baseType.BaseType)
-                {
-                    if (String.Equals(baseType.FullName, baseTypeFullName, StringComparison.Ordinal))
-                    {
-                        return true;
-                    }
-                }
-
-                return false;
             }
         }
 

@@ -179,10 +179,7 @@ namespace Zalbevan
             return candidates.Any(candidate => !String.IsNullOrEmpty(candidate) &&
                                                processNames.Any(name => RemoveExtension(name).EqualsNoCase(RemoveExtension(candidate))));
 
-            static String RemoveExtension(String name)
-                => name != null && (name.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) || name.EndsWith(".app", StringComparison.OrdinalIgnoreCase))
-                    ? name.Substring(0, name.Length - 4)
-                    : name;
+            static String RemoveExtension(String name) => name.EndsWithNoCase(".exe") ? name.TrimEndNoCase(".exe") : name.TrimEndNoCase(".app");
         }
 
         private void OnProcessStarted(Object sender, NativeProcessEventArgs e)
