@@ -34,21 +34,6 @@ namespace Zalbevan
         public String ResetCommandDisplayName { get; protected set; }
 
         /// <summary>
-        /// The reset companion of this adjustment: a command under <paramref name="name"/> that
-        /// shares the adjustment's description, reset group, devices, operating systems, modes and
-        /// visibility.
-        /// Running it runs this adjustment's <see cref="RunCommand"/>.
-        /// </summary>
-        public PluginAction CreateResetAction(String name, String displayName)
-        {
-            return new PluginAction(true, name, displayName, this.Description, this.ResetGroupName ?? this.GroupName, false, false, null, this.SuperGroupName, this.SupportedDevices)
-                .SetLocalize(this.Localize)
-                .SetSupportedOs(this.SupportedOs)
-                .SetSupportedModes(this.SupportedModes)
-                .SetHidden(this.IsHidden);
-        }
-
-        /// <summary>
         /// Asks the host to fetch the value of this adjustment again.
         /// </summary>
         protected void AdjustmentValueChanged() => this.ActionEditorInterface?.AdjustmentValueChanged(this.Name);

@@ -133,6 +133,18 @@ namespace Zalbevan
         public String GetFixedDisplayName(String displayName)
             => this.IsResetAction() ? this.GetResetDisplayName(displayName) ?? displayName : displayName;
 
+        /// <summary>
+        /// The reset companion of this adjustment: a command under <paramref name="name"/> in the
+        /// reset group (or the adjustment's group), with the adjustment's description, parameter
+        /// flag, devices, operating systems, modes and visibility.
+        /// </summary>
+        public PluginAction CreateResetAction(String name, String displayName)
+            => new PluginAction(true, name, displayName, this.Description, this.ResetGroupName ?? this.GroupName, this.HasParameter, false, null, this.SuperGroupName, this.SupportedDevices)
+                .SetSupportedOs(this.SupportedOs)
+                .SetSupportedModes(this.SupportedModes)
+                .SetLocalize(this.Localize)
+                .SetHidden(this.IsHidden);
+
         // Fluent setters
 
         /// <summary>

@@ -28,17 +28,10 @@ namespace Zalbevan
         public String AdjustmentName => this.Name;
 
         /// <summary>
-        /// Builds the reset command that the plugin adds to its action list: a command named
-        /// GetResetActionName, labelled GetResetDisplayName, in the reset group (or the
-        /// adjustment's group), with the adjustment's parameter flag, devices, systems and modes.
+        /// Builds the reset command that the plugin adds to its action list: named
+        /// GetResetActionName and labelled GetResetDisplayName.
         /// </summary>
-        public PluginAction CreateResetAction()
-            => new PluginAction(true, this.GetResetActionName(), this.GetResetDisplayName(), this.Description, this.ResetGroupName ?? this.GroupName,
-                                this.HasParameter, false, null, this.SuperGroupName, this.SupportedDevices)
-                .SetSupportedOs(this.SupportedOs)
-                .SetSupportedModes(this.SupportedModes)
-                .SetLocalize(this.Localize)
-                .SetHidden(this.IsHidden);
+        public PluginAction CreateResetAction() => this.CreateResetAction(this.GetResetActionName(), this.GetResetDisplayName());
 
         /// <summary>
         /// A disabled adjustment never calls into plugin code.

@@ -64,15 +64,7 @@ namespace Zalbevan
                     keyCreated = !keyExisted;
                 }
 
-                if (defaultValue == null)
-                {
-                    return true;
-                }
-
-                using (var subKey = new Registry64(registryHive, Registry64.Combine(registryPath, keyName), readOnly: false))
-                {
-                    return subKey.WriteValue(String.Empty, defaultValue);
-                }
+                return defaultValue == null || Registry64.WriteValue(registryHive, Registry64.Combine(registryPath, keyName), String.Empty, defaultValue);
             }
             catch (Exception ex)
             {

@@ -2,6 +2,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
 {
     using System;
 
+    using static Wheel;
     using static ActionString;
 
     /// <summary>

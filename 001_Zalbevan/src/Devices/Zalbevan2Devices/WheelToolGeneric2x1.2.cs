@@ -3,6 +3,8 @@ namespace Zalbevan.Devices.Zalbevan2Devices
     using System;
     using System.Timers;
 
+    using static Wheel;
+
     public abstract class WheelToolGeneric2x1 : WheelToolGeneric
     {
         /// <summary>

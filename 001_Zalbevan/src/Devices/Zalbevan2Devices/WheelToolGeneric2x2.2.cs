@@ -2,6 +2,8 @@ namespace Zalbevan.Devices.Zalbevan2Devices
 {
     using System;
 
+    using static Wheel;
+
     /// <summary>
     /// Four-slot tools. Slot order runs clockwise: quadrants from top-left when not vertical, axes
     /// from top when vertical.
