@@ -284,12 +284,14 @@ namespace Zalbevan.Host
                 commandFolder = default;
             }
 
-            if (folderPlugin != null)
+            // The plugin may have closed the folder already, through a generic action.
+            if (folderPlugin?.OpenFolder != null)
             {
-                Console.WriteLine($"Folder {folderPlugin.OpenFolder?.DisplayName} closed");
+                Console.WriteLine($"Folder {folderPlugin.OpenFolder.DisplayName} closed");
                 folderPlugin.CloseFolder();
-                folderPlugin = null;
             }
+
+            folderPlugin = null;
         }
     }
 }
