@@ -256,6 +256,11 @@ namespace Zalbevan.Tests
             Assert.False(run.Plugin.HasAction(ExamplePluginRun.Counter));
             Assert.False(run.Plugin.HasAction(ExamplePluginRun.Level));
             Assert.True(run.Plugin.HasAction("Say"));
+
+            // Loaded again, the pages and the command folder register their actions anew.
+            Assert.True(run.Plugin.TryLoad());
+            Assert.True(run.Plugin.HasAction(Constants.CommandFolderName));
+            Assert.True(run.Plugin.HasAction(ExamplePluginRun.Counter));
             run.Plugin.Dispose();
         }
 

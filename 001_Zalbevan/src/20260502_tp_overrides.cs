@@ -2947,14 +2947,14 @@ namespace Zalbevan {
     if (Helpers.TryExecuteBooleanFunc(() =>  p.Load() , PluginAction.DefaultTimeout) == false) {
      continue;
     }
-    // Dictionary.Add throws on a duplicate page, command or adjustment name; the catch below logs
-    // it and loading continues with the next type.
+    // Dictionary.Add throws on a duplicate page name; the catch below logs it and loading
+    // continues with the next type.
     this.pages.Add(p.Name, p);
     // Each page registers a command action under its CommandName, and an encoder page also
     // registers an adjustment under AdjustmentName.
-    plugin.pluginActionsDictionary.Add(p.CommandName, new PluginAction(true, p.CommandName, p.CommandName, "", "", true, false, null));
+    plugin.pluginActionsDictionary[p.CommandName] = new PluginAction(true, p.CommandName, p.CommandName, "", "", true, false, null);
     if (p is PluginDynamicEncoderPage encoderPage) {
-     plugin.pluginActionsDictionary.Add(encoderPage.AdjustmentName, new PluginAction(false, encoderPage.AdjustmentName, encoderPage.AdjustmentName, "", "", true, false, null));
+     plugin.pluginActionsDictionary[encoderPage.AdjustmentName] = new PluginAction(false, encoderPage.AdjustmentName, encoderPage.AdjustmentName, "", "", true, false, null);
     }
    } catch (Exception ex) {
     Tracer.Warning(ex, $"Failed to create instance of {type.Name}"); // prevent a plugin-level assert/crash
@@ -3061,7 +3061,7 @@ namespace Zalbevan {
   base.Load(plugin);
   // If no folders found, possibly not folder support
   if (this.IsEmpty == false) {
-   plugin.pluginActionsDictionary.Add(PluginCommandFolder.TestFolderCommandName, new PluginAction(true, PluginCommandFolder.TestFolderCommandName, "Navigates to folder", "", "", true, false, null));
+   plugin.pluginActionsDictionary[PluginCommandFolder.TestFolderCommandName] = new PluginAction(true, PluginCommandFolder.TestFolderCommandName, "Navigates to folder", "", "", true, false, null);
   }
  }
  /// <summary>

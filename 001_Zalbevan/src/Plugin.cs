@@ -3122,15 +3122,15 @@ namespace Zalbevan
                         }
 
                         this.pages.Add(page.Name, page);
-                        // Dictionary.Add throws when the name is already in the action list,
-                        // ignoring case, and the catch below logs it. Page commands are registered
-                        // with DeviceType.None.
-                        plugin._commandList.Add(page.CommandName, new PluginAction(true, page.CommandName, page.CommandName, "", "", true, false, null, null, DeviceType.None));
+                        // The page command replaces an entry of the same name, ignoring case, so a
+                        // repeated load registers it again. Page commands are registered with
+                        // DeviceType.None.
+                        plugin._commandList[page.CommandName] = new PluginAction(true, page.CommandName, page.CommandName, "", "", true, false, null, null, DeviceType.None);
 
                         if (page is PluginDynamicEncoderPage encoderPage)
                         {
                             // Encoder pages also register their adjustment name as a dial action.
-                            plugin._commandList.Add(encoderPage.AdjustmentName, new PluginAction(false, encoderPage.AdjustmentName, encoderPage.AdjustmentName, "", "", true, false, null, null, DeviceType.None));
+                            plugin._commandList[encoderPage.AdjustmentName] = new PluginAction(false, encoderPage.AdjustmentName, encoderPage.AdjustmentName, "", "", true, false, null, null, DeviceType.None);
                         }
                     }
                     catch (Exception exception)
@@ -3218,7 +3218,7 @@ namespace Zalbevan
                 // loaded. The parameter selects the folder.
                 if (!this.IsEmpty)
                 {
-                    plugin._commandList.Add(Constants.CommandFolderName, new PluginAction(true, Constants.CommandFolderName, "Command Folder", "", "", true, false, null, null, DeviceType.None));
+                    plugin._commandList[Constants.CommandFolderName] = new PluginAction(true, Constants.CommandFolderName, "Command Folder", "", "", true, false, null, null, DeviceType.None);
                 }
             }
 
