@@ -264,9 +264,20 @@ namespace Zalbevan
             {
                 return false;
             }
-            // Both sides are sorted by default ordering. The comparer is used only for the
-            // pairwise equality check, and null means default equality.
-            return list1.OrderBy(a => a).SequenceEqual(list2.OrderBy(a => a), comparer);
+            // Each item of the first side is matched to one equal item of the second side using
+            // the comparer, and null means default equality.
+            var equality = comparer ?? EqualityComparer<T>.Default;
+            var remaining = list2.ToList();
+            foreach (var item in list1)
+            {
+                var index = remaining.FindIndex(a => equality.Equals(a, item));
+                if (index < 0)
+                {
+                    return false;
+                }
+                remaining.RemoveAt(index);
+            }
+            return remaining.Count == 0;
         }
 
         public static Boolean SequenceEqualInAnyOrder<T>(this IEnumerable<T> list1, IEnumerable<T> list2) => list1.SequenceEqualInAnyOrder(list2, null);

@@ -297,13 +297,26 @@ namespace Zalbevan
             list1 is null
                 ? list2 is null
                 : list2 is not null
-                    ? list1.OrderBy(a => a).SequenceEqual(list2.OrderBy(a => a), comparer)
+                    ? list1.MatchEachInAnyOrder(list2.ToList(), comparer ?? EqualityComparer<T>.Default)
                     : false;
 
+        private static Boolean MatchEachInAnyOrder<T>(this IEnumerable<T> list1, List<T> remaining, IEqualityComparer<T> equality)
+        {
+            foreach (var item in list1)
+            {
+                var index = remaining.FindIndex(a => equality.Equals(a, item));
+                if (index < 0)
+                {
+                    return false;
+                }
+                remaining.RemoveAt(index);
+            }
+            return remaining.Count == 0;
+        }
+
         /// <summary>
-        /// Both sequences are sorted with the default ordering, so T must be comparable. They are
-        /// then compared pair by pair, so duplicates count: [1,1,2] does not match [1,2,2]. A null
-        /// comparer makes SequenceEqual use the default equality comparer.
+        /// Each item of the first sequence is matched to one equal item of the second, so
+        /// duplicates count: [1,1,2] does not match [1,2,2]. A null comparer means default equality.
         /// </summary>
         public static Boolean SequenceEqualInAnyOrder<T>(this IEnumerable<T> list1, IEnumerable<T> list2) => list1.SequenceEqualInAnyOrder(list2, null);
 
