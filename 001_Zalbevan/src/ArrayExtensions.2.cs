@@ -288,7 +288,7 @@ namespace Zalbevan
 
         public static Boolean TryConvertToFlagsEnum<T>(this IEnumerable<String> strings, out T flagsEnum) where T : struct, System.Enum
         {
-            // The total is kept in Int64 so any underlying enum type fits. For example, names
+            // The combination is kept in Int64 so any underlying enum type fits. For example, names
             // worth 1 and 4 give 5.
             var returnValue = 0L;
 
@@ -302,7 +302,7 @@ namespace Zalbevan
                     flagsEnum = default;
                     return false;
                 }
-                returnValue += Convert.ToInt64(enumVal);
+                returnValue |= Convert.ToInt64(enumVal);
             }
 
             flagsEnum = (T)Enum.ToObject(typeof(T), returnValue);

@@ -324,7 +324,7 @@ namespace Zalbevan
 
         /// <summary>
         /// An empty sequence succeeds with a zero value. Each value is widened to Int64 before it
-        /// is added, so the sum works for any underlying enum type.
+        /// is OR-ed in, so the combination works for any underlying enum type.
         /// </summary>
         public static Boolean TryConvertToFlagsEnum<T>(this IEnumerable<String> strings, out T flagsEnum)
             where T : struct, Enum
@@ -343,7 +343,7 @@ namespace Zalbevan
                     return false;
                 }
 
-                enumValue += Convert.ToInt64(item);
+                enumValue |= Convert.ToInt64(item);
             }
 
             flagsEnum = (T)Enum.ToObject(typeof(T), enumValue);
