@@ -124,6 +124,12 @@ namespace Zalbevan
             {
                 throw new InvalidOperationException($"BackgroundTask <{this._ownerName}>. Call Start(true) to allow waiting handles.");
             }
+            // Lets a loop that an earlier Stop did not see end consume its shutdown signal first;
+            // the loop's own thread can't wait for itself.
+            if (this._backgroundTask != null && this._backgroundTask.Id != Task.CurrentId)
+            {
+                this._backgroundTask.Wait();
+            }
             // Clears a shutdown signal left by an earlier Stop that the loop never consumed, which
             // would otherwise end the new loop at once.
             this._shutdownEvent.Reset();
@@ -144,8 +150,11 @@ namespace Zalbevan
             this._shutdownEvent.Set();
             // Waits at most 100 ms for the loop to end and then goes on, whether or not it has
             // ended.
-            this._backgroundTask?.Wait(100);
-            this._backgroundTask = null;
+            // A loop that has not ended yet is kept so that Start can wait for it.
+            if (this._backgroundTask == null || this._backgroundTask.Wait(100))
+            {
+                this._backgroundTask = null;
+            }
             this._run = false;
         }
 
