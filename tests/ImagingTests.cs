@@ -119,7 +119,7 @@ namespace Zalbevan.Tests
             (String Text, UInt32 Argb)[] colours =
             {
                 ("#F80", 0xFFFF8800), ("#11223344", 0x44112233), ("rgb(255 0 0 / 50%)", 0x80FF0000),
-                ("rgba(0, 0, 255, 0.5)", 0x800000FF), ("hsl(120, 100%, 25%)", 0xFF008000), ("hwb(0 0% 0%)", 0xFFFF0000), ("Green", 0xFF008000),
+                ("rgba(0, 0, 255, 0.5)", 0x800000FF), ("hsl(120, 100%, 25%)", 0xFF008000), ("hwb(0 0% 0%)", 0xFFFF0000), ("hwb(0 60% 60%)", 0xFF808080), ("Green", 0xFF008000),
             };
             foreach (var (text, argb) in colours)
             {

@@ -492,6 +492,14 @@ public struct BitmapColor : IEquatable<BitmapColor>
             return false;
         }
 
+        // Whiteness and blackness summing above 1 scale down to an achromatic gray.
+        if ((w + b) > 1d)
+        {
+            var sum = w + b;
+            w /= sum;
+            b /= sum;
+        }
+
         // Despite its name, black holds the largest channel value (1 - blackness). whiteByte holds
         // the smallest (the whiteness).
         var black = 1d - b;

@@ -434,6 +434,14 @@ namespace Zalbevan
                 return false;
             }
 
+            // Whiteness and blackness summing above 1 scale down to an achromatic gray.
+            if ((w + b) > 1.0)
+            {
+                var sum = w + b;
+                w /= sum;
+                b /= sum;
+            }
+
             var value = 1.0 - b;
 
             h /= 60.0;
