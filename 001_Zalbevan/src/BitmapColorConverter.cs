@@ -27,7 +27,7 @@ namespace Zalbevan
                 catch
                 {
                     // Fallback for colours stored as an object rather than a number.
-                    return jObject.ToObject<BitmapColor>(serializer);
+                    return jObject.ToObject<BitmapColor>(new JsonSerializer());
                 }
             }
             catch (Exception ex)
