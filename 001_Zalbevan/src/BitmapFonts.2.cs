@@ -389,7 +389,7 @@ namespace Zalbevan
                     Tracer.Error($"BitmapFonts: Default font '{name}' (from configuration file) could not be found in any font directory");
                 }
 
-                if (TryGetFontFilePath(DefaultFontName, out var fontFilePath))
+                if (TryGetFontFilePath(DefaultFontFileName, out var fontFilePath))
                 {
                     Tracer.Trace($"BitmapFonts: Default font '{DefaultFontName}' found at '{fontFilePath}'");
                     return File.OpenRead(fontFilePath);
