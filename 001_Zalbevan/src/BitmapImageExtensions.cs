@@ -165,7 +165,7 @@ namespace Zalbevan
                 return false;
             }
 
-            var skBitmap = originalBitmap.ToSkiaBitmap();
+            using var skBitmap = originalBitmap.ToSkiaBitmap();
 
             if (skBitmap.TryCrop(x, y, width, height, out var croppedBytes))
             {
@@ -554,8 +554,11 @@ namespace Zalbevan
                 return image.VectorToBitmap(newWidth, newHeight).ToSkiaBitmap();
             }
 
-            return image.ToSkiaBitmap()
-                .Resize(new SKImageInfo(newWidth, newHeight), SKFilterQuality.High);
+            using (var fullBitmap = image.ToSkiaBitmap())
+            {
+                return fullBitmap
+                    .Resize(new SKImageInfo(newWidth, newHeight), SKFilterQuality.High);
+            }
         }
 
         internal static SKBitmap ToSkiaBitmap(this BitmapImageBase image) => image.ToArray().ToSkiaBitmap();
