@@ -28,8 +28,8 @@ namespace Zalbevan
             (new Byte[] { 0x42, 0x4D }, ".bmp"),                              // BMP
             (new Byte[] { 0x49, 0x49, 0x2A, 0x00 }, ".tif"),                  // TIFF
             (new Byte[] { 0x4D, 0x4D, 0x00, 0x2A }, ".tif"),                  // TIFF
-            (new Byte[] { 0x00, 0x00, 0x02, 0x00 }, ".ico"),                  // ICO
-            (new Byte[] { 0x00, 0x00, 0x01, 0x00 }, ".cur"),                  // CUR
+            (new Byte[] { 0x00, 0x00, 0x01, 0x00 }, ".ico"),                  // ICO
+            (new Byte[] { 0x00, 0x00, 0x02, 0x00 }, ".cur"),                  // CUR
             (new Byte[] { 0x52, 0x49, 0x46, 0x46 }, ".webp"),                 // WEBP
             (new Byte[] { 0xFF, 0xD8 }, ".jpg"),                              // JPG
             (new Byte[] { 0x89, 0x50, 0x4E, 0x47 }, ".png"),                  // PNG
