@@ -8,8 +8,7 @@ namespace Zalbevan
     /// <summary>
     /// Keeps named groups of entries and saves them to a plain text file with "[group]" headers and
     /// "key = value" lines. Each entry is stored under one dictionary key of the form group +
-    /// separator + entry name. Entry keys ignore case, but group names are compared with their
-    /// exact case.
+    /// separator + entry name. Entry keys and group names ignore case.
     /// </summary>
     public class ConfigurationFile
     {
@@ -154,7 +153,7 @@ namespace Zalbevan
 
         private void AddGroup(String groupName)
         {
-            if (!this.groups.Contains(groupName))
+            if (!this.groups.Exists(g => String.Equals(g, groupName, StringComparison.OrdinalIgnoreCase)))
             {
                 this.groups.Add(groupName);
             }
