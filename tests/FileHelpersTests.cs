@@ -17,12 +17,17 @@ namespace Zalbevan.Tests
             configuration.SetString("Device", "Name", "left = right");
             configuration.SetInt32("Device", "Port", 8080);
             configuration.SetBoolean("Options", "Enabled", true);
+            // A group named again in another case, and a group nested in another by its name.
+            configuration.SetInt32("device", "Baud", 9600);
+            configuration.SetString("Device.Sub", "Mode", "fast");
 
             var readBack = new ConfigurationFile(filePath);
             Assert.True(readBack.Load());
 
             Assert.Equal("left = right", readBack.GetString("device", "NAME", null));
             Assert.Equal(8080, readBack.GetInt32("Device", "Port", 0));
+            Assert.Equal(9600, readBack.GetInt32("Device", "Baud", 0));
+            Assert.Equal("fast", readBack.GetString("Device.Sub", "Mode", null));
             Assert.True(readBack.GetBoolean("Options", "Enabled", false));
             Assert.Equal("none", readBack.GetString("Options", "Missing", "none"));
         }

@@ -92,6 +92,12 @@ namespace Zalbevan
                                 continue;
                             }
 
+                            // An entry belongs only to the longest group whose name prefixes its key.
+                            if (this._groups.Exists(g => g.Length > groupName.Length && kvp.Key.StartsWithNoCase(g + ".")))
+                            {
+                                continue;
+                            }
+
                             // Strips the group prefix: key "Device.Port" under group "Device" is
                             // written as "Port=...".
                             var key = kvp.Key.Substring(len);
@@ -167,7 +173,7 @@ namespace Zalbevan
 
         private void AddGroup(String groupName)
         {
-            if (!this._groups.Contains(groupName))
+            if (!this._groups.Exists(g => String.Equals(g, groupName, StringComparison.OrdinalIgnoreCase)))
             {
                 this._groups.Add(groupName);
             }
