@@ -75,9 +75,9 @@ namespace Zalbevan
                     res++;
                 }
 
-                // Week 53 becomes week 1 when the next year's partial first week is too short to
+                // Week 53 becomes week 1 when the next year's partial first week is long enough to
                 // count as a week of its own.
-                if (53 == res && getDayOfWeek(dateTime.Year + 1, dateTimeFormatInfo) < 4)
+                if (53 == res && getDayOfWeek(dateTime.Year + 1, dateTimeFormatInfo) >= 4)
                 {
                     return 1;
                 }
