@@ -543,8 +543,8 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             // Angles are in radians: a fixed offset plus one full turn (2π) per 12 hours for the
             // hour hand and per 60 minutes for the minute hand. At 3:30:00 the hour hand is 3.5/12
             // of a turn past the offset.
-            var num3 = -2.0943951023931953 + 6.283185307179586 * num2 / 12.0;
-            var num4 = -2.0943951023931953 + 6.283185307179586 * num / 60.0;
+            var num3 = -1.5707963267948966 + 6.283185307179586 * num2 / 12.0;
+            var num4 = -1.5707963267948966 + 6.283185307179586 * num / 60.0;
             // Each hand is a line from its tip to the center with a disc at the tip. The hour hand
             // is length 6 and width 4, and the minute hand is length 10 and width 2.
             this._bitmapBuilder.DrawLine(6f * SingleMath.Cos(num3), 6f * SingleMath.Sin(num3), 0, 0, this._clockHourColor, 4);
@@ -555,7 +555,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             {
                 // Uses one turn per 60 seconds, with a short tail drawn on the opposite side of
                 // the center.
-                var num5 = -2.0943951023931953 + 6.283185307179586 * now.Second / 60.0;
+                var num5 = -1.5707963267948966 + 6.283185307179586 * now.Second / 60.0;
                 this._bitmapBuilder.DrawLine(8f * SingleMath.Cos(num5), 8f * SingleMath.Sin(num5), 0, 0, this._clockMinuteColor, 1);
                 this._bitmapBuilder.DrawLine(-2f * SingleMath.Cos(num5), -2f * SingleMath.Sin(num5), 0, 0, this._clockMinuteColor, 1);
             }
