@@ -63,7 +63,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             {
                 bitmapBuilder.DrawImage(actionImage, imageX, imageY);
             }
-            bitmapBuilder.Translate(25.0f, 25.0f);
+            bitmapBuilder.Translate(-24.0f, -24.0f);
             // Action arc
             if (this.Actions[actionIndex].IsCommand)
             {
