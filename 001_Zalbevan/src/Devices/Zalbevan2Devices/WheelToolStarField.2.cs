@@ -108,7 +108,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             var f = V * star.Y / star.Z;
             // The scale grows as the star approaches: Z = 1000 gives 0.5, and Z near 1 gives
             // almost 1.
-            var sy = (F - star.Z) / F;
+            var sy = Math.Max((F - star.Z) / F, 0.0f);
 
             bitmapBuilder.Translate(24, 24);
             bitmapBuilder.Translate(v, f);
