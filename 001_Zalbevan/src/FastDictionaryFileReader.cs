@@ -206,21 +206,24 @@ namespace Zalbevan
         /// </summary>
         private void GetKeys(Action<Byte[]> action)
         {
-            // Very dirty, but fast!
-            this._fileStream.Seek(24, SeekOrigin.Begin);
-            var k = 0;
-            // The loop reads Count records and relies on the records lying contiguously from byte
-            // 24.
-            while (k < this.Count)
+            lock (this._binaryReader)
             {
-                var xorByte = this._binaryReader.ReadByte();
-                var valueLength = this._binaryReader.ReadUInt32();
-                this._fileStream.Seek(valueLength, SeekOrigin.Current);
-                var keyLength = this._binaryReader.ReadUInt32();
-                var keyBytes = this._binaryReader.ReadBytes((Int32)keyLength);
-                keyBytes.Xor(xorByte);
-                action(keyBytes);
-                k++;
+                // Very dirty, but fast!
+                this._fileStream.Seek(24, SeekOrigin.Begin);
+                var k = 0;
+                // The loop reads Count records and relies on the records lying contiguously from byte
+                // 24.
+                while (k < this.Count)
+                {
+                    var xorByte = this._binaryReader.ReadByte();
+                    var valueLength = this._binaryReader.ReadUInt32();
+                    this._fileStream.Seek(valueLength, SeekOrigin.Current);
+                    var keyLength = this._binaryReader.ReadUInt32();
+                    var keyBytes = this._binaryReader.ReadBytes((Int32)keyLength);
+                    keyBytes.Xor(xorByte);
+                    action(keyBytes);
+                    k++;
+                }
             }
         }
 
