@@ -112,7 +112,22 @@ namespace Zalbevan
             _semaphore.Wait();
             try
             {
-                return this._dictionary.TryRemove(key, out value);
+                var removed = this._dictionary.TryRemove(key, out value);
+
+                if (removed)
+                {
+                    // Drops the removed key from the queue, keeping the order of the other keys.
+                    var count = this._keys.Count;
+                    for (var i = 0; i < count && this._keys.TryDequeue(out var queuedKey); i++)
+                    {
+                        if (this._dictionary.ContainsKey(queuedKey))
+                        {
+                            this._keys.Enqueue(queuedKey);
+                        }
+                    }
+                }
+
+                return removed;
             }
             finally
             {

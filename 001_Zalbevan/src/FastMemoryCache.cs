@@ -147,7 +147,22 @@ namespace Zalbevan
 
             try
             {
-                return this._cache.TryRemove(key, out value);
+                var removed = this._cache.TryRemove(key, out value);
+
+                if (removed)
+                {
+                    // Drops the removed key from the queue, keeping the order of the other keys.
+                    var count = this._queue.Count;
+                    for (var i = 0; i < count && this._queue.TryDequeue(out var queuedKey); i++)
+                    {
+                        if (this._cache.ContainsKey(queuedKey))
+                        {
+                            this._queue.Enqueue(queuedKey);
+                        }
+                    }
+                }
+
+                return removed;
             }
             finally
             {
