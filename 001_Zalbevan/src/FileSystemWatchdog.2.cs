@@ -38,10 +38,13 @@ namespace Zalbevan
         {
             // Watchers are removed before the lists are cleared, so no event handler is left
             // attached to a watcher that is no longer listed.
-            this.StopWatching();
+            lock (this._lock)
+            {
+                this.StopWatching();
 
-            this._fileItems.Clear();
-            this._directoryItems.Clear();
+                this._fileItems.Clear();
+                this._directoryItems.Clear();
+            }
         }
 
         #endregion
@@ -350,7 +353,7 @@ namespace Zalbevan
             Tracer.Trace($"Adding file watcher for {item.Path}...");
 
             var fileName = Path.GetFileName(item.Path);
-            var directoryPath = Path.GetDirectoryName(item.Path);
+            var directoryPath = Path.GetDirectoryName(Path.GetFullPath(item.Path));
 
             if (IoHelpers.DirectoryExists(directoryPath))
             {
@@ -394,7 +397,7 @@ namespace Zalbevan
                 // For "C:\data\plugins" this gives the filter "plugins" and the parent "C:\data".
                 var directoryName = Path.GetFileName(directoryPath);
 
-                directoryPath = Path.GetDirectoryName(directoryPath);
+                directoryPath = Path.GetDirectoryName(Path.GetFullPath(directoryPath));
 
                 if (IoHelpers.DirectoryExists(directoryPath))
                 {
@@ -600,8 +603,16 @@ namespace Zalbevan
                     // The contents of child files are not compared. Editing a child without
                     // renaming it counts only if it alters the directory's own timestamp or
                     // attributes.
-                    if (this.IsSame(di) && this.dirHash == this.GetHash(di))
+                    try
                     {
+                        if (this.IsSame(di) && this.dirHash == this.GetHash(di))
+                        {
+                            return false;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Tracer.Warning(ex, "Failed to access directory " + di.FullName + ". Directory is in use?");
                         return false;
                     }
 
