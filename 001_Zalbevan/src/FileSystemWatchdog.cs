@@ -73,10 +73,13 @@ namespace Zalbevan
             this.StopWatching();
 
             // Clear
-            this._fileWatchers.Clear();
-            // The lists are cleared only after StopWatching has disposed every watcher, so no
-            // FileSystemWatcher is left running for an entry that is no longer listed.
-            this._directoryWatchers.Clear();
+            lock (this._lock)
+            {
+                this._fileWatchers.Clear();
+                // The lists are cleared only after StopWatching has disposed every watcher, so no
+                // FileSystemWatcher is left running for an entry that is no longer listed.
+                this._directoryWatchers.Clear();
+            }
         }
 
         #endregion
@@ -386,7 +389,7 @@ namespace Zalbevan
             // watcher reports events only for this one name in that folder. For "logs\app.txt" it
             // watches "logs" with the filter "app.txt".
             var filter = System.IO.Path.GetFileName(info.Path);
-            var folder = System.IO.Path.GetDirectoryName(info.Path);
+            var folder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(info.Path));
 
             // Without the folder no watcher is created and FileSystemWatcher stays null; the item
             // is then checked only when some other watcher raises an event.
@@ -429,7 +432,7 @@ namespace Zalbevan
             // For "data\logs" the filter is "logs" and the parent is "data", so the second watcher
             // reports only the entry named "logs" inside "data". This watcher still works while
             // the directory itself is missing, and so it catches the directory appearing later.
-            folder = System.IO.Path.GetDirectoryName(folder);
+            folder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(folder));
 
             if (IoHelpers.DirectoryExists(folder) == true)
             {
@@ -705,10 +708,18 @@ namespace Zalbevan
                         }
                         // The hash is computed only after the cheaper time and attribute check has
                         // passed, since computing it lists every child.
-                        if (this._hashValue != this.GetHash(directoryInfo))
+                        try
                         {
-                            // Changed
-                            goto changed;
+                            if (this._hashValue != this.GetHash(directoryInfo))
+                            {
+                                // Changed
+                                goto changed;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Tracer.Warning(ex, $"Failed to access directory '{directoryInfo.FullName}'");
+                            return false;
                         }
                         // Unchanged
                         return false;
