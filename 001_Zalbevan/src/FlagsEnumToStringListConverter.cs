@@ -7,10 +7,10 @@ namespace Zalbevan
     public partial class FlagsEnumToStringListConverter<T> : JsonConverter where T : struct, Enum
     {
         /// <summary>
-        /// Accepts any enum type, but WriteJson acts only on values of T.
+        /// Accepts only T, the type WriteJson acts on.
         /// </summary>
         public override Boolean CanConvert(Type objectType)
-            => typeof(Enum).IsAssignableFrom(objectType);
+            => objectType == typeof(T);
 
         /// <summary>
         /// The reverse of WriteJson: the listed member names are combined into one value of T.
