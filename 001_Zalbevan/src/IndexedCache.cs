@@ -67,7 +67,12 @@ namespace Zalbevan
                 {
                     if (!this.Dictionary.Comparer.Equals(this.Keys[0], key))
                     {
-                        existed = this.Keys.Remove(key);
+                        var index = this.Keys.FindIndex(k => this.Dictionary.Comparer.Equals(k, key));
+                        existed = index >= 0;
+                        if (existed)
+                        {
+                            this.Keys.RemoveAt(index);
+                        }
                     }
                     else
                     {
