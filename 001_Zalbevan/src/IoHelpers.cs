@@ -753,7 +753,7 @@ namespace Zalbevan
         {
             try
             {
-                directoryPath = IoHelpers.AppendLongPathPrefix(directoryPath);
+                directoryPath = IoHelpers.AppendLongPathPrefix(IoHelpers.GetFullPath(directoryPath));
                 Tracer.Verbose($"DeleteDirectory: {directoryPath}");
                 if (!Directory.Exists(directoryPath))
                 {
@@ -1345,9 +1345,9 @@ namespace Zalbevan
         }
 
         /// <summary>
-        /// Recursive step: makes sure the target folder exists, copies this folder's attributes and
-        /// timestamps per the options, then copies subfolders depth-first and finally the files of
-        /// this level through CopyFile. The first failure stops the whole copy and returns false up
+        /// Recursive step: makes sure the target folder exists, copies subfolders depth-first, then
+        /// the files of this level through CopyFile, and finally this folder's attributes and
+        /// timestamps per the options. The first failure stops the whole copy and returns false up
         /// the chain, leaving whatever was already copied.
         /// </summary>
         private static Boolean CopyDirectory(DirectoryInfo directoryInfo, String targetDirectoryPath,
@@ -1358,11 +1358,6 @@ namespace Zalbevan
                 return false;
             }
 
-            // CopyDirectoryOptions derives from CopyFileOptions, which derives from
-            // CopyAttributesAndTimestampsOptions, so the same object serves here and in CopyFile.
-            // This call's result is ignored.
-            IoHelpers.CopyAttributesAndTimestamps(directoryInfo.FullName, targetDirectoryPath,
-                options);
             foreach (var subItem in directoryInfo.EnumerateDirectories())
             {
                 if (!CopyDirectory(subItem, Path.Combine(targetDirectoryPath, subItem.Name), ref options))
@@ -1380,6 +1375,11 @@ namespace Zalbevan
                 }
             }
 
+            // CopyDirectoryOptions derives from CopyFileOptions, which derives from
+            // CopyAttributesAndTimestampsOptions, so the same object serves here and in CopyFile.
+            // This call's result is ignored.
+            IoHelpers.CopyAttributesAndTimestamps(directoryInfo.FullName, targetDirectoryPath,
+                options);
             return true;
         }
 
