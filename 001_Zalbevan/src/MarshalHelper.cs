@@ -80,7 +80,7 @@ internal static partial class MarshalHelper
             kCFSocketAutomaticallyReenableAcceptCallBack = 2,
             kCFSocketAutomaticallyReenableDataCallBack = 3,
             kCFSocketAutomaticallyReenableWriteCallBack = 8,
-            kCFSocketCloseOnInvalidate = 64,
+            kCFSocketCloseOnInvalidate = 128,
             kCFSocketAddToRunLoop = 128
         };
 
