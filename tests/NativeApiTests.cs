@@ -244,6 +244,17 @@ namespace Zalbevan.Tests
         }
 
         [Fact]
+        public void OverlayPaintsANoticeWhoseSecondaryTextDoesNotFit()
+        {
+            var overlay = new NativeOverlay();
+            File.Delete(overlay.ImageFilePath);
+
+            overlay.Show("hello", null, "\u2030\u2030\u2030");
+
+            Assert.True(File.Exists(overlay.ImageFilePath));
+        }
+
+        [Fact]
         public void DeviceControlTextRoundTrips()
         {
             // A control as the configuration writes it reads back as the same control.

@@ -550,7 +550,7 @@ namespace Zalbevan
             var overflow = paint.BreakText(text, targetRect.Width);
             // The cut point is the count paint.BreakText fits into the width, minus a few more
             // characters, and then a fixed suffix is appended.
-            return text.Substring(0, (Int32)overflow - global::p.vb(2)) + global::o.ux(12435);
+            return text.Substring(0, Math.Max(0, (Int32)overflow - global::p.vb(2))) + global::o.ux(12435);
         }
 
         /// <summary>

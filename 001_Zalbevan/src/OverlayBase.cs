@@ -366,7 +366,7 @@ namespace Zalbevan
             if (rect.Width > 0 && textWidth > rect.Width)
             {
                 var characterCount = paint.BreakText(text, rect.Width);
-                return text.Substring(0, (Int32) characterCount - 2) + "…";
+                return text.Substring(0, Math.Max(0, (Int32) characterCount - 2)) + "…";
             }
 
             return text;
