@@ -438,6 +438,8 @@ namespace Zalbevan
             this.ResetDisplayName = parameter.ResetDisplayName;
             this.ResetGroupName = parameter.ResetGroupName;
             this.SetHidden(parameter.IsHidden);
+            this.SetSupportedModes(parameter.SupportedModes);
+            this.SetHasReset(parameter.HasReset);
 
             // Range, default and format are copied only from another adjustment parameter; a plain
             // source leaves them null, with the "{0}" format.

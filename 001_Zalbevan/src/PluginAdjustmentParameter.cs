@@ -60,6 +60,8 @@ namespace Zalbevan
             this.ResetDisplayName = parameter.ResetDisplayName;
             this.ResetGroupName = parameter.ResetGroupName;
             this.SetHidden(parameter.IsHidden);
+            this.SetSupportedModes(parameter.SupportedModes);
+            this.SetHasReset(parameter.HasReset);
 
             if (parameter is PluginAdjustmentParameter adjParam)
             {
