@@ -279,6 +279,8 @@ internal class PluginActionsVerifier
                     this.AddError($"Layout '{layoutName}' element '{elementName}' command '{commandName}' does not define the items name");
                 }
 
+                trackedPluginActionNames.Add(commandName);
+
                 var prefix = "Layout '" + layoutName + "' element '" + elementName;
 
                 // One of these properties is required.
