@@ -8,11 +8,11 @@ namespace Zalbevan
     public class PluginAdjustmentValue
     {
         /// <summary>
-        /// The constructors that take a format store this field in place of a null format. With no
-        /// ValueString set, GetValueString then returns null for those instances. Only the
-        /// parameterless constructor keeps the "{0:.0}" initializer.
+        /// The constructors that take a format store this field in place of a null format, so
+        /// those instances format Value the same way as the "{0:.0}" initializer of the
+        /// parameterless constructor.
         /// </summary>
-        private readonly String _formatStringDefault = String.Empty;
+        private readonly String _formatStringDefault = "{0:.0}";
 
         /// <summary>
         ///     Gets the printable value for adjustment value.
