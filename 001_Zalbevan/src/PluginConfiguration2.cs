@@ -113,8 +113,8 @@ namespace Zalbevan
         }
 
         /// <summary>
-        /// The file path is computed here from Name at construction time and is not recomputed when
-        /// a later load sets the name.
+        /// The file path is computed here at construction time, from the plugin name while Name is
+        /// empty, and is not recomputed when a later load sets the name.
         /// </summary>
         public PluginConfiguration2(Plugin plugin, DeviceType deviceType)
         {
@@ -744,10 +744,10 @@ namespace Zalbevan
 
         /// <summary>
         /// Example: with Name Foo on a device where IsZalbevan30 is true, the result is Foo, then
-        /// ZalbevanFileNamePostfix, then Configuration.xml; otherwise it is FooConfiguration.xml. A
-        /// null Name adds nothing to the concatenation.
+        /// ZalbevanFileNamePostfix, then Configuration.xml; otherwise it is FooConfiguration.xml. An
+        /// empty Name falls back to the plugin name, and adds nothing when there is no plugin.
         /// </summary>
-        public String GetConfigurationFileName() => this.Name + (this.DeviceType.IsZalbevan30() ? PluginLayoutHelper.ZalbevanFileNamePostfix : "") + ConfigurationFileNamePostfix;
+        public String GetConfigurationFileName() => (String.IsNullOrEmpty(this.Name) ? this.Plugin?.Name : this.Name) + (this.DeviceType.IsZalbevan30() ? PluginLayoutHelper.ZalbevanFileNamePostfix : "") + ConfigurationFileNamePostfix;
 
         /// <summary>
         /// Puts the file in a fixed subfolder of the data directory that Helpers returns.
