@@ -523,8 +523,8 @@ namespace Zalbevan
 
                 while (xmlReader.ReadToFollowing(XmlPluginModeNode))
                 {
-                    // A mode whose selector names the other operating system is skipped. An empty
-                    // or unrecognized selector keeps the mode on every platform.
+                    // A mode whose selector names the other operating system is skipped with its
+                    // nested modes. An empty or unrecognized selector keeps the mode on every platform.
                     var selector = xmlReader.GetAttribute(XmlAttributeModeSelector);
                     var modeName = xmlReader.GetAttribute(XmlAttributeModeName);
                     // A mode counts as default unless the attribute says otherwise.
@@ -538,6 +538,7 @@ namespace Zalbevan
                         {
                             if (!Helpers.IsWindows())
                             {
+                                xmlReader.Skip();
                                 continue;
                             }
                         }
@@ -545,6 +546,7 @@ namespace Zalbevan
                         {
                             if (!Helpers.IsMacintosh())
                             {
+                                xmlReader.Skip();
                                 continue;
                             }
                         }

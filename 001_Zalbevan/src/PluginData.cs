@@ -91,7 +91,7 @@ namespace Zalbevan
                 {
                     throw new InvalidOperationException("No button elements found in the actions file");
                 }
-                while (reader.ReadToFollowing("button"))
+                do
                 {
                     var type = reader.GetAttribute("type") ?? "";
 
@@ -102,6 +102,7 @@ namespace Zalbevan
                     this.ReadActions(type, pluginFunctionContent, false);
                     this.ReadDoubleActions(type, pluginFunctionContent);
                 }
+                while (reader.ReadToFollowing("button"));
 
                 if (this.PluginActions.Count == 0)
                 {
@@ -206,13 +207,14 @@ namespace Zalbevan
                 {
                     return;
                 }
-                while (reader.ReadToFollowing("alias"))
+                do
                 {
                     var name = reader.GetAttribute("name");
                     var images = reader.GetAttribute("images");
 
                     this._aliases[name] = images;
                 }
+                while (reader.ReadToFollowing("alias"));
             }
         }
 
@@ -246,7 +248,7 @@ namespace Zalbevan
                 {
                     throw new InvalidOperationException("Missing layout XML");
                 }
-                while (reader.ReadToFollowing("layout"))
+                do
                 {
                     var name = reader.GetAttribute("name");
                     var customizables = reader.GetAttribute("customizables")?.Split(',', StringSplitOptions.RemoveEmptyEntries) ?? new String[0];
@@ -279,6 +281,7 @@ namespace Zalbevan
                     var layout = new PluginModeLayout(name, kbItems.ToArray(), dialItems.ToArray());
                     this._layouts[name] = layout;
                 }
+                while (reader.ReadToFollowing("layout"));
 
                 if (this._layouts.Count == 0)
                 {
@@ -396,6 +399,7 @@ namespace Zalbevan
                         if ((String.Equals(platform, "macos", StringComparison.InvariantCultureIgnoreCase) && !Helpers.IsMacintosh())
                             || (String.Equals(platform, "windows", StringComparison.InvariantCultureIgnoreCase) && !Helpers.IsWindows()))
                         {
+                            reader.Skip();
                             continue;
                         }
                     }
