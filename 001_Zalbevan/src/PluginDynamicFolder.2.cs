@@ -181,7 +181,7 @@ namespace Zalbevan
 
         /// <summary>
         /// Each name is Plugin.CommandNamePrefix plus a fixed suffix, with a null parameter. Close
-        /// relies on the navigate-left name.
+        /// relies on the navigate-up name.
         /// </summary>
         static PluginDynamicFolder()
         {
@@ -474,10 +474,10 @@ namespace Zalbevan
             this.executeGenericActionAction.Invoke(actionName, actionParameter, diff);
 
         /// <summary>
-        /// The folder closes by requesting the shared navigate-left action, with no parameter and a
+        /// The folder closes by requesting the shared navigate-up action, with no parameter and a
         /// zero diff.
         /// </summary>
-        protected void Close() => this.ExecuteGenericAction(navigateLeftActionName, null, 0);
+        protected void Close() => this.ExecuteGenericAction(navigateUpActionName, null, 0);
 
         /// <summary>
         /// Creates the action name based on <see cref="actionParameter"/>.
