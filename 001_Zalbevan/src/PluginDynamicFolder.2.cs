@@ -267,7 +267,7 @@ namespace Zalbevan
         /// <param name="deviceType"></param>
         /// <returns></returns>
         public virtual PluginDynamicFolderNavigation GetNavigationArea(DeviceType deviceType) =>
-            PluginDynamicFolderNavigation.None;
+            this.navigation;
 
         /// <summary>
         ///     Gets the button's action names.

@@ -70,7 +70,7 @@ namespace Zalbevan
         /// </summary>
         private ZalbevanOperatingSystem     osField = ZalbevanOperatingSystem.All;
         /// <summary>
-        /// Backs the obsolete Navigation property; GetNavigationArea does not read it.
+        /// Backs the obsolete Navigation property; GetNavigationArea returns it by default.
         /// </summary>
         private PluginDynamicFolderNavigation navigationField = PluginDynamicFolderNavigation.None;
         /// <summary>
@@ -189,8 +189,7 @@ namespace Zalbevan
         public PluginDynamicFolderNavigation Navigation
         {
             get => this.navigationField;
-            // Still writable by subclasses, but the value has no effect on GetNavigationArea's
-            // default result.
+            // Still writable by subclasses; the value is GetNavigationArea's default result.
             protected set => this.navigationField = value;
         }
 
@@ -394,9 +393,8 @@ namespace Zalbevan
 
         public virtual PluginDynamicFolderNavigation GetNavigationArea(DeviceType deviceType)
         {
-            // Returns None for every device type and does not fall back to the obsolete Navigation
-            // property.
-            return PluginDynamicFolderNavigation.None;
+            // Returns the value of the obsolete Navigation property for every device type.
+            return this.navigationField;
         }
 
         /// <summary>
