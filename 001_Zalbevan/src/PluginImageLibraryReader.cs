@@ -48,10 +48,10 @@ namespace Zalbevan
                 {
                     using (var reader = new BinaryReader(fs))
                     {
-                        // The image count is a UInt32 at byte 36. The entry table is then read in
+                        // The image count is a UInt32 at byte 300. The entry table is then read in
                         // sequence starting at byte 23, with each entry an 8-byte hash followed by
                         // a 4-byte offset, so 12 bytes per image.
-                        fs.Seek(offset: 36, SeekOrigin.Begin);
+                        fs.Seek(offset: 300, SeekOrigin.Begin);
 
                         var count = reader.ReadUInt32();
 
