@@ -136,6 +136,20 @@ namespace Zalbevan.Tests
             Assert.Equal("S1", reread.LinkActions.GetParameter("ToMix").WorkspaceName);
         }
 
+        [Fact]
+        public void PagesWithoutSpaceBetweenThemAllLoad()
+        {
+            var configuration = new PluginConfiguration2();
+            Assert.True(configuration.LoadXml(@"<ZalbevanXmlPlugin Name='Studio'><ProfileModes><Layout Name='Edit' /></ProfileModes><Profile><Mode name='Edit'>
+                <TouchPages><TouchPage name='P1'><commands /></TouchPage><TouchPage name='P2'><commands /></TouchPage><TouchPage name='P3'><commands /></TouchPage></TouchPages>
+                <EncoderPages><EncoderPage name='E1'><commands /></EncoderPage><EncoderPage name='E2'><commands /></EncoderPage></EncoderPages>
+              </Mode></Profile></ZalbevanXmlPlugin>"));
+
+            var layout = configuration.GetLayout("Edit");
+            Assert.All(new[] { "P1", "P2", "P3" }, name => Assert.NotNull(layout.TouchPages.GetItem(name)));
+            Assert.All(new[] { "E1", "E2" }, name => Assert.NotNull(layout.EncoderPages.GetItem(name)));
+        }
+
         private static Object ReadDefinitions(String xml)
         {
             var definitions = Activator.CreateInstance(typeof(Plugin).Assembly.GetType("Zalbevan.MessageDefinitions"), true);

@@ -224,6 +224,7 @@ namespace Zalbevan
                 if (String.IsNullOrEmpty(name))
                 {
                     Tracer.Warning("'TouchAction' element missing 'name' attribute");
+                    xmlReader.Read();
                     continue;
                 }
 
@@ -232,7 +233,7 @@ namespace Zalbevan
                 var touchPageXml = xmlReader.ReadOuterXml();
                 touchPage.Commands.Read(touchPageXml);
             }
-            while (xmlReader.ReadToFollowing("TouchPage"));
+            while (xmlReader.IsStartElement("TouchPage") || xmlReader.ReadToFollowing("TouchPage"));
 
             return true;
         }
@@ -253,13 +254,14 @@ namespace Zalbevan
                 if (String.IsNullOrEmpty(name))
                 {
                     Tracer.Warning("'EncoderPage' element missing 'name' attribute");
+                    xmlReader.Read();
                     continue;
                 }
 
                 var encoderPageXml = xmlReader.ReadOuterXml();
                 this.encoderPages.CreateItem(name, displayName).LoadContent(encoderPageXml);
             }
-            while (xmlReader.ReadToFollowing("EncoderPage"));
+            while (xmlReader.IsStartElement("EncoderPage") || xmlReader.ReadToFollowing("EncoderPage"));
 
             return true;
         }
@@ -275,7 +277,7 @@ namespace Zalbevan
                 return false;
             }
 
-            while (xmlReader.ReadToFollowing("WheelPage"))
+            while (xmlReader.IsStartElement("WheelPage") || xmlReader.ReadToFollowing("WheelPage"))
             {
                 var name = xmlReader.GetAttribute("name");
                 var displayName = xmlReader.GetAttribute("display-name");
@@ -285,6 +287,7 @@ namespace Zalbevan
                 if (String.IsNullOrEmpty(name) || String.IsNullOrEmpty(type))
                 {
                     Tracer.Warning("'WheelPage' element missing 'name' or 'type' attribute");
+                    xmlReader.Read();
                     continue;
                 }
 
