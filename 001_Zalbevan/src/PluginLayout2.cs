@@ -198,10 +198,10 @@ namespace Zalbevan
                     throw new Exception("Can't find PluginLayout tag in file");
                 }
 
-                // Scans the nodes after that point and acts only on PluginLayout elements whose
+                // Scans the nodes from that element on and acts only on PluginLayout elements whose
                 // pluginModeName equals this layout's mode, ignoring case; if several elements
                 // match, each one's pages are added in turn.
-                while (xmlReader.Read())
+                do
                 {
                     if (xmlReader.NodeType != XmlNodeType.Element)
                     {
@@ -232,6 +232,7 @@ namespace Zalbevan
 
                     validItems = true;
                 }
+                while (xmlReader.Read());
             }
 
             // When no element matches, this is only logged, and the lists stay empty for
@@ -256,14 +257,15 @@ namespace Zalbevan
                 return false;
             }
 
-            while (reader.ReadToFollowing("TouchPage"))
+            while (reader.IsStartElement("TouchPage") || reader.ReadToFollowing("TouchPage"))
             {
                 var name = reader.GetAttribute("name");
-                // A page without a name is skipped with a warning, and the search continues from
-                // the same position.
+                // A page without a name is skipped with a warning, and the search continues after
+                // its start tag.
                 if (String.IsNullOrEmpty(name))
                 {
                     Tracer.Warning("Missing name for touch page");
+                    reader.Read();
                     continue;
                 }
 
@@ -290,12 +292,13 @@ namespace Zalbevan
                 return false;
             }
 
-            while (reader.ReadToFollowing("EncoderPage"))
+            while (reader.IsStartElement("EncoderPage") || reader.ReadToFollowing("EncoderPage"))
             {
                 var name = reader.GetAttribute("name");
                 if (String.IsNullOrEmpty(name))
                 {
                     Tracer.Warning("Missing name for encoder page");
+                    reader.Read();
                     continue;
                 }
 
@@ -319,7 +322,7 @@ namespace Zalbevan
                 return false;
             }
 
-            while (reader.ReadToFollowing("WheelPage"))
+            while (reader.IsStartElement("WheelPage") || reader.ReadToFollowing("WheelPage"))
             {
                 // All three attributes are read before the name check, while the reader is still
                 // on the WheelPage element.
@@ -329,6 +332,7 @@ namespace Zalbevan
                 if (String.IsNullOrEmpty(name))
                 {
                     Tracer.Warning("Missing name for wheel page");
+                    reader.Read();
                     continue;
                 }
 
