@@ -15,11 +15,11 @@ namespace Zalbevan
         /// The list properties return these same list objects, so whatever a caller adds to or
         /// removes from them is what SaveContent later writes.
         /// </summary>
-        private readonly List<String> _touchPages;
+        private readonly List<String> _touchPages = new List<String>();
 
-        private readonly List<String> _encoderPages;
+        private readonly List<String> _encoderPages = new List<String>();
 
-        private readonly List<String> _wheelPages;
+        private readonly List<String> _wheelPages = new List<String>();
 
         private String _activateAction;
 
