@@ -44,8 +44,27 @@ namespace Zalbevan.Tests
             Assert.False(actions.Single(a => a.Name == "Record").IsModeSupported("Basic"));
         }
 
+        [Fact]
+        public void ElementsWithoutSpaceBetweenThemAndModesOfTheOtherSystemReadRight()
+        {
+            var otherSystem = Helpers.IsWindows() ? "macos" : "windows";
+            var definitions = ReadDefinitions($@"<plugin><info/>
+                <actions><action name='A'><button name='Play'/></action><action name='B'><button name='Stop'/></action></actions>
+                <layouts><layout name='Main'><button name='Play' controls='Button1'/></layout><layout name='Other'><button name='Stop' controls='Button1'/></layout></layouts>
+                <modes><mode name='Main'/><mode name='Far' platform='{otherSystem}'><mode name='Other'/></mode><mode name='Other'/></modes></plugin>");
+            var modes = (PluginMode[])definitions.GetType().GetProperty("PluginModes").GetValue(definitions);
+            var actions = (List<PluginAction>)definitions.GetType().GetProperty("PluginActions").GetValue(definitions);
+
+            Assert.Equal(new[] { "Main", "Other" }, modes.Select(m => m.Name));
+            Assert.Equal(new[] { "Stop" }, modes[1].GetLayoutItems(DeviceControlType.Button).Select(i => i.ActionName));
+            Assert.Contains(actions, a => a.Name == "Stop");
+        }
+
         [Theory]
         [InlineData("<mode name='Main'/>", "", "<button name='Play' controls='Button1'/>", 0)]
+        [InlineData("<mode name='Main'/><mode name='Main'/>", "", "<button name='Play' controls='Button1'/>", 1)]
+        [InlineData("<mode name='Main'/>", "", "<button name='Play' controls='Button1'/> <button name='Play' controls='Button2'/>", 1)]
+        [InlineData("<mode name='Main'/>", "", "<button name='Play' controls='Button1'/> <button name='Play' items='x' controls='Button2'/>", 0)]
         [InlineData("<mode name='Main'/> <mode name='Setup'><information/></mode>", "", "<button name='Play' controls='Button1'/>", 0)]
         [InlineData("<mode name='Main'/> <mode name='Other'/>", "", "<button name='Play' controls='Button1'/>", 1)]
         [InlineData("<mode name='Main'/> <mode name='Main'/>", "", "<button name='Play' controls='Button1'/>", 1)]

@@ -151,11 +151,11 @@ namespace Zalbevan
                 }
 
                 // Go through all "actions" nodes and collect all plugin actions with their descriptors.
-                while (xmlReader.ReadToFollowing(XmlPluginActionNode))
+                while (xmlReader.IsStartElement(XmlPluginActionNode) || xmlReader.ReadToFollowing(XmlPluginActionNode))
                 {
                     var type = xmlReader.GetAttribute(XmlAttributeActionType) ?? "";
-                    // ReadOuterXml moves the reader past the whole element, so the next
-                    // ReadToFollowing resumes after it rather than inside it.
+                    // ReadOuterXml moves the reader past the whole element, onto the next sibling
+                    // when no whitespace lies between them, so the loop checks that node first.
                     var subXmlContent = xmlReader.ReadOuterXml();
                     this.ReadActions(type, subXmlContent, true);
                     this.ReadActions(type, subXmlContent, false);
@@ -376,7 +376,7 @@ namespace Zalbevan
 
                 while (true)
                 {
-                    switch (xmlReader.ReadToFollowing(XmlPluginLayoutItemNode))
+                    switch (xmlReader.IsStartElement(XmlPluginLayoutItemNode) || xmlReader.ReadToFollowing(XmlPluginLayoutItemNode))
                     {
                         case true:
                             var layoutName = xmlReader.GetAttribute(XmlAttributeName);
@@ -519,9 +519,10 @@ namespace Zalbevan
                 else
                 {
                     xmlReader.ReadToFollowing(XmlPluginModeNode);  //  Skip the parent mode node
+                    xmlReader.Read();
                 }
 
-                while (xmlReader.ReadToFollowing(XmlPluginModeNode))
+                while (xmlReader.IsStartElement(XmlPluginModeNode) || xmlReader.ReadToFollowing(XmlPluginModeNode))
                 {
                     // A mode whose selector names the other operating system is skipped with its
                     // nested modes. An empty or unrecognized selector keeps the mode on every platform.

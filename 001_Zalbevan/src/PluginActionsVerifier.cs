@@ -65,7 +65,7 @@ internal class PluginActionsVerifier
                 return;
             }
 
-            while (info.ElementsReader.ReadToFollowing(PluginXml.ModeElementName))
+            while (info.ElementsReader.IsStartElement(PluginXml.ModeElementName) || info.ElementsReader.ReadToFollowing(PluginXml.ModeElementName))
             {
                 var modeName = info.ElementsReader.GetAttribute(PluginXml.ModeNameAttributeName);
                 // If a mode has no alias attribute, the mode name is used. For example, a mode
@@ -141,7 +141,7 @@ internal class PluginActionsVerifier
             this._allPluginActionNames.AddRange(GenericActions.GetActionNames(true));
             this._commandNames.AddRange(GenericActions.GetActionNames(false));
 
-            while (actionsReader.ReadToFollowing(PluginXml.ActionElementName))
+            while (actionsReader.IsStartElement(PluginXml.ActionElementName) || actionsReader.ReadToFollowing(PluginXml.ActionElementName))
             {
                 var commandName = actionsReader.GetAttribute(PluginXml.CommandAttributeName);
 
@@ -225,7 +225,7 @@ internal class PluginActionsVerifier
     {
         using (var layoutReader = XmlReader.Create(new System.IO.StringReader(xml)))
         {
-            while (layoutReader.ReadToFollowing("layout"))
+            while (layoutReader.IsStartElement("layout") || layoutReader.ReadToFollowing("layout"))
             {
                 var layoutName = layoutReader.GetAttribute(PluginXml.LayoutNameAttributeName);
 

@@ -80,7 +80,7 @@ namespace Zalbevan
 
                 // Each element found is fully consumed by HasInlineLayout, so the next search
                 // resumes after it.
-                while (reader.ReadToFollowing(global::o.ux(23763)))
+                while (reader.IsStartElement(global::o.ux(23763)) || reader.ReadToFollowing(global::o.ux(23763)))
                 {
                     var modeName = reader.GetAttribute(global::o.ux(23720));
                     // Without its own layout attribute, a mode uses its mode name as its layout
@@ -169,7 +169,7 @@ namespace Zalbevan
                 this._commandNames.AddRange(GenericActions.GetActionNames(true));
                 this._adjustmentNames.AddRange(GenericActions.GetActionNames(false));
 
-                while (reader.ReadToFollowing(global::o.ux(17427)))
+                while (reader.IsStartElement(global::o.ux(17427)) || reader.ReadToFollowing(global::o.ux(17427)))
                 {
                     var groupName = reader.GetAttribute(global::o.ux(23260));
 
@@ -255,7 +255,7 @@ namespace Zalbevan
         {
             using (var reader = XmlReader.Create(new StringReader(xml)))
             {
-                while (reader.ReadToFollowing(global::o.ux(17796)))
+                while (reader.IsStartElement(global::o.ux(17796)) || reader.ReadToFollowing(global::o.ux(17796)))
                 {
                     var layoutName = reader.GetAttribute(global::o.ux(17604));
 
