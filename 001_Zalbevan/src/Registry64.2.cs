@@ -210,10 +210,11 @@ namespace Zalbevan
                                                    Registry64.RegOptionNonVolatile,
                                                    0,
                                                    IntPtr.Zero,
-                                                   out _,
+                                                   out var createdHandle,
                                                    out _);
             if (result == 0)
             {
+                new RegistryHandle(createdHandle).Dispose();
                 return true;
             }
 
@@ -250,7 +251,7 @@ namespace Zalbevan
         {
             // Existence is tested by opening the combined path from the hive with a separate
             // handle that is closed at once. Any failure to open, not only absence, reports false.
-            using (var key = new RegistryHandle(this.RegistryHive, Registry64.Combine(this.RegistryPath, keyName)))
+            using (var key = new RegistryHandle(this.RegistryHive, Registry64.Combine(this.RegistryPath, keyName), readOnly: true))
             {
                 return key.IsInvalid == false;
             }
@@ -609,7 +610,7 @@ namespace Zalbevan
             }
 
             public RegistryHandle(Registry64Hive registryHive, String registryPath, Boolean readOnly = false)
-                : base(new IntPtr(-1), registryHive == Registry64Hive.LocalMachine)
+                : base(new IntPtr(-1), ownsHandle: true)
             {
                 // A 64-bit process already sees the 64-bit view, so the flag is only added from a
                 // 32-bit process, where it keeps the open out of the 32-bit view.
