@@ -261,6 +261,7 @@ namespace Zalbevan
             /// </summary>
             private const Int32 KEY_READ = 0x00020019;
             private const Int32 KEY_WRITE = 0x00020006;
+            private const Int32 DELETE = 0x00010000;
 
             [DllImport("advapi32")]
             private static extern Int32 RegCloseKey(IntPtr registryHandle);
@@ -288,13 +289,13 @@ namespace Zalbevan
             /// becomes true and the caller must check it.
             /// </summary>
             public SafeRegistryHandle(Registry64Hive registryHive, String subKeyPath, Boolean readOnly)
-                      : base(new IntPtr(-1), (Int32)registryHive == 0)
+                      : base(new IntPtr(-1), true)
             {
                 // Check 64-bit process
                 var registryView64 = Environment.Is64BitProcess ? 0 : KEY_WOW64_64KEY;
-                // readOnly false requests KEY_WRITE, which is also how SubKeyExists opens its
-                // probe handle.
-                var keyAccessRights = readOnly ? KEY_READ : KEY_WRITE;
+                // readOnly false requests read, write and delete rights, which RegDeleteTree
+                // needs on the parent handle.
+                var keyAccessRights = readOnly ? KEY_READ : (KEY_READ | KEY_WRITE | DELETE);
 
                 // The hive enum value is passed as the root handle, so its numeric values must be
                 // the predefined root key handles.
@@ -423,6 +424,7 @@ namespace Zalbevan
                 return false;
             }
 
+            new SafeRegistryHandle(createResultHandle).Dispose();
             return true;
         }
 
@@ -454,7 +456,7 @@ namespace Zalbevan
         /// </summary>
         public Boolean SubKeyExists(String keyName)
         {
-            using (var subKey = new SafeRegistryHandle(this.RegistryHive, Registry64.Combine(this.RegistryPath, keyName), false))
+            using (var subKey = new SafeRegistryHandle(this.RegistryHive, Registry64.Combine(this.RegistryPath, keyName), true))
             {
                 return subKey.IsInvalid == false;
             }
