@@ -27,14 +27,14 @@ namespace Zalbevan.SimpleWebSocket
 
                 // Capacity is preset to the exact frame size, so the buffer returned by GetBuffer
                 // has no unused tail.
-                using (var stream = new MemoryStream(payload!.Length + NonSigBytes))
+                using (var stream = new MemoryStream(payloadLength + NonSigBytes))
                 {
                     using (var writer = new BinaryWriter(stream))
                     {
                         writer.Write((UInt32)Sig);
                         writer.Write(messageId);
 
-                        var kh = payload!.GetKnuthHash();
+                        var kh = (payload ?? Array.Empty<Byte>()).GetKnuthHash();
                         writer.Write((UInt64)kh);
                         writer.Write(payloadLength);
 
