@@ -130,7 +130,7 @@ namespace Zalbevan.SimpleWebSocket
                     return false;
                 }
 
-                var effectivePort = 0;
+                var effectivePort = fixedPort;
 
                 if (effectivePort <= 0)
                 {
