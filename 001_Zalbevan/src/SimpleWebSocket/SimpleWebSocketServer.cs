@@ -49,7 +49,7 @@ namespace Zalbevan.SimpleWebSocket
                 // data written if the stream had to grow. Sizing the capacity to header plus
                 // payload avoids trailing bytes that would fail TryUnpack's length check; a 5-byte
                 // payload gives a 25-byte frame.
-                using (var memoryStream = new MemoryStream(HeaderSize + payload.Length))
+                using (var memoryStream = new MemoryStream(HeaderSize + length))
                 using (var binaryWriter = new BinaryWriter(memoryStream))
                 {
                     binaryWriter.Write(SimpleWebSocketMessage.Marker);
@@ -57,7 +57,7 @@ namespace Zalbevan.SimpleWebSocket
 
                     // The hash covers only the payload, and the receiver recomputes it with the
                     // same GetKnuthHash call to detect a payload that changed in transit.
-                    var hash = payload.GetKnuthHash();
+                    var hash = (payload ?? new Byte[0]).GetKnuthHash();
 
                     binaryWriter.Write(hash);
                     binaryWriter.Write(length);
