@@ -403,7 +403,7 @@ namespace Zalbevan
             var res = text.IndexOfNoCase("PluginResources.");
             if (res > 0)
             {
-                text = text.Substring(res + 17);
+                text = text.Substring(res + 16);
                 text = text.Replace(".Name", "").Replace(".DisplayName", "").Replace(".AxisName", "").Replace(".DiffName", "").Replace(".ToggleName", "").Replace(".CommandName", "");
             }
 
@@ -706,7 +706,7 @@ namespace Zalbevan
             // becomes the key, and the remaining pieces are rejoined with commas, so "k,x,y" gives
             // key "k" with value "x,y". Repeated keys are joined with commas rather than making
             // ToDictionary throw.
-            keyValuePairs = input.Split(new[] { '&', '=' }, StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Select(parts => parts.Select(part => Uri.UnescapeDataString(part)).ToArray()).GroupBy(parts => parts[0], parts => parts.Length > 2 ? String.Join(",", parts, 1, parts.Length - 1) : parts.Length > 1 ? parts[1] : "").ToDictionary(group => group.Key, group => String.Join(",", group));
+            keyValuePairs = input.Split(new[] { '&', '=' }, StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Where(parts => parts.Length > 0).Select(parts => parts.Select(part => Uri.UnescapeDataString(part)).ToArray()).GroupBy(parts => parts[0], parts => parts.Length > 2 ? String.Join(",", parts, 1, parts.Length - 1) : parts.Length > 1 ? parts[1] : "").ToDictionary(group => group.Key, group => String.Join(",", group));
 
             return true;
         }
@@ -729,7 +729,7 @@ namespace Zalbevan
                     // The same parsing as the '?'-prefixed overload. Here anything before the
                     // first '?' is dropped, such as a full URL, and any further leading '?'
                     // characters are trimmed.
-                    return query.Substring(num + 1).TrimStart('?').Split(new[] { '&', '=' }, StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Select(parts => parts.Select(part => Uri.UnescapeDataString(part)).ToArray()).GroupBy(parts => parts[0], parts => parts.Length > 2 ? String.Join(",", parts, 1, parts.Length - 1) : parts.Length > 1 ? parts[1] : "").ToDictionary(group => group.Key, group => String.Join(",", group));
+                    return query.Substring(num + 1).TrimStart('?').Split(new[] { '&', '=' }, StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Where(parts => parts.Length > 0).Select(parts => parts.Select(part => Uri.UnescapeDataString(part)).ToArray()).GroupBy(parts => parts[0], parts => parts.Length > 2 ? String.Join(",", parts, 1, parts.Length - 1) : parts.Length > 1 ? parts[1] : "").ToDictionary(group => group.Key, group => String.Join(",", group));
             }
         }
 
