@@ -25,10 +25,10 @@ namespace Zalbevan
 
         public override String ToString()
         {
-            return $"{this.TotalNanoseconds / (TicksInMillisecond * 100):0.00}s";
+            return $"{this.TotalNanoseconds / (TicksInMillisecond * 100 * 1000.0):0.00}s";
         }
 
-        public Double TotalNanoseconds => (DateTime.Now.Ticks - this._startTicks) / (100.0 / TicksInNanosecond);
+        public Double TotalNanoseconds => (DateTime.Now.Ticks - this._startTicks) * (1000.0 / TicksInNanosecond);
 
         public Int64 TotalMilliseconds => (Int64)Math.Round((DateTime.Now.Ticks - this._startTicks) / (Double)TicksInMillisecond);
 
