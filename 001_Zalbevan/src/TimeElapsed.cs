@@ -37,18 +37,18 @@ namespace Zalbevan
 
         public override String ToString()
         {
-            return $"{this.TotalNanoseconds / TimeSpan.TicksPerMillisecond:0.0###}ms";
+            return $"{this.TotalNanoseconds / 1000000.0:0.0###}ms";
         }
 
         /// <summary>
         /// Returns value in nanoseconds.
         /// </summary>
-        public Double TotalNanoseconds => (DateTime.Now.Ticks - this.TickBase) / (Double)TicksInNanosecond;
+        public Double TotalNanoseconds => (DateTime.Now.Ticks - this.TickBase) * 100.0;
 
         /// <summary>
         /// Returns value in milliseconds.
         /// </summary>
-        public Int64 TotalMilliseconds => (Int64)Math.Round(this.TotalNanoseconds / TimeSpan.TicksPerMillisecond);
+        public Int64 TotalMilliseconds => (Int64)Math.Round(this.TotalNanoseconds / 1000000.0);
 
         /// <summary>
         /// Returns value in seconds.
