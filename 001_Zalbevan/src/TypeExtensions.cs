@@ -258,8 +258,10 @@ namespace Zalbevan {
         /* return true if method is overriden */
         /* return false, if method is not overriden, the type do not contain defined method by its name */
         public static Boolean IsMethodOverriden(this Type type, String methodName) {
-            /* get information about base method information, and check if base and derivered types do contain explicit type selector */
-            return type.GetMethod(methodName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.DeclaringType?.FullName?.EqualsNoCase(type.FullName) == true;
+            /* check if a method with given name declared in the type has its base definition in another type */
+            return type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Any((m) => {
+                return (m.Name.EqualsExactly(methodName) && m.GetBaseDefinition().DeclaringType != m.DeclaringType);
+            });
         }
     }
 }
