@@ -39,8 +39,8 @@ public sealed class XliffFileWriter : IDisposable
         this._xmlWriter.WriteEndElement();
         this._xmlWriter.WriteEndDocument();
         this._xmlWriter.Flush();
-        this._xmlWriter.Close();
         this._fileStream.Flush();
+        this._xmlWriter.Close();
         this._fileStream.Close();
     }
 
