@@ -384,7 +384,7 @@ namespace Zalbevan
                         // can come back even when nothing was added.
                         if (File.Exists(currentFilePathToAdd))
                         {
-                            zip.CreateEntryFromFile(currentFilePathToAdd, directoryPathInArchive);
+                            zip.CreateEntryFromFile(currentFilePathToAdd, FileSystemPathToArchivePath(Path.Combine(directoryPathInArchive, Path.GetFileName(currentFilePathToAdd))));
                         }
                     }
                 }
