@@ -792,7 +792,7 @@ namespace Zalbevan.EvleRa
                     FilePath = Path.Combine(context.temporaryDirectory.DirectoryPath, ".NET", relativePath);
                 }
             }
-            if (File.Exists(FilePath))
+            if (File.Exists(FilePath) && IsPathInsideDirectory(context.temporaryDirectory.DirectoryPath, FilePath))
             {
                 imageData = IoHelpers.ReadBinaryFile(FilePath);
                 return true;
@@ -800,6 +800,12 @@ namespace Zalbevan.EvleRa
             Tracer.Trace($"Icon{width}x{width} not found from the plugin directory or .NET subdirectory.");
             imageData = null;
             return false;
+        }
+
+        private static Boolean IsPathInsideDirectory(String directoryPath, String filePath)
+        {
+            var root = Path.GetFullPath(directoryPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(filePath).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         private Boolean VerifyMissingStructure(String errorContext, ref VerifyContext context)
