@@ -168,6 +168,7 @@ namespace Zalbevan.Tests
             Assert.Equal("Example", data.PluginLibraryPackageMetadata.Name);
             Assert.True(data.ZalbevanPluginMetadata.IsWindowsSupported);
             Assert.True(data.ZalbevanPluginMetadata.IsMacSupported);
+            Assert.False(data.ZalbevanPluginMetadata.IsUniversalPlugin);
             Assert.NotNull(data.ZalbevanPluginMetadata.Icon256x256);
             // The yaml command prints the metadata text as the package holds it.
             Assert.Equal(File.ReadAllText(Path.Combine(TestPaths.ExamplePackageDirectory, "metadata", "PluginMetadata.yaml")), data.MetadataYamlString);

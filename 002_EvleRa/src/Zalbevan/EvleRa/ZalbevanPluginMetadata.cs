@@ -59,7 +59,7 @@ namespace Zalbevan.EvleRa
             // The capability checks are done once here, so later changes to the package metadata
             // do not reach these flags.
             this.IsApplicationPlugin = metadata.PluginCapabilities.ContainsNoCase("Application");
-            this.IsUniversalPlugin  = metadata.PluginCapabilities.ContainsNoCase("Universal") == false;
+            this.IsUniversalPlugin  = metadata.PluginCapabilities.ContainsNoCase("Universal");
             this.MoreContentUrl = metadata.MoreContentUrl;
             this.MinimumZalbevanVersion = metadata.MinimumZalbevanVersion;
         }
