@@ -76,6 +76,7 @@ namespace Zalbevan.Tests
             ZalbevanTelemetry.Instance.EnableTelemetry(false);
             ZalbevanTelemetry.Instance.TrackEvent("WhileDisabled", new Dictionary<String, String> { ["Id"] = this._id + "-disabled" });
             ZalbevanTelemetry.Instance.CreateEvent(ZalbevanTelemetryEventType.DailyUsage).AddProperty("Id", this._id + "-disabled").Track();
+            ZalbevanTelemetry.Instance.TrackException(new InvalidOperationException("while disabled"), new Dictionary<String, String> { ["Id"] = this._id + "-disabled" });
             ZalbevanTelemetry.Instance.EnableTelemetry(true);
             ZalbevanTelemetry.Instance.TrackEvent(ZalbevanTelemetryEventType.ZalbevanStarted, new Dictionary<String, String> { ["Id"] = this._id + "-dropped" });
 

@@ -90,9 +90,9 @@ namespace Zalbevan
             // Taken once at start-up, so every item in a session carries the same timestamp, not
             // the time of the event.
             this._telemetryClient.Context.GlobalProperties["TimestampUtc"] = DateTime.UtcNow.ToString("s");
-            // This runs before PersonalDataConsent is read from settings below, so the value
-            // recorded is always False; SetPersonalDataConsent does not refresh it either.
-            this._telemetryClient.Context.GlobalProperties["PersonalDataConsent"] = this.PersonalDataConsent.ToString();
+            // This runs before PersonalDataConsent is read from settings below, so the stored
+            // setting is read here directly; SetPersonalDataConsent refreshes it later.
+            this._telemetryClient.Context.GlobalProperties["PersonalDataConsent"] = ZalbevanSettings.Instance.Get("PersonalDataConsent", false).ToString();
             this._telemetryClient.Context.GlobalProperties["SystemVersion"] = Environment.OSVersion.ToString();
             this._telemetryClient.Context.GlobalProperties["SystemBitness"] = Environment.Is64BitOperatingSystem ? "64" : "32";
             this._telemetryClient.Context.GlobalProperties["SystemPlatform"] = Helpers.GetOperatingSystem().ToString();
@@ -135,6 +135,10 @@ namespace Zalbevan
         {
             Tracer.Trace($"Set personal data consent by user request ({set})");
             this.PersonalDataConsent = set;
+            if (this._telemetryClient != null)
+            {
+                this._telemetryClient.Context.GlobalProperties["PersonalDataConsent"] = this.PersonalDataConsent.ToString();
+            }
             ZalbevanSettings.Instance.Set("PersonalDataConsent", this.PersonalDataConsent);
         }
 
@@ -269,7 +273,10 @@ namespace Zalbevan
         {
             try
             {
-                this.TrackExceptionInternal(exception, properties, metrics);
+                if (this.IsEnabled)
+                {
+                    this.TrackExceptionInternal(exception, properties, metrics);
+                }
             }
             catch (Exception e)
             {

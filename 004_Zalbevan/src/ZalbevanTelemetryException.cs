@@ -19,8 +19,7 @@ namespace Zalbevan
         }
 
         /// <summary>
-        /// Unlike events, TrackException itself does not check IsEnabled; only the _isEnabled check
-        /// in Track gates it.
+        /// TrackException checks IsEnabled when it runs, as well as the _isEnabled check in Track.
         /// </summary>
         protected override void TrackObject(System.Collections.Generic.IDictionary<string, string> properties, System.Collections.Generic.IDictionary<string, double> metrics)
             => ZalbevanTelemetry.Instance.TrackException(this.Exception, properties, metrics);
