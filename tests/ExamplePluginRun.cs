@@ -26,7 +26,7 @@ namespace Zalbevan.Tests
         public static String DllPath => Path.Combine(TestPaths.ExamplePackageDirectory, "win", "ExamplePlugin.dll");
 
         /// <summary>
-        /// The native API the host uses: 005's NativeApi, which PluginLoader finds once its
+        /// The native API the host uses: ZalbevanService's NativeApi, which PluginLoader finds once its
         /// assembly is loaded.
         /// </summary>
         public static INativeApi LoadNativeApi()

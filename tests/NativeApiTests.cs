@@ -58,7 +58,7 @@ namespace Zalbevan.Tests
             InputSender.InputSent += onInputSent;
             try
             {
-                // The host's native API is 005's, found by PluginLoader.
+                // The host's native API is ZalbevanService's, found by PluginLoader.
                 Assert.IsType<NativeApi>(example.Host.NativeApi);
 
                 plugin.EnqueueCommand(new ActionString("Example", "Zalbevan.Example.ShortcutCommand", "{Ctrl}{Shift}A"), null);

@@ -39,7 +39,7 @@ namespace Zalbevan.Host
             this.Settings = new HostPluginSettings(settingsFilePath);
 
             // The native API is the one PluginLoader finds by type name among the loaded
-            // assemblies (005's NativeApi).
+            // assemblies (ZalbevanService's NativeApi).
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(NativeApi).TypeHandle);
             this.NativeApi = PluginLoader.LoadNativeApi();
             this.NativeApi.Start();

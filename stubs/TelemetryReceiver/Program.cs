@@ -1,5 +1,5 @@
 // Stand-in for the telemetry ingestion service, which can't be had here: a console program that
-// listens on loopback, accepts what the telemetry client (004's ZalbevanTelemetry, through the
+// listens on loopback, accepts what the telemetry client (ZalbevanTelemetry, through the
 // Application Insights SDK) posts to <IngestionEndpoint>/v2/track - gzip'd, newline-delimited JSON
 // items - answers as the service does, and prints each item.
 //
