@@ -7,12 +7,12 @@ namespace Zalbevan.Tests
     using Xunit;
 
     /// <summary>
-    /// A plugin run in a host, one test per job: the example plugin's built dll loaded through
+    /// A plugin run in a host, one test per feature: the example plugin's built dll loaded through
     /// PluginLoader and driven through the calls a host makes.
     /// </summary>
     public class PluginRunTests
     {
-        // Job 28: the loader creates the application and the plugin and sets both up, but loads
+        // The loader creates the application and the plugin and sets both up, but loads
         // no action; the native API is the one it finds by type name.
         [Fact]
         public void LoaderCreatesPluginAndApplicationWithTheHostsNativeApi()
@@ -30,7 +30,7 @@ namespace Zalbevan.Tests
             plugin.Dispose();
         }
 
-        // Job 1: a plugin is named after its type without "Plugin", and its own Load runs in
+        // A plugin is named after its type without "Plugin", and its own Load runs in
         // TryLoad after its dynamic actions are in.
         [Fact]
         public void PluginIsNamedAfterItsTypeAndItsLoadRuns()
@@ -44,7 +44,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 3: a static action runs in the plugin class once no dynamic action or page takes it,
+        // A static action runs in the plugin class once no dynamic action or page takes it,
         // and is named by its parameter.
         [Fact]
         public void StaticActionRunsInThePluginClass()
@@ -58,7 +58,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 4: dynamic actions are named after their types; a command counts per parameter and
+        // Dynamic actions are named after their types; a command counts per parameter and
         // redraws, an adjustment turns and its reset companion sets it back.
         [Fact]
         public void DynamicCommandAndAdjustmentRunAndNotify()
@@ -87,7 +87,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 5: a multistate command steps through its states, a two-state command toggles and
+        // A multistate command steps through its states, a two-state command toggles and
         // turns on; names follow the state, or the state the action string names.
         [Fact]
         public void MultistateAndTwoStateCommandsChangeState()
@@ -109,7 +109,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 6: the host finds a dynamic folder, initializes it through its private Init (a
+        // The host finds a dynamic folder, initializes it through its private Init (a
         // folder with no group of its own gets the plugin's localized default group), and the
         // folder's buttons and encoder change what it shows and tell the host.
         [Fact]
@@ -154,7 +154,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 7: a command folder is offered as the parameter of the one "Command Folder" action;
+        // A command folder is offered as the parameter of the one "Command Folder" action;
         // the button opens the folder, whose buttons are its command's parameters, and a command
         // runs and is named by the folder.
         [Fact]
@@ -174,7 +174,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 7: a button page's commands and an encoder page's dials are picked by parameter;
+        // A button page's commands and an encoder page's dials are picked by parameter;
         // the pages run, name, draw and value them, and report a parameter they don't have.
         [Fact]
         public void ButtonAndEncoderPagesTakeInput()
@@ -204,7 +204,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 13: a new plugin is "Pending"; the status its Load sets reaches the host at once.
+        // A new plugin is "Pending"; the status its Load sets reaches the host at once.
         [Fact]
         public void StatusMessageReachesTheHost()
         {
@@ -222,9 +222,9 @@ namespace Zalbevan.Tests
             plugin.Dispose();
         }
 
-        // Job 17: a plugin asks the host to run a generic action, and generic actions' parameters
-        // are offered for names the plugin doesn't have. Job 34: the request, like the plugin's
-        // other change notices, comes on the thread pool (status changes come at once: job 13).
+        // A plugin asks the host to run a generic action, and generic actions' parameters
+        // are offered for names the plugin doesn't have. The request, like the plugin's
+        // other change notices, comes on the thread pool (status changes come at once).
         [Fact]
         public void GenericActionsAreAskedForAndOffered()
         {
@@ -243,7 +243,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 30: TryUnload takes the dynamic actions out again; what the plugin's own Load added
+        // TryUnload takes the dynamic actions out again; what the plugin's own Load added
         // stays until the plugin goes.
         [Fact]
         public void TryUnloadRemovesTheDynamicActions()
@@ -264,7 +264,7 @@ namespace Zalbevan.Tests
             run.Plugin.Dispose();
         }
 
-        // Job 31: press, release and touch go to the action that takes them; a press it doesn't
+        // Press, release and touch go to the action that takes them; a press it doesn't
         // take is queued as a command.
         [Fact]
         public void ButtonAndTouchEventsReachTheirAction()
@@ -286,7 +286,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 32: encoder ticks queued in a burst all reach the adjustment.
+        // Encoder ticks queued in a burst all reach the adjustment.
         [Fact]
         public void EncoderTicksReachTheAdjustment()
         {
@@ -303,7 +303,7 @@ namespace Zalbevan.Tests
             }
         }
 
-        // Job 33: the host's lists (button devices get the command-folder and plugin-information
+        // The host's lists (button devices get the command-folder and plugin-information
         // entries), parameters, images and values.
         [Fact]
         public void HostGetsListsParametersImagesAndValues()
