@@ -424,8 +424,8 @@ namespace Zalbevan.EvleRa
                 return this.VerifyStructure(nameof(metadata.PluginFileName), $"Unsupported file {nameof(metadata.PluginFileName)} name, must end with 'Plugin'.", ref context);
             }
 
-            if (this.VerifyPlatformDirectoryStructure(nameof(metadata.PluginFolderWin), metadata.PluginFolderWin, ".\\win", out var winSupported, out var winClassName, ref context) == false ||
-                this.VerifyPlatformDirectoryStructure(nameof(metadata.PluginFolderMac), metadata.PluginFolderMac, ".\\mac", out var macSupported, out var macClassName, ref context) == false)
+            if (this.VerifyPlatformDirectoryStructure(nameof(metadata.PluginFolderWin), metadata.PluginFolderWin, ".\\win", out var winSupported, out var winPluginFilePath, ref context) == false ||
+                this.VerifyPlatformDirectoryStructure(nameof(metadata.PluginFolderMac), metadata.PluginFolderMac, ".\\mac", out var macSupported, out var macPluginFilePath, ref context) == false)
             {
                 return false;
             }
@@ -434,10 +434,10 @@ namespace Zalbevan.EvleRa
                 return this.Error("At least one of the supported platforms has to be a valid plugin plugin.");
             }
 
-            this.VerifyProviderStructure(metadata.Icon16x16, 16, out var icon16x16Binary, ref context);
-            this.VerifyProviderStructure(metadata.Icon32x32, 32, out var icon32x32Binary, ref context);
-            this.VerifyProviderStructure(metadata.Icon48x48, 48, out var icon48x48Binary, ref context);
-            if (this.VerifyProviderStructure(metadata.Icon256x256, 256, out var icon256x256Binary, ref context) == false)
+            this.VerifyIconStructure(metadata.Icon16x16, 16, out var icon16x16Binary, ref context);
+            this.VerifyIconStructure(metadata.Icon32x32, 32, out var icon32x32Binary, ref context);
+            this.VerifyIconStructure(metadata.Icon48x48, 48, out var icon48x48Binary, ref context);
+            if (this.VerifyIconStructure(metadata.Icon256x256, 256, out var icon256x256Binary, ref context) == false)
             {
                 return this.VerifyStructure(nameof(metadata.Icon256x256), "Icon256x256 not found.", ref context);
             }
@@ -466,12 +466,12 @@ namespace Zalbevan.EvleRa
             }
             if (winSupported)
             {
-                if (IsAlwaysValid(winClassName) == false)
+                if (IsAlwaysValid(winPluginFilePath) == false)
                 {
                     return false;
                 }
             }
-            else if (IsAlwaysValid(macClassName) == false)
+            else if (IsAlwaysValid(macPluginFilePath) == false)
             {
                 return false;
             }
@@ -705,14 +705,14 @@ namespace Zalbevan.EvleRa
         };
 
         /// <summary>
-        /// Saves the text resource <paramref name="resouceName"/> with the template values filled in to <paramref name="relativePlatformDirectory"/> in the solution directory.
+        /// Saves the text resource <paramref name="resourceName"/> with the template values filled in to <paramref name="relativeFilePath"/> in the solution directory.
         /// </summary>
-        private Boolean SaveResource(String resouceName, String relativePlatformDirectory, ref GenerateContext context)
+        private Boolean SaveResource(String resourceName, String relativeFilePath, ref GenerateContext context)
         {
             try
             {
-                relativePlatformDirectory = relativePlatformDirectory.Replace('\\', Path.DirectorySeparatorChar);
-                var text = EmbeddedResources.ReadTextFile("EvleRa.Templates." + resouceName);
+                relativeFilePath = relativeFilePath.Replace('\\', Path.DirectorySeparatorChar);
+                var text = EmbeddedResources.ReadTextFile("EvleRa.Templates." + resourceName);
                 text = text
                     .Replace(@"${ZalbevanSolutionGuid}", context.solutionGuid)
                     .Replace(@"${ZalbevanPluginName}", context.pluginName)
@@ -729,7 +729,7 @@ namespace Zalbevan.EvleRa
                 {
                     text = text.Replace(@"${ZalbevanMacOnly}", "");
                 }
-                return IoHelpers.WriteTextFile(Path.Combine(context.solutionDirectoryPath, relativePlatformDirectory), text);
+                return IoHelpers.WriteTextFile(Path.Combine(context.solutionDirectoryPath, relativeFilePath), text);
             }
             catch (Exception ex)
             {
@@ -739,15 +739,15 @@ namespace Zalbevan.EvleRa
         }
 
         /// <summary>
-        /// Saves the binary resource <paramref name="resouceName"/> to <paramref name="relativePlatformDirectory"/> in the solution directory.
+        /// Saves the binary resource <paramref name="resourceName"/> to <paramref name="relativeFilePath"/> in the solution directory.
         /// </summary>
-        private Boolean SaveBinaryResource(String resouceName, String relativePlatformDirectory, ref GenerateContext context)
+        private Boolean SaveBinaryResource(String resourceName, String relativeFilePath, ref GenerateContext context)
         {
             try
             {
-                relativePlatformDirectory = relativePlatformDirectory.Replace('\\', Path.DirectorySeparatorChar);
-                var buffer = EmbeddedResources.ReadBinaryFile("EvleRa.BinaryTemplates." + resouceName);
-                return IoHelpers.WriteBinaryFile(Path.Combine(context.solutionDirectoryPath, relativePlatformDirectory), buffer);
+                relativeFilePath = relativeFilePath.Replace('\\', Path.DirectorySeparatorChar);
+                var buffer = EmbeddedResources.ReadBinaryFile("EvleRa.BinaryTemplates." + resourceName);
+                return IoHelpers.WriteBinaryFile(Path.Combine(context.solutionDirectoryPath, relativeFilePath), buffer);
             }
             catch (Exception ex)
             {
@@ -756,45 +756,45 @@ namespace Zalbevan.EvleRa
             }
         }
 
-        private Boolean VerifyPlatformDirectoryStructure(String directoryName, String platfromDirectory, String defaultValue, out Boolean isSupported, out String className, ref VerifyContext context)
+        private Boolean VerifyPlatformDirectoryStructure(String directoryName, String platformDirectory, String defaultValue, out Boolean isSupported, out String pluginFilePath, ref VerifyContext context)
         {
-            if (String.IsNullOrEmpty(platfromDirectory))
+            if (String.IsNullOrEmpty(platformDirectory))
             {
                 isSupported = false;
-                className = null;
+                pluginFilePath = null;
                 return true;
             }
             isSupported = true;
-            platfromDirectory = platfromDirectory.Replace('\\', '/').TrimStart('.', '/', Path.DirectorySeparatorChar).Trim().Replace('/', Path.DirectorySeparatorChar);
-            className = Path.Combine(context.temporaryDirectory.DirectoryPath, platfromDirectory, context.metadata.PluginFileName);
+            platformDirectory = platformDirectory.Replace('\\', '/').TrimStart('.', '/', Path.DirectorySeparatorChar).Trim().Replace('/', Path.DirectorySeparatorChar);
+            pluginFilePath = Path.Combine(context.temporaryDirectory.DirectoryPath, platformDirectory, context.metadata.PluginFileName);
 
-            if (File.Exists(className))
+            if (File.Exists(pluginFilePath))
             {
                 return true;
             }
 
-            return this.VerifyStructure(nameof(context.metadata.PluginFileName), $"The plugin file `{Path.Combine(platfromDirectory, context.metadata.PluginFileName)}` was not found. The default directory is `{defaultValue}`, set by `{directoryName}`.", ref context);
+            return this.VerifyStructure(nameof(context.metadata.PluginFileName), $"The plugin file `{Path.Combine(platformDirectory, context.metadata.PluginFileName)}` was not found. The default directory is `{defaultValue}`, set by `{directoryName}`.", ref context);
         }
 
-        private Boolean VerifyProviderStructure(String relativePath, Int32 width, out Byte[] imageData, ref VerifyContext context)
+        private Boolean VerifyIconStructure(String relativePath, Int32 width, out Byte[] imageData, ref VerifyContext context)
         {
-            String FilePath;
+            String filePath;
             if (String.IsNullOrEmpty(relativePath))
             {
-                FilePath = Path.Combine(context.temporaryDirectory.DirectoryPath, ".NET", $"Icon{width}x{width}.png");
+                filePath = Path.Combine(context.temporaryDirectory.DirectoryPath, ".NET", $"Icon{width}x{width}.png");
             }
             else
             {
                 relativePath = relativePath.Replace('\\', '/');
-                FilePath = Path.Combine(context.temporaryDirectory.DirectoryPath, relativePath);
-                if (File.Exists(FilePath) == false)
+                filePath = Path.Combine(context.temporaryDirectory.DirectoryPath, relativePath);
+                if (File.Exists(filePath) == false)
                 {
-                    FilePath = Path.Combine(context.temporaryDirectory.DirectoryPath, ".NET", relativePath);
+                    filePath = Path.Combine(context.temporaryDirectory.DirectoryPath, ".NET", relativePath);
                 }
             }
-            if (File.Exists(FilePath) && IsPathInsideDirectory(context.temporaryDirectory.DirectoryPath, FilePath))
+            if (File.Exists(filePath) && IsPathInsideDirectory(context.temporaryDirectory.DirectoryPath, filePath))
             {
-                imageData = IoHelpers.ReadBinaryFile(FilePath);
+                imageData = IoHelpers.ReadBinaryFile(filePath);
                 return true;
             }
             Tracer.Trace($"Icon{width}x{width} not found from the plugin directory or .NET subdirectory.");
