@@ -19,17 +19,17 @@ namespace Zalbevan
         {
             try
             {
-                var sec = new PipeSecurity();
-                SecurityIdentifier sid1 = new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null);
-                var sid2 = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
+                var pipeSecurity = new PipeSecurity();
+                SecurityIdentifier localSystemSid = new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null);
+                var administratorsSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
 
                 // SetAccessRule replaces any rule for LocalSystem; the next two calls add to the
                 // list, so only these three identities are granted access.
-                sec.SetAccessRule(new PipeAccessRule(sid1, PipeAccessRights.ReadWrite, AccessControlType.Allow));
-                sec.AddAccessRule(new PipeAccessRule(sid2, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                pipeSecurity.SetAccessRule(new PipeAccessRule(localSystemSid, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                pipeSecurity.AddAccessRule(new PipeAccessRule(administratorsSid, PipeAccessRights.ReadWrite, AccessControlType.Allow));
                 // The current user also gets CreateNewInstance so the owner can open further
                 // server instances of this pipe name.
-                sec.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Owner,
+                pipeSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Owner,
                     PipeAccessRights.ReadData | PipeAccessRights.WriteData | PipeAccessRights.CreateNewInstance |
                     PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.TakeOwnership,
                     AccessControlType.Allow));
@@ -45,7 +45,7 @@ namespace Zalbevan
                         PipeOptions.None,
                         0x1000,
                         0x1000,
-                        sec))
+                        pipeSecurity))
                     {
                         Tracer.Trace("NamedPipeServer: Server waiting for client connection [" + this._serverName + "]");
                         while (true)
@@ -53,25 +53,25 @@ namespace Zalbevan
                             try
                             {
                                 pipe.WaitForConnection();
-                                var sr = new StreamReader(pipe);
-                                var sw = new StreamWriter(pipe);
+                                var reader = new StreamReader(pipe);
+                                var writer = new StreamWriter(pipe);
 
                                 String message;
                                 // ReadLine returns null once the client closes its end, which ends
                                 // the session and leads to Disconnect.
-                                while ((message = sr.ReadLine()) != null)
+                                while ((message = reader.ReadLine()) != null)
                                 {
-                                    action(message.Trim(), sr, sw);
+                                    action(message.Trim(), reader, writer);
                                     // Flushing after each line pushes the handler's reply to the
                                     // client before the next line is read.
-                                    sw.Flush();
+                                    writer.Flush();
                                 }
 
                                 pipe.Disconnect();
                             }
-                            catch (Exception e2)
+                            catch (Exception ex)
                             {
-                                Tracer.Warning(e2, "NamedPipeServer: client [re]connected [" + this._serverName + "]");
+                                Tracer.Warning(ex, "NamedPipeServer: client [re]connected [" + this._serverName + "]");
                                 // Breaking disposes this pipe, and the outer loop recreates it
                                 // with the same security.
                                 break;
@@ -80,9 +80,9 @@ namespace Zalbevan
                     }
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Tracer.Error(e1, "NamedPipeServer: closed! [" + this._serverName + "]");
+                Tracer.Error(ex, "NamedPipeServer: closed! [" + this._serverName + "]");
             }
         }
     }
