@@ -55,7 +55,7 @@ namespace Zalbevan
                 var mutexSecurity = new MutexSecurity();
                 mutexSecurity.AddAccessRule(mutexAccessRule);
 
-                using (var mtx = MutexAcl.Create(false, prefix + "Zalbevan.Mutex", out var createdNew, mutexSecurity))
+                using (var mutex = MutexAcl.Create(false, prefix + "Zalbevan.Mutex", out var createdNew, mutexSecurity))
                 {
                     var hasHandle = false;
                     try
@@ -64,7 +64,7 @@ namespace Zalbevan
                         {
                             // this thread should own Zalbevan.Mutex
                             // if it doesn't own it in 10ms it means Zalbevan is already running
-                            hasHandle = mtx.WaitOne(10, false);
+                            hasHandle = mutex.WaitOne(10, false);
 
                             // if createdNew == false, the mutex already existed and Zalbevan is running
                             if (createdNew == false)
@@ -97,7 +97,7 @@ namespace Zalbevan
                         // called by a thread that does not own it.
                         if (hasHandle)
                         {
-                            mtx.ReleaseMutex();
+                            mutex.ReleaseMutex();
                         }
                     }
                 }
@@ -121,9 +121,9 @@ namespace Zalbevan
             }
             // Returns false when the file is missing or Process.Start throws, so the caller can
             // try the next location.
-            Boolean PrevLaunchDevAssembly(String path)
+            Boolean TryStartIn(String directoryPath)
             {
-                var filePath = Path.Combine(path, "zalbevan.exe");
+                var filePath = Path.Combine(directoryPath, "zalbevan.exe");
                 if (File.Exists(filePath))
                 {
                     try
@@ -146,16 +146,16 @@ namespace Zalbevan
 
             // The folder of the entry assembly is tried first, so a copy placed next to the
             // running executable wins over the installed one.
-            var currAssembly = System.Reflection.Assembly.GetEntryAssembly().GetFilePath();
+            var entryAssemblyDirectory = System.Reflection.Assembly.GetEntryAssembly().GetFilePath();
 
-            if (PrevLaunchDevAssembly(currAssembly))
+            if (TryStartIn(entryAssemblyDirectory))
             {
                 return true;
             }
 
             var launchPath = Path.Combine(Win32Helpers.GetProgramFiles32(), "Zalbevan Software");
 
-            if (PrevLaunchDevAssembly(launchPath))
+            if (TryStartIn(launchPath))
             {
                 return true;
             }
