@@ -79,20 +79,20 @@ namespace Zalbevan
 
                 // Removal uses a separate list because a Dictionary cannot be changed while it is
                 // being enumerated.
-                foreach (var p in this._processIdsToRemove)
+                foreach (var processId in this._processIdsToRemove)
                 {
-                    if (this._processes.TryGetValue(p, out var processName))
+                    if (this._processes.TryGetValue(processId, out var processName))
                     {
-                        UpdateProcessState(p, processName, isStarted: false);
+                        UpdateProcessState(processId, processName, isStarted: false);
                     }
-                    this._processes.Remove(p);
+                    this._processes.Remove(processId);
                 }
             }
-            catch (Warning w)
+            catch (Warning warning)
             {
                 // Warning is caught before Exception so it is logged as a trace message, not as a
                 // failure.
-                Tracer.Trace("ProcessWatcher.UpdateProcessList() warning: " + w.Message);
+                Tracer.Trace("ProcessWatcher.UpdateProcessList() warning: " + warning.Message);
             }
             catch (Exception e)
             {
