@@ -17,10 +17,10 @@ namespace Zalbevan.EvleRa
 
             // Keeps at most the first 16 bytes of an icon so the printed metadata stays short; a
             // null icon stays null and shorter arrays are kept whole.
-            byte[] GetExtract(byte[] array)
+            byte[] GetExtract(byte[] icon)
             {
-                if (array == null) { return null; }
-                return array.SubArray(0, Math.Min(16, array.Length));
+                if (icon == null) { return null; }
+                return icon.SubArray(0, Math.Min(16, icon.Length));
             }
 
             // With no command given, only the help text is printed and no operation runs.
