@@ -54,9 +54,9 @@ namespace Zalbevan
         {
             if (ZalbevanServiceNamedPipe.TrySendPipeMessage("ping", out String response))
             {
-                if (Int32.TryParse(response, out Int32 port))
+                if (Int32.TryParse(response, out Int32 reply))
                 {
-                    return port;
+                    return reply;
                 }
             }
 
