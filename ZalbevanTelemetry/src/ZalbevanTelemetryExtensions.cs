@@ -29,9 +29,9 @@ namespace Zalbevan
             {
                 return new ZalbevanTelemetryException(zalbevanTelemetry, exception);
             }
-            catch (System.Exception exception2)
+            catch (System.Exception ex)
             {
-                Tracer.Error(exception2, "Cannot create telemetry exception");
+                Tracer.Error(ex, "Cannot create telemetry exception");
             }
             return new ZalbevanTelemetryException();
         }
