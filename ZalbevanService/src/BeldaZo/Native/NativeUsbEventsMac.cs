@@ -58,15 +58,15 @@ namespace BeldaZo.Native
             lock (this.currentDevicesLock)
             {
 
-                List<MonoMac.IOKit.USBCommunicationDevice> p = MonoMac.IOKit.SerialPortIOKit.GetUSBCommunicationDevices();
+                List<MonoMac.IOKit.USBCommunicationDevice> devices = MonoMac.IOKit.SerialPortIOKit.GetUSBCommunicationDevices();
                 // Except compares by the type's Equals; a device counts as new or gone only if no
                 // equal entry exists in the other list. The result is lazy, but both lists are
                 // fixed before the lock ends, so enumerating it later stays consistent.
-                newItems = connect ? p.Except(this.currentDevices) : this.currentDevices.Except(p);
+                newItems = connect ? devices.Except(this.currentDevices) : this.currentDevices.Except(devices);
 
                 // The snapshot is replaced while locked so two watcher events cannot both report
                 // the same change.
-                this.currentDevices = p;
+                this.currentDevices = devices;
             }
             // Handlers run outside the lock, so a slow or re-entrant handler cannot block the next
             // diff.
