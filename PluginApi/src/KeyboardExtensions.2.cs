@@ -55,11 +55,11 @@ namespace Zalbevan
             // offset from A, which assumes A..Z are consecutive. Example: "q" gives A + 16.
             if (@string.Length == 1)
             {
-                var c1 = Char.ToUpperInvariant(@string[0]);
-                switch (c1)
+                var letter = Char.ToUpperInvariant(@string[0]);
+                switch (letter)
                 {
                     case >= 'A' and <= 'Z':
-                        virtualKeyCode = (VirtualKeyCode)((Int32)VirtualKeyCode.A + c1 - 'A');
+                        virtualKeyCode = (VirtualKeyCode)((Int32)VirtualKeyCode.A + letter - 'A');
                         return true;
                 }
             }
@@ -110,18 +110,18 @@ namespace Zalbevan
         /// </summary>
         public static String GetString(this ModifierKey modifierKey, Boolean isWindows)
         {
-            var string0 = "";
+            var label = "";
 
             Boolean AddString(ModifierKey key, String text)
             {
                 if (modifierKey.HasFlag(key))
                 {
-                    if (string0.Length > 0)
+                    if (label.Length > 0)
                     {
-                        string0 += " + ";
+                        label += " + ";
                     }
 
-                    string0 += text;
+                    label += text;
                     return true;
                 }
 
@@ -157,7 +157,7 @@ namespace Zalbevan
                 AddString(ModifierKey.LeftShift, "Shift");
             }
 
-            return string0;
+            return label;
         }
 
         public static String GetNormalizedString(this ModifierKey modifierKey)
@@ -171,18 +171,18 @@ namespace Zalbevan
         /// </summary>
         public static String GetNormalizedString(this ModifierKey modifierKey, Boolean isWindows)
         {
-            var string0 = "";
+            var normalized = "";
 
             Boolean AddString(ModifierKey key, String text)
             {
                 if (modifierKey.HasFlag(key))
                 {
-                    if (string0.Length > 0)
+                    if (normalized.Length > 0)
                     {
-                        string0 += ",";
+                        normalized += ",";
                     }
 
-                    string0 += text;
+                    normalized += text;
                     return true;
                 }
 
@@ -218,7 +218,7 @@ namespace Zalbevan
                 AddString(ModifierKey.LeftShift, "Shift");
             }
 
-            return string0;
+            return normalized;
         }
 
         public static String GetDisplayName(this ModifierKey modifierKey)
@@ -231,16 +231,16 @@ namespace Zalbevan
         /// </summary>
         public static String GetDisplayName(this ModifierKey modifierKey, Boolean isWindows)
         {
-            var string0 = "";
+            var displayName = "";
 
             void AddString(String text)
             {
-                if (string0.Length > 0)
+                if (displayName.Length > 0)
                 {
-                    string0 += " + ";
+                    displayName += " + ";
                 }
 
-                string0 += text;
+                displayName += text;
             }
 
             if (isWindows)
@@ -296,7 +296,7 @@ namespace Zalbevan
                 }
             }
 
-            return string0;
+            return displayName;
         }
 
         /// <summary>
@@ -331,13 +331,13 @@ namespace Zalbevan
             // loop is skipped.
             for (var i = 0; i < tokens.Length - 1; i += 1)
             {
-                if (!tokens[i].TryParseModifierKey(out var modifierKey1))
+                if (!tokens[i].TryParseModifierKey(out var tokenModifierKey))
                 {
                     Tracer.Error($"Unexpected modifier key in: {tokens[i]}.");
                     return false;
                 }
 
-                modifierKey |= modifierKey1;
+                modifierKey |= tokenModifierKey;
             }
 
             // This check comes after the loop but is still reached before tokens are indexed,
