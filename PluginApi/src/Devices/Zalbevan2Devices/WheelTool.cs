@@ -536,28 +536,28 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             this._bitmapBuilder.SetBackgroundImage(this._clockImage);
             this._bitmapBuilder.TranslateToCenter();
             var now = DateTime.Now;
-            // Fractional minutes and hours make the hands move smoothly: at 3:30:30, num is 30.5
-            // and num2 is about 3.508.
-            var num = now.Minute + now.Second / 60.0;
-            var num2 = now.Hour + num / 60.0;
+            // Fractional minutes and hours make the hands move smoothly: at 3:30:30, minutes is
+            // 30.5 and hours is about 3.508.
+            var minutes = now.Minute + now.Second / 60.0;
+            var hours = now.Hour + minutes / 60.0;
             // Angles are in radians: a fixed offset plus one full turn (2π) per 12 hours for the
             // hour hand and per 60 minutes for the minute hand. At 3:30:00 the hour hand is 3.5/12
             // of a turn past the offset.
-            var num3 = -1.5707963267948966 + 6.283185307179586 * num2 / 12.0;
-            var num4 = -1.5707963267948966 + 6.283185307179586 * num / 60.0;
+            var hourAngle = -1.5707963267948966 + 6.283185307179586 * hours / 12.0;
+            var minuteAngle = -1.5707963267948966 + 6.283185307179586 * minutes / 60.0;
             // Each hand is a line from its tip to the center with a disc at the tip. The hour hand
             // is length 6 and width 4, and the minute hand is length 10 and width 2.
-            this._bitmapBuilder.DrawLine(6f * SingleMath.Cos(num3), 6f * SingleMath.Sin(num3), 0, 0, this._clockHourColor, 4);
-            this._bitmapBuilder.FillCircle(6f * SingleMath.Cos(num3), 6f * SingleMath.Sin(num3), 2, this._clockHourColor);
-            this._bitmapBuilder.DrawLine(10f * SingleMath.Cos(num4), 10f * SingleMath.Sin(num4), 0, 0, this._clockHourColor, 2);
-            this._bitmapBuilder.FillCircle(10f * SingleMath.Cos(num4), 10f * SingleMath.Sin(num4), 1, this._clockHourColor);
+            this._bitmapBuilder.DrawLine(6f * SingleMath.Cos(hourAngle), 6f * SingleMath.Sin(hourAngle), 0, 0, this._clockHourColor, 4);
+            this._bitmapBuilder.FillCircle(6f * SingleMath.Cos(hourAngle), 6f * SingleMath.Sin(hourAngle), 2, this._clockHourColor);
+            this._bitmapBuilder.DrawLine(10f * SingleMath.Cos(minuteAngle), 10f * SingleMath.Sin(minuteAngle), 0, 0, this._clockHourColor, 2);
+            this._bitmapBuilder.FillCircle(10f * SingleMath.Cos(minuteAngle), 10f * SingleMath.Sin(minuteAngle), 1, this._clockHourColor);
             if (isStarted)
             {
                 // Uses one turn per 60 seconds, with a short tail drawn on the opposite side of
                 // the center.
-                var num5 = -1.5707963267948966 + 6.283185307179586 * now.Second / 60.0;
-                this._bitmapBuilder.DrawLine(8f * SingleMath.Cos(num5), 8f * SingleMath.Sin(num5), 0, 0, this._clockMinuteColor, 1);
-                this._bitmapBuilder.DrawLine(-2f * SingleMath.Cos(num5), -2f * SingleMath.Sin(num5), 0, 0, this._clockMinuteColor, 1);
+                var secondAngle = -1.5707963267948966 + 6.283185307179586 * now.Second / 60.0;
+                this._bitmapBuilder.DrawLine(8f * SingleMath.Cos(secondAngle), 8f * SingleMath.Sin(secondAngle), 0, 0, this._clockMinuteColor, 1);
+                this._bitmapBuilder.DrawLine(-2f * SingleMath.Cos(secondAngle), -2f * SingleMath.Sin(secondAngle), 0, 0, this._clockMinuteColor, 1);
             }
             // Drawn last so it covers the point where the hands meet.
             this._bitmapBuilder.FillCircle(0, 0, 4, this._clockMinuteColor);
