@@ -543,8 +543,8 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             // Angles are in radians: a fixed offset plus one full turn (2π) per 12 hours for the
             // hour hand and per 60 minutes for the minute hand. At 3:30:00 the hour hand is 3.5/12
             // of a turn past the offset.
-            var hourAngle = -1.5707963267948966 + 6.283185307179586 * hours / 12.0;
-            var minuteAngle = -1.5707963267948966 + 6.283185307179586 * minutes / 60.0;
+            var hourAngle = -Math.PI / 2 + Math.Tau * hours / 12.0;
+            var minuteAngle = -Math.PI / 2 + Math.Tau * minutes / 60.0;
             // Each hand is a line from its tip to the center with a disc at the tip. The hour hand
             // is length 6 and width 4, and the minute hand is length 10 and width 2.
             this._bitmapBuilder.DrawLine(6f * SingleMath.Cos(hourAngle), 6f * SingleMath.Sin(hourAngle), 0, 0, this._clockHourColor, 4);
@@ -555,7 +555,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             {
                 // Uses one turn per 60 seconds, with a short tail drawn on the opposite side of
                 // the center.
-                var secondAngle = -1.5707963267948966 + 6.283185307179586 * now.Second / 60.0;
+                var secondAngle = -Math.PI / 2 + Math.Tau * now.Second / 60.0;
                 this._bitmapBuilder.DrawLine(8f * SingleMath.Cos(secondAngle), 8f * SingleMath.Sin(secondAngle), 0, 0, this._clockMinuteColor, 1);
                 this._bitmapBuilder.DrawLine(-2f * SingleMath.Cos(secondAngle), -2f * SingleMath.Sin(secondAngle), 0, 0, this._clockMinuteColor, 1);
             }
