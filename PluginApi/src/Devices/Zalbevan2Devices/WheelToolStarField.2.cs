@@ -9,7 +9,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
     {
         private readonly Timer starsTimer;
 
-        private readonly Random randomWorks = new Random();
+        private readonly Random random = new Random();
 
         private readonly WheelToolStarField.Star[] stars = new WheelToolStarField.Star[324];
 
@@ -38,7 +38,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             {
                 // Initial depths spread over 0..17999, while respawned stars start at 8000. Both x
                 // and y cover -240..239 because the upper bound of Next is exclusive.
-                this.stars[i] = new WheelToolStarField.Star(this.randomWorks.Next(-240, +240), this.randomWorks.Next(-240, +240), this.randomWorks.Next(0, 18000));
+                this.stars[i] = new WheelToolStarField.Star(this.random.Next(-240, +240), this.random.Next(-240, +240), this.random.Next(0, 18000));
             }
         }
 
@@ -85,8 +85,8 @@ namespace Zalbevan.Devices.Zalbevan2Devices
                     // or more, so DrawStar never divides by zero.
                     if (star.Z < 1.0f)
                     {
-                        star.X = this.randomWorks.Next(-240, +240);
-                        star.Y = this.randomWorks.Next(-240, +240);
+                        star.X = this.random.Next(-240, +240);
+                        star.Y = this.random.Next(-240, +240);
                         star.Z = 8000.0f;
                     }
 
@@ -104,15 +104,15 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             const Single F = 2000.0f;
 
             // The offset shrinks as depth grows: X = 120 at Z = 480 gives 60.
-            var v = V * star.X / star.Z;
-            var f = V * star.Y / star.Z;
+            var offsetX = V * star.X / star.Z;
+            var offsetY = V * star.Y / star.Z;
             // The scale grows as the star approaches: Z = 1000 gives 0.5, and Z near 1 gives
             // almost 1.
-            var sy = Math.Max((F - star.Z) / F, 0.0f);
+            var scale = Math.Max((F - star.Z) / F, 0.0f);
 
             bitmapBuilder.Translate(24, 24);
-            bitmapBuilder.Translate(v, f);
-            bitmapBuilder.Scale(sy, sy);
+            bitmapBuilder.Translate(offsetX, offsetY);
+            bitmapBuilder.Scale(scale, scale);
             bitmapBuilder.FillCircle(12, 12, 12, BitmapColor.White);
             bitmapBuilder.ResetMatrix();
         }
