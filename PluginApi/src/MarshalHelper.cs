@@ -6,46 +6,46 @@ internal static partial class MarshalHelper
 {
     public static IntPtr ToNSString(string value)
     {
-        if (!InteropHelpers.TryGetNSString(value, out var o)) return IntPtr.Zero;
-        return o;
+        if (!InteropHelpers.TryGetNSString(value, out var nsString)) return IntPtr.Zero;
+        return nsString;
     }
 
     public static IntPtr ToNSArray(IntPtr[] value)
     {
-        if (!TryGetNSArray(value, out var o)) return IntPtr.Zero;
-        return o;
+        if (!TryGetNSArray(value, out var nsArray)) return IntPtr.Zero;
+        return nsArray;
     }
 
-    public static bool TryGetNSArray(IntPtr[] value, out IntPtr o)
+    public static bool TryGetNSArray(IntPtr[] value, out IntPtr nsArray)
     {
-        o = IntPtr.Zero;
+        nsArray = IntPtr.Zero;
         if (value == null) return false;
         // One pointer-sized slot per handle, e.g. 3 handles on 64-bit give 24 bytes; an empty
         // array allocates 0 bytes and yields an empty NSArray.
-        var hdlAry = Marshal.AllocHGlobal(value.Length * IntPtr.Size);
+        var buffer = Marshal.AllocHGlobal(value.Length * IntPtr.Size);
         for (var i = 0; i < value.Length; i++)
         {
-            Marshal.WriteIntPtr(hdlAry, i * IntPtr.Size, value[i]);
+            Marshal.WriteIntPtr(buffer, i * IntPtr.Size, value[i]);
         }
 
-        var res = ObjectiveCRuntime.MessageSendIntPtr(ObjectiveCRuntime.GetClass("NSArray"), "arrayWithObjects:count:", hdlAry, value.Length);
+        var result = ObjectiveCRuntime.MessageSendIntPtr(ObjectiveCRuntime.GetClass("NSArray"), "arrayWithObjects:count:", buffer, value.Length);
         // arrayWithObjects:count: copies the pointers into the new array, so the scratch buffer
         // can be freed right after the call.
-        Marshal.FreeHGlobal(hdlAry);
-        o = res;
-        return res != IntPtr.Zero;
+        Marshal.FreeHGlobal(buffer);
+        nsArray = result;
+        return result != IntPtr.Zero;
     }
 
     public static IntPtr ToNSArray(string[] value)
     {
-        if (!TryGetNSArray(value, out var o)) return IntPtr.Zero;
-        return o;
+        if (!TryGetNSArray(value, out var nsArray)) return IntPtr.Zero;
+        return nsArray;
     }
 
-    public static bool TryGetNSArray(string[] value, out IntPtr o)
+    public static bool TryGetNSArray(string[] value, out IntPtr nsArray)
     {
-        // A null array stays null through ?., so this returns false with o set to zero.
-        return TryGetNSArray(value?.Select(ToNSString).ToArray(), out o);
+        // A null array stays null through ?., so this returns false with nsArray set to zero.
+        return TryGetNSArray(value?.Select(ToNSString).ToArray(), out nsArray);
     }
 
     public static class ObjCRuntime
