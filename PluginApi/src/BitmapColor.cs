@@ -359,7 +359,7 @@ namespace Zalbevan
             h /= 60.0;
             // Splits the hue into six 60-degree sectors; a hue of exactly 360 gives sector 6,
             // handled like sector 0.
-            var z = (Int32)Math.Floor(h);
+            var sector = (Int32)Math.Floor(h);
             // x is the second-largest component before the offset m is added; for h 120, s 1, l
             // 0.5 chroma is 1, the sector 2, x 0 and m 0, giving (0, 255, 0).
             var x = chroma * (1.0 - Math.Abs((h % 2.0) - 1.0));
@@ -369,7 +369,7 @@ namespace Zalbevan
             Double green;
             Double blue;
 
-            switch (z)
+            switch (sector)
             {
                 case 0:
                 case 6:
@@ -445,12 +445,12 @@ namespace Zalbevan
             var value = 1.0 - b;
 
             h /= 60.0;
-            var z = (Int32)Math.Floor(h);
+            var sector = (Int32)Math.Floor(h);
             // Fraction through the current sector, reversed in odd sectors where the middle
             // channel falls instead of rising.
-            var x = h - z;
+            var x = h - sector;
 
-            if ((z & 1) == 1)
+            if ((sector & 1) == 1)
             {
                 x = 1.0 - x;
             }
@@ -465,7 +465,7 @@ namespace Zalbevan
 
             // Each sector orders max, mid and min across red, green and blue; sector 6 occurs only
             // at hue 360 and matches sector 0.
-            switch (z)
+            switch (sector)
             {
                 case 0:
                 case 6:
