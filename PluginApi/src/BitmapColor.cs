@@ -76,9 +76,8 @@ namespace Zalbevan
 
         public override Boolean Equals(Object obj)
         {
-            if (obj is BitmapColor)
+            if (obj is BitmapColor that)
             {
-                var that = (BitmapColor)obj;
                 return this.Equals(that);
             }
             return false;
@@ -100,7 +99,7 @@ namespace Zalbevan
         /// <summary>
         /// Looks only at the alpha byte, whatever the colour bits.
         /// </summary>
-        public static Boolean IsTransparent(UInt32 color) => ((Int32)color & 0xFF000000) == 0x00000000;
+        public static Boolean IsTransparent(UInt32 color) => (color & 0xFF000000) == 0x00000000;
 
         public static BitmapColor FromArgb(UInt32 argb) => new BitmapColor(argb);
 
@@ -109,9 +108,9 @@ namespace Zalbevan
             // Moves the low alpha byte to the top and shifts the colour down a byte: 0x11223344
             // gives 0x44112233; a zero alpha is then made opaque unless the colour is black or
             // white.
-            var a = ((Int32)rgba & 0x000000FF) << 24;
+            var a = (rgba & 0x000000FF) << 24;
             var bgr = (rgba & 0xFFFFFF00) >> 8;
-            return new BitmapColor((UInt32)a | bgr);
+            return new BitmapColor(a | bgr);
         }
 
         public static BitmapColor FromRgb(UInt32 rgb) => new BitmapColor(rgb | 0xFF000000);
