@@ -56,15 +56,15 @@ namespace Zalbevan
                 // Byte 0 fills the low five bits, byte 1 the middle six and byte 2 the top five,
                 // keeping each byte's high bits. So 0xFF,0x00,0x00 gives 0x001F and 0x00,0x00,0xFF
                 // gives 0xF800.
-                var val = (argbBytes[argbPosition] & 0xF8) >> 3;
+                var pixel = (argbBytes[argbPosition] & 0xF8) >> 3;
 
                 argbPosition++;
 
-                val |= (argbBytes[argbPosition] & 0xFC) << 3;
+                pixel |= (argbBytes[argbPosition] & 0xFC) << 3;
 
                 argbPosition++;
 
-                val |= (argbBytes[argbPosition] & 0xF8) << 8;
+                pixel |= (argbBytes[argbPosition] & 0xF8) << 8;
 
                 argbPosition++;
                 // The fourth byte of each pixel is skipped and never reaches the output.
@@ -74,22 +74,22 @@ namespace Zalbevan
                 // is written low byte first, as 00 F8.
                 if (swapBytes)
                 {
-                    bytes[bytePosition] = (Byte)(val >> 8);
+                    bytes[bytePosition] = (Byte)(pixel >> 8);
 
                     bytePosition++;
 
-                    bytes[bytePosition] = (Byte)(val & 0xFF);
+                    bytes[bytePosition] = (Byte)(pixel & 0xFF);
 
                     bytePosition++;
 
                     continue;
                 }
 
-                bytes[bytePosition] = (Byte)(val & 0xFF);
+                bytes[bytePosition] = (Byte)(pixel & 0xFF);
 
                 bytePosition++;
 
-                bytes[bytePosition] = (Byte)(val >> 8);
+                bytes[bytePosition] = (Byte)(pixel >> 8);
 
                 bytePosition++;
             }

@@ -30,16 +30,16 @@ namespace Zalbevan
         /// </summary>
         public static Boolean Resize(this BitmapImageFrame frame, Int32 newWidth, Int32 newHeight)
         {
-            var val = ((BitmapImageBase)frame).Resize(
+            var resized = ((BitmapImageBase)frame).Resize(
                 newWidth,
                 newHeight);
 
-            if (val)
+            if (resized)
             {
                 frame.SetSize(newWidth, newHeight);
             }
 
-            return val;
+            return resized;
         }
 
         /// <summary>
@@ -367,7 +367,7 @@ namespace Zalbevan
 
                     // One builder is shared by all frames, which is why it is cleared before each
                     // draw.
-                    using (var bb = new BitmapBuilder(width, height))
+                    using (var bitmapBuilder = new BitmapBuilder(width, height))
                     {
                         for (var i = 0; i < codec.FrameCount; i++)
                         {
@@ -394,12 +394,12 @@ namespace Zalbevan
                                 var imageBytes = bitmap.Resize(width - 1, height - 1);
                                 // Clearing first stops the previous frame from showing through
                                 // transparent pixels.
-                                bb.Clear(BitmapColor.Black);
-                                bb.DrawImage(imageBytes, 1, 1);
+                                bitmapBuilder.Clear(BitmapColor.Black);
+                                bitmapBuilder.DrawImage(imageBytes, 1, 1);
 
                                 // The duration is passed on as the codec reports it. The bytes are
                                 // encoded in the requested format at the target size.
-                                frames[i] = new BitmapImageFrame(i, curFrameInfo.Duration, bb.ToArray(imageFormat), width, height);
+                                frames[i] = new BitmapImageFrame(i, curFrameInfo.Duration, bitmapBuilder.ToArray(imageFormat), width, height);
                             }
                         }
                     }
