@@ -71,22 +71,22 @@ namespace Zalbevan
 
                 // Calculate 64-bit Knuth hash *.dict file and write it into the header
                 UInt64 hashValue = 0;
-                using (var fileStream1 = new FileStream(this._filePath, FileMode.Open, FileAccess.Read, FileShare.None))
+                using (var readStream = new FileStream(this._filePath, FileMode.Open, FileAccess.Read, FileShare.None))
                 {
                     // The hash covers byte 16 to the end of the file. It leaves out the length and
                     // hash fields so they can be written afterwards without changing it.
-                    fileStream1.Seek(16, SeekOrigin.Begin);
-                    hashValue = fileStream1.GetKnuthHash();
+                    readStream.Seek(16, SeekOrigin.Begin);
+                    hashValue = readStream.GetKnuthHash();
                 }
 
                 // Open the *.dict file for writing, write length and hash value
-                using var fileStream2 = new FileStream(this._filePath, FileMode.Open, FileAccess.Write, FileShare.None);
+                using var writeStream = new FileStream(this._filePath, FileMode.Open, FileAccess.Write, FileShare.None);
                 // The length is stored as UInt32 and must equal the real size for Test to pass.
-                var length = fileStream2.Length;
-                using var binaryWriter2 = new BinaryWriter(fileStream2);
-                binaryWriter2.Seek(0, SeekOrigin.Begin);
-                binaryWriter2.Write((UInt32)length);
-                binaryWriter2.Write(hashValue); // Knuth 64-bit hash
+                var length = writeStream.Length;
+                using var headerWriter = new BinaryWriter(writeStream);
+                headerWriter.Seek(0, SeekOrigin.Begin);
+                headerWriter.Write((UInt32)length);
+                headerWriter.Write(hashValue); // Knuth 64-bit hash
 
                 Tracer.Verbose("FastDictionaryFileManager.Close: Success");
                 return true;
@@ -207,7 +207,7 @@ namespace Zalbevan
                 // (byte 16 onward) that Close hashed.
                 fileStream.Seek(16, SeekOrigin.Begin);
 
-                var hash1 = fileStream.GetKnuthHash();
+                var computedHash = fileStream.GetKnuthHash();
 
                 using var binaryReader = new BinaryReader(fileStream);
                 fileStream.Seek(0, SeekOrigin.Begin);
@@ -218,8 +218,8 @@ namespace Zalbevan
                     return false;
                 }
 
-                var hash2 = binaryReader.ReadUInt64();
-                if (hash1 != hash2)
+                var storedHash = binaryReader.ReadUInt64();
+                if (computedHash != storedHash)
                 {
                     Tracer.Error($"FastDictionaryFileManager.Test: Mismatching 64-bit hash");
                     return false;
