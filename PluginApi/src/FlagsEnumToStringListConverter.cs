@@ -41,12 +41,12 @@ namespace Zalbevan
                 var enumValues = EnumExtensions.GetEnumValues<T>();
                 for (var i = 0; i < enumValues.Length; i++)
                 {
-                    var enumValue1 = enumValues[i];
+                    var flag = enumValues[i];
                     // The zero member is skipped because HasFlag with zero is always true. A
                     // composite member whose bits are all set is listed alongside its parts.
-                    if (enumValue.HasFlag(enumValue1) && Convert.ToInt64(enumValue1) != 0)
+                    if (enumValue.HasFlag(flag) && Convert.ToInt64(flag) != 0)
                     {
-                        result.Add(enumValue1.ToString());
+                        result.Add(flag.ToString());
                     }
                 }
 
