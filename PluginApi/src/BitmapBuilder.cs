@@ -376,7 +376,7 @@ namespace Zalbevan
                 if (spaceHeight <= 0)
                 {
                     // Half the line height, rounded up: 13 becomes 7.
-                    spaceHeight = (Int32)Math.Ceiling((Double)(lineHeight / 2f));
+                    spaceHeight = (Int32)Math.Ceiling(lineHeight / 2f);
                 }
 
                 // The block is centred vertically and each line is drawn at its baseline. With
