@@ -14,9 +14,7 @@ namespace Zalbevan
         protected override JsonProperty CreateProperty (MemberInfo member, MemberSerialization memberSerialization)
         {
             var property = base.CreateProperty(member, memberSerialization);
-            // The parameter `_` is the object being serialized, not a discard; the getter below is
-            // called on it.
-            property.ShouldSerialize = _ =>
+            property.ShouldSerialize = instance =>
             {
                 // Fields and other non-property members are always written.
                 if (member is not PropertyInfo propertyInfo)
@@ -49,7 +47,7 @@ namespace Zalbevan
                         {
                             // The getter runs here and again when the value is written, so getters
                             // with side effects run twice.
-                            propertyInfo.GetValue(_, null);
+                            propertyInfo.GetValue(instance, null);
                         }
                     }
                 }
@@ -65,7 +63,7 @@ namespace Zalbevan
                             $"Property Type: {propertyInfo.PropertyType.FullName} " +
                             $"Property Name: {property.PropertyName} " +
                             $"Property Type: {property.PropertyType.FullName} " +
-                            $"Object Type: {_.GetType().FullName}");
+                            $"Object Type: {instance.GetType().FullName}");
                     }
                     catch (Exception exception2)
                     {
