@@ -410,10 +410,10 @@ namespace Zalbevan
             var singleSpaceWidth = paint.MeasureText(" ");
 
             var lineBuilder = new StringBuilder();
-            var words = text.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
-            foreach (var wordsItem in words)
+            var inputLines = text.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+            foreach (var inputLine in inputLines)
             {
-                var parts = wordsItem.Split(new[] { ' ', '-', '/' });
+                var parts = inputLine.Split(new[] { ' ', '-', '/' });
                 if (parts.Length == 0)
                 {
                     continue;
