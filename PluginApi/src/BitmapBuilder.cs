@@ -423,8 +423,7 @@ namespace Zalbevan
                 Single partWidth;
 
                 lineBuilder = new StringBuilder();
-                var lineWords = parts;
-                foreach (var lineWord in lineWords)
+                foreach (var lineWord in parts)
                 {
                     partWidth = paint.MeasureText(lineWord);
 
