@@ -30,7 +30,7 @@ namespace Zalbevan
         /// </summary>
         public const Int32 LossyQualityMax = 100;
 
-        private BitmapImage(Byte[] a) : base(a)
+        private BitmapImage(Byte[] bytes) : base(bytes)
         {
         }
 
@@ -38,9 +38,9 @@ namespace Zalbevan
         /// Also reached from the base constructor, so each new image is measured as soon as its
         /// bytes are set.
         /// </summary>
-        internal override void SetBytes(Byte[] a)
+        internal override void SetBytes(Byte[] bytes)
         {
-            base.SetBytes(a);
+            base.SetBytes(bytes);
             this.UpdateImageInfo();
         }
 

@@ -59,19 +59,19 @@ namespace Zalbevan
             return this._byteArrayHash;
         }
 
-        private void UpdateBytes(Byte[] a) => this.SetBytes(a);
+        private void UpdateBytes(Byte[] bytes) => this.SetBytes(bytes);
 
-        internal virtual void SetBytes(Byte[] a)
+        internal virtual void SetBytes(Byte[] bytes)
         {
-            this._bytes = a;
+            this._bytes = bytes;
             // Clears the cached hash so GetKnuthHash recomputes it for the new bytes.
             this._byteArrayHash = 0;
         }
 
-        internal void SetSize(Int32 a, Int32 b)
+        internal void SetSize(Int32 width, Int32 height)
         {
-            this.Width = a;
-            this.Height = b;
+            this.Width = width;
+            this.Height = height;
         }
 
         private Boolean _isDisposed = false;
