@@ -493,13 +493,13 @@ namespace Zalbevan
                 // TryGetFontFilePath.
                 var traceMessage = new StringBuilder(Environment.NewLine);
                 traceMessage.AppendLine("BitmapFonts: Initializing font files:");
-                var i = 0;
+                var fontFileCount = 0;
                 foreach (var fontFile in ResourceFileHelper.EnumerateFiles(FontsDirectoryName))
                 {
                     traceMessage.AppendLine($"       File '{Path.GetFileName(fontFile)}'");
-                    i++;
+                    fontFileCount++;
                 }
-                traceMessage.AppendLine($"BitmapFonts: Font files found: {i}");
+                traceMessage.AppendLine($"BitmapFonts: Font files found: {fontFileCount}");
                 //
                 // Load default font file stream
                 //
