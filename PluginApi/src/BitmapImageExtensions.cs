@@ -465,13 +465,13 @@ namespace Zalbevan
         /// </summary>
         public static BitmapImage MakeGrayscale(this BitmapImage originalBitmap)
         {
-            var grayscaleExif = originalBitmap.MakeGrayscaleBytes();
-            if (grayscaleExif == null)
+            var grayscaleBytes = originalBitmap.MakeGrayscaleBytes();
+            if (grayscaleBytes == null)
             {
                 return null;
             }
 
-            return grayscaleExif.ToImage();
+            return grayscaleBytes.ToImage();
         }
 
         #endregion
@@ -611,13 +611,13 @@ namespace Zalbevan
             }
         }
 
-        internal static SKColor ToSkiaColor(this BitmapColor x) => new(x.ARGB);
+        internal static SKColor ToSkiaColor(this BitmapColor color) => new(color.ARGB);
 
         /// <summary>
         /// A null colour falls back to the given default.
         /// </summary>
-        internal static SKColor ToSkiaColor(this BitmapColor? x, SKColor defaultColor) =>
-            x == null ? defaultColor : new SKColor(x.Value.ARGB);
+        internal static SKColor ToSkiaColor(this BitmapColor? color, SKColor defaultColor) =>
+            color == null ? defaultColor : new SKColor(color.Value.ARGB);
         #endregion
 
         #region Vector Image Conversion
