@@ -20,8 +20,7 @@ namespace Zalbevan
         public override void WriteJson(JsonWriter writer, Object value, JsonSerializer serializer)
         {
             // Base64 text, e.g. bytes 1, 2, 3 become "AQID".
-            var valuePassedIn = Convert.ToBase64String((Byte[])value);
-            serializer.Serialize(writer, valuePassedIn);
+            serializer.Serialize(writer, Convert.ToBase64String((Byte[])value));
         }
     }
 }

@@ -697,15 +697,12 @@ namespace Zalbevan
         /// </summary>
         public static string MakeResetDisplayName(string displayName)
         {
-            string lastPart;
-
             // Strips every leading copy of the prefix that StartsWithNoCase matches, so the result
             // carries it exactly once. Example: "Reset: Reset: Volume" loses both copies before
             // the prefix is added back once.
             while (displayName.StartsWithNoCase(ResetPrefix))
             {
-                lastPart = displayName?.Substring(ResetPrefix.Length);
-                displayName = lastPart;
+                displayName = displayName?.Substring(ResetPrefix.Length);
             }
             // Example: "Volume" becomes "Reset: Volume", and "Reset: Volume" stays "Reset:
             // Volume".
