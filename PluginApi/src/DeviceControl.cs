@@ -42,20 +42,20 @@ namespace Zalbevan
                 // The prefix and suffix come only from the Function and CustomMode flags, and
                 // other modifier bits never appear. With both flags set and a code display name D,
                 // the result is "Fn-D-cm".
-                var builder = "";
+                var displayName = "";
                 if (this.Modifiers.HasFunctionFlag())
                 {
-                    builder += "Fn-";
+                    displayName += "Fn-";
                 }
 
-                builder += this.Code.GetDisplayName();
+                displayName += this.Code.GetDisplayName();
 
                 if (this.Modifiers.HasCustomModeFlag())
                 {
-                    builder += "-cm";
+                    displayName += "-cm";
                 }
 
-                return builder;
+                return displayName;
             }
         }
 
@@ -114,19 +114,19 @@ namespace Zalbevan
         {
             // With both the Function and CustomMode flags set, this yields
             // "<Code>,Function,CustomMode". Modifier bits other than these two are not written.
-            var stringBuilder = this.Code.ToString();
+            var xmlString = this.Code.ToString();
 
             if (this.Modifiers.HasFunctionFlag())
             {
-                stringBuilder = $"{stringBuilder}{$",{DeviceControlModifier.Function}"}";
+                xmlString = $"{xmlString}{$",{DeviceControlModifier.Function}"}";
             }
 
             if (this.Modifiers.HasCustomModeFlag())
             {
-                stringBuilder = $"{stringBuilder}{$",{DeviceControlModifier.CustomMode}"}";
+                xmlString = $"{xmlString}{$",{DeviceControlModifier.CustomMode}"}";
             }
 
-            return stringBuilder;
+            return xmlString;
         }
     }
 }
