@@ -301,8 +301,8 @@ namespace Zalbevan.Devices.Zalbevan2Devices
         {
             // Names starting with '/' go to the generic plugin, and all other names go to this
             // tool's plugin; if Plugin is null, a null plugin name is passed.
-            var text = actionName.StartsWith('/') ? CommonStrings.GenericPluginName : this.Plugin?.Name;
-            this.ExecuteAction(ActionString.ToString(text, actionName, actionParameter), valueDiff);
+            var pluginName = actionName.StartsWith('/') ? CommonStrings.GenericPluginName : this.Plugin?.Name;
+            this.ExecuteAction(ActionString.ToString(pluginName, actionName, actionParameter), valueDiff);
         }
 
         /// <summary>
