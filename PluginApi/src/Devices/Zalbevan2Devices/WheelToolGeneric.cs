@@ -328,8 +328,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
         private WheelToolGenericAction CreateWheelToolGenericAction(String actionString)
         {
             var pluginAction = this.GetPluginAction(actionString);
-            var newWheelToolGenericAction = new WheelToolGenericAction(actionString, pluginAction);
-            return newWheelToolGenericAction;
+            return new WheelToolGenericAction(actionString, pluginAction);
         }
 
         protected void ExecuteAction(WheelToolGenericAction action, Int32 valueDiff)
