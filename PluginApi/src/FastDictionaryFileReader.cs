@@ -210,10 +210,10 @@ namespace Zalbevan
             {
                 // Very dirty, but fast!
                 this._fileStream.Seek(24, SeekOrigin.Begin);
-                var k = 0;
+                var recordIndex = 0;
                 // The loop reads Count records and relies on the records lying contiguously from byte
                 // 24.
-                while (k < this.Count)
+                while (recordIndex < this.Count)
                 {
                     var xorByte = this._binaryReader.ReadByte();
                     var valueLength = this._binaryReader.ReadUInt32();
@@ -222,7 +222,7 @@ namespace Zalbevan
                     var keyBytes = this._binaryReader.ReadBytes((Int32)keyLength);
                     keyBytes.Xor(xorByte);
                     action(keyBytes);
-                    k++;
+                    recordIndex++;
                 }
             }
         }

@@ -177,9 +177,9 @@ namespace Zalbevan
         {
             // Reads the ConcurrentDictionary directly without the semaphore; its enumerator
             // tolerates concurrent writes but may or may not show them.
-            foreach (var comparedProperty in this._cache)
+            foreach (var entry in this._cache)
             {
-                yield return new KeyValuePair<TKey, TValue>(comparedProperty.Key, comparedProperty.Value);
+                yield return new KeyValuePair<TKey, TValue>(entry.Key, entry.Value);
             }
         }
 
