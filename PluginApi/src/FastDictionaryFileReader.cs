@@ -143,7 +143,7 @@ namespace Zalbevan
                 }
                 var middle = (first + last) / 2;
                 // Hash table entries are 12 bytes, so entry 3 sits at the table offset plus 36.
-                this._fileStream.Seek(_hashTableOffset + (UInt32)middle * 12, SeekOrigin.Begin);
+                this._fileStream.Seek(_hashTableOffset + middle * 12, SeekOrigin.Begin);
                 var foundHash = this._binaryReader.ReadUInt64();
                 var valueOffset = this._binaryReader.ReadUInt32();
                 if (hashValue == foundHash)
