@@ -327,7 +327,7 @@ namespace Zalbevan
         /// or past the UInt32 range throws an OverflowException. FromUnixTime adds the seconds and
         /// returns local time.
         /// </summary>
-        private static DateTime GetUnixEpoch() => new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private static DateTime GetUnixEpoch() => DateTime.UnixEpoch;
 
         /// <summary>
         /// Converts a DateTime to UNIX time.
