@@ -424,8 +424,7 @@ namespace Zalbevan
                 // target is touched.
                 if (!IoHelpers.FileExists(ref sourceFilePath))
                 {
-                    var failedMessage = $"CopyFile: Source file {sourceFilePath} does not exist.";
-                    Tracer.Warning(failedMessage);
+                    Tracer.Warning($"CopyFile: Source file {sourceFilePath} does not exist.");
                     return false;
                 }
 
