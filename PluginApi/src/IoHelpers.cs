@@ -1189,7 +1189,7 @@ namespace Zalbevan
         /// path such as 'C:\tmp' becomes '\\?\C:\tmp'.
         /// </summary>
         public static String? AppendLongPathPrefix(String? filePath)
-            => IoHelpers.CanAppendWindowsLongPath(filePath) ? @"\\?\" + filePath : filePath;
+            => IoHelpers.CanAppendWindowsLongPath(filePath) ? LongPathPrefix + filePath : filePath;
 
         public static IEnumerable<String> AppendLongPathPrefix(IEnumerable<String> filePaths)
             => filePaths?.Select(IoHelpers.AppendLongPathPrefix);
@@ -1198,7 +1198,7 @@ namespace Zalbevan
         /// False off Windows, for null, and for a path that already starts with the prefix.
         /// </summary>
         private static Boolean CanAppendWindowsLongPath(String? filePath)
-            => Helpers.IsWindows() && filePath is not null && filePath.StartsWithExactly(@"\\?\") == false;
+            => Helpers.IsWindows() && filePath is not null && filePath.StartsWithExactly(LongPathPrefix) == false;
 
         /// <summary>
         /// Falls back to the input when Path.GetFullPath throws, for example on null or empty
