@@ -25,30 +25,30 @@ namespace Zalbevan
             selector.CheckNullArgument(nameof(selector));
             comparer = comparer ?? Comparer<TKey>.Default;
 
-            using (var item = source.GetEnumerator())
+            using (var enumerator = source.GetEnumerator())
             {
-                if (!item.MoveNext())
+                if (!enumerator.MoveNext())
                 {
                     return result;
                 }
 
-                var max = item.Current;
-                var prevKey = selector(max);
+                var max = enumerator.Current;
+                var maxKey = selector(max);
 
-                while (item.MoveNext())
+                while (enumerator.MoveNext())
                 {
-                    var current = item.Current;
+                    var current = enumerator.Current;
                     var key = selector(current);
 
                     // Using <= keeps the earlier element on ties: keys 3, 7, 7 return the second
                     // element.
-                    if (comparer.Compare(key, prevKey) <= 0)
+                    if (comparer.Compare(key, maxKey) <= 0)
                     {
                         continue;
                     }
 
                     max = current;
-                    prevKey = key;
+                    maxKey = key;
                 }
 
                 return max;
@@ -110,11 +110,11 @@ namespace Zalbevan
             {
                 // A fresh set per enumeration means each pass starts empty, and the first element
                 // seen for each key wins.
-                var dictionary = comparer is null ? new HashSet<TKey>() : new HashSet<TKey>(comparer);
+                var seenKeys = comparer is null ? new HashSet<TKey>() : new HashSet<TKey>(comparer);
 
                 foreach (var element in source)
                 {
-                    if (dictionary.Add(keySelector(element)))
+                    if (seenKeys.Add(keySelector(element)))
                     {
                         yield return element;
                     }
