@@ -70,13 +70,13 @@ namespace Zalbevan
 
             // Matches are copied to a list first so the dictionary is not changed while it is
             // being enumerated.
-            var keysToRemove = dictionary.Where(x => predicate(x)).ToList();
+            var entriesToRemove = dictionary.Where(x => predicate(x)).ToList();
             var keysRemoved = 0;
-            foreach (var key in keysToRemove)
+            foreach (var entry in entriesToRemove)
             {
                 // This removes by key-value pair, so an entry counts only if both its key and its
                 // value still match.
-                if (dictionary.Remove(key))
+                if (dictionary.Remove(entry))
                 {
                     keysRemoved++;
                 }
