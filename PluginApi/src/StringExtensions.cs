@@ -400,19 +400,19 @@ namespace Zalbevan
                 return "";
             }
 
-            var res = text.IndexOfNoCase("PluginResources.");
-            if (res > 0)
+            var resourcesIndex = text.IndexOfNoCase("PluginResources.");
+            if (resourcesIndex > 0)
             {
-                text = text.Substring(res + 16);
+                text = text.Substring(resourcesIndex + 16);
                 text = text.Replace(".Name", "").Replace(".DisplayName", "").Replace(".AxisName", "").Replace(".DiffName", "").Replace(".ToggleName", "").Replace(".CommandName", "");
             }
 
             // '›', '‹' and '_' become spaces before the word split.
-            string text2 = SplitWords(text
+            string displayName = SplitWords(text
                 .Replace('›', ' ').Replace('‹', ' ')
                 .Replace('_', ' '));
 
-            return text2?.Trim().FirstCharToUpper();
+            return displayName?.Trim().FirstCharToUpper();
         }
 
         public static String GetTagInnerText(this String text, String tagName)
@@ -487,16 +487,16 @@ namespace Zalbevan
 
         public static IEnumerable<Int32> GetUnicodeCodePoints(this String text)
         {
-            for (var ii = 0; ii < (text?.Length ?? 0); ii++)
+            for (var index = 0; index < (text?.Length ?? 0); index++)
             {
-                // Char.ConvertToUtf32 combines a surrogate pair at ii and throws on a lone
+                // Char.ConvertToUtf32 combines a surrogate pair at index and throws on a lone
                 // surrogate. "😀" has length 2 and yields the single value 0x1F600.
-                var utf32 = Char.ConvertToUtf32(text, ii);
+                var utf32 = Char.ConvertToUtf32(text, index);
 
                 // Skip the low surrogate of a surrogate pair
                 if (utf32 > 0xffff)
                 {
-                    ii++;
+                    index++;
                 }
 
                 yield return utf32;
@@ -556,17 +556,17 @@ namespace Zalbevan
                 return 0;
             }
 
-            var num = 0;
+            var count = 0;
             var text2 = text;
             for (var i = 0; i < text2.Length; i++)
             {
                 if (text2[i] == characterToCount)
                 {
-                    num++;
+                    count++;
                 }
             }
 
-            return num;
+            return count;
         }
 
         public static UInt64 GetKnuthHash(this String text)
@@ -621,7 +621,7 @@ namespace Zalbevan
             }
 
             var separatedArguments = true;
-            var separators = false;
+            var insideQuotes = false;
 
             return commandLine
                 .Split(
@@ -634,10 +634,10 @@ namespace Zalbevan
 
                         if (quote == c)
                         {
-                            separators = !separators;
+                            insideQuotes = !insideQuotes;
                         }
 
-                        var isSeparator = separators
+                        var isSeparator = insideQuotes
                             ? false
                             : ' ' == c;
 
@@ -660,22 +660,22 @@ namespace Zalbevan
         /// </summary>
         static IEnumerable<String> Split(this String text, Func<Char, Boolean> isSeparator)
         {
-            var text2 = String.Empty;
-            var array = text.ToCharArray();
-            for (var num = 0; num < array.Length; num++)
+            var segment = String.Empty;
+            var characters = text.ToCharArray();
+            for (var index = 0; index < characters.Length; index++)
             {
-                if (isSeparator(array[num]))
+                if (isSeparator(characters[index]))
                 {
-                    yield return text2;
-                    text2 = String.Empty;
+                    yield return segment;
+                    segment = String.Empty;
                 }
                 else
                 {
-                    text2 += array[num];
+                    segment += characters[index];
                 }
             }
 
-            yield return text2;
+            yield return segment;
         }
 
         #endregion
@@ -719,8 +719,8 @@ namespace Zalbevan
                 return new Dictionary<String, String>();
             }
 
-            var num = query.IndexOf("?", StringComparisonExactly);
-            switch (num)
+            var questionMarkIndex = query.IndexOf("?", StringComparisonExactly);
+            switch (questionMarkIndex)
             {
                 case -1:
                     Tracer.Warning("StringExtensions.ParseQueryKeyValuePairs: Query string '" + query + "' doesn't start with question mark.");
@@ -729,7 +729,7 @@ namespace Zalbevan
                     // The same parsing as the '?'-prefixed overload. Here anything before the
                     // first '?' is dropped, such as a full URL, and any further leading '?'
                     // characters are trimmed.
-                    return query.Substring(num + 1).TrimStart('?').Split(new[] { '&', '=' }, StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Where(parts => parts.Length > 0).Select(parts => parts.Select(part => Uri.UnescapeDataString(part)).ToArray()).GroupBy(parts => parts[0], parts => parts.Length > 2 ? String.Join(",", parts, 1, parts.Length - 1) : parts.Length > 1 ? parts[1] : "").ToDictionary(group => group.Key, group => String.Join(",", group));
+                    return query.Substring(questionMarkIndex + 1).TrimStart('?').Split(new[] { '&', '=' }, StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Where(parts => parts.Length > 0).Select(parts => parts.Select(part => Uri.UnescapeDataString(part)).ToArray()).GroupBy(parts => parts[0], parts => parts.Length > 2 ? String.Join(",", parts, 1, parts.Length - 1) : parts.Length > 1 ? parts[1] : "").ToDictionary(group => group.Key, group => String.Join(",", group));
             }
         }
 
