@@ -282,39 +282,39 @@ namespace Zalbevan
             var xml = ""; // The xml for create macro
             using (var stringReader = new StringReader(xmlString))
             {
-                using (var xml2 = XmlReader.Create(stringReader))
+                using (var xmlReader = XmlReader.Create(stringReader))
                 {
                     // We find the beginning of the 'MacroActions'
-                    if (!xml2.ReadToFollowing(tagName))
+                    if (!xmlReader.ReadToFollowing(tagName))
                     {
                         return;
                     }
 
                     // ReadOuterXml copies only the first matching section, so the Action search
                     // below cannot run past it. Later sections with the same tag are ignored.
-                    xml = xml2.ReadOuterXml(); // We save the macro's content
+                    xml = xmlReader.ReadOuterXml(); // We save the macro's content
                 }
             }
 
             using (var stringReader = new StringReader(xml))
             {
-                using (var xml2 = XmlReader.Create(stringReader))
+                using (var xmlReader = XmlReader.Create(stringReader))
                 {
-                    while (xml2.ReadToFollowing("Action")) // Read each action
+                    while (xmlReader.ReadToFollowing("Action")) // Read each action
                     {
-                        var actionIdentity = xml2.GetAttribute("Identity");
+                        var actionIdentity = xmlReader.GetAttribute("Identity");
                         if (String.IsNullOrEmpty(actionIdentity))
                         {
                             Tracer.Warning("PluginConfiguration.LoadMacros(): Action Identity is empty");
                             continue;
                         }
 
-                        var isMacroCommand = xml2.GetAttribute("Command", true);
-                        var actionDisplayName = xml2.GetAttribute("DisplayName") ?? actionIdentity.MakeDisplayName();
-                        var actionDescription = xml2.GetAttribute("Description");
-                        var groupName = xml2.GetAttribute("Group");
-                        var commaSeparatedParameters = xml2.GetAttribute("Parameters");
-                        var operatingSystemString = xml2.GetAttribute("OperatingSystem");
+                        var isMacroCommand = xmlReader.GetAttribute("Command", true);
+                        var actionDisplayName = xmlReader.GetAttribute("DisplayName") ?? actionIdentity.MakeDisplayName();
+                        var actionDescription = xmlReader.GetAttribute("Description");
+                        var groupName = xmlReader.GetAttribute("Group");
+                        var commaSeparatedParameters = xmlReader.GetAttribute("Parameters");
+                        var operatingSystemString = xmlReader.GetAttribute("OperatingSystem");
                         // A missing or unrecognized OperatingSystem value means Any. "Windows" and
                         // "MacOS" match ignoring case.
                         var operatingSystem = String.IsNullOrEmpty(operatingSystemString)
@@ -328,7 +328,7 @@ namespace Zalbevan
                         // ReadOuterXml moves the reader past this Action, so the attributes must
                         // be read before it. The next ReadToFollowing then starts at the following
                         // Action, and the item lookups below see only this action's markup.
-                        var actionItemAndGroups = xml2.ReadOuterXml();
+                        var actionItemAndGroups = xmlReader.ReadOuterXml();
                         if (isMacroCommand) // Create the commands
                         {
                             // Commands fall back to bare ActionItem elements anywhere in the
@@ -623,15 +623,15 @@ namespace Zalbevan
                 Tracer.Trace("ProfileFile: No plugin name, reading it from xml");
                 using (var stringReader = new StringReader(xml))
                 {
-                    using (var xml2 = XmlReader.Create(stringReader))
+                    using (var xmlReader = XmlReader.Create(stringReader))
                     {
-                        if (!xml2.ReadToFollowing("ZalbevanXmlPlugin"))
+                        if (!xmlReader.ReadToFollowing("ZalbevanXmlPlugin"))
                         {
                             Tracer.Warning("ProfileFile: <ZalbevanXmlPlugin> tag missing");
                         }
                         else
                         {
-                            var nameInXml = xml2.GetAttribute("Name");
+                            var nameInXml = xmlReader.GetAttribute("Name");
                             if (String.IsNullOrEmpty(nameInXml))
                             {
                                 Tracer.Warning("ProfileFile: Error no plugin name attribute");
@@ -776,8 +776,8 @@ namespace Zalbevan
                     {
                         var name = this.Name;
                         // The comparison ignores case, and a null Name always fails.
-                        var flag = name != null && (name.EqualsNoCase(this.Plugin.Name));
-                        if (!flag)
+                        var nameMatches = name != null && (name.EqualsNoCase(this.Plugin.Name));
+                        if (!nameMatches)
                         {
                             Tracer.Error(string.Concat(new String[]
                             {
@@ -823,32 +823,32 @@ namespace Zalbevan
             var xml = ""; // The xml for create macro
             using (var stringReader = new StringReader(xmlString))
             {
-                using (var xml2 = XmlReader.Create(stringReader))
+                using (var xmlReader = XmlReader.Create(stringReader))
                 {
                     // We find the beginning of the 'MacroActions'
-                    if (!xml2.ReadToFollowing(tagName))
+                    if (!xmlReader.ReadToFollowing(tagName))
                     {
                         Tracer.Trace("Plugin.LoadMacros(): Unable to find the tag '" + tagName + "'");
                         return;
                     }
 
-                    xml = xml2.ReadOuterXml(); // We save the macro's content
+                    xml = xmlReader.ReadOuterXml(); // We save the macro's content
                 }
             }
 
             using (var stringReader = new StringReader(xml))
             {
-                using (var xml2 = XmlReader.Create(stringReader))
+                using (var xmlReader = XmlReader.Create(stringReader))
                 {
-                    while (xml2.ReadToFollowing("Action")) // Read each action
+                    while (xmlReader.ReadToFollowing("Action")) // Read each action
                     {
-                        var actionIdentity = xml2.GetAttribute("Identity");
+                        var actionIdentity = xmlReader.GetAttribute("Identity");
                         if (String.IsNullOrEmpty(actionIdentity))
                         {
                             Tracer.Warning("PluginConfiguration.LoadMacros(): Action Identity is empty");
                         }
 
-                        else if (XmlExtensions.GetAttribute(xml2, "Command", isCommand) != isCommand)
+                        else if (XmlExtensions.GetAttribute(xmlReader, "Command", isCommand) != isCommand)
                         {
                             // The Command attribute must agree with the section's kind. Passing
                             // isCommand as the fallback lets an Action without the attribute
@@ -858,11 +858,11 @@ namespace Zalbevan
                         }
                         else
                         {
-                            var actionDisplayName = xml2.GetAttribute("DisplayName") ?? actionIdentity.MakeDisplayName();
-                            var actionDescription = xml2.GetAttribute("Description");
-                            var actionGroupName = xml2.GetAttribute("Group");
-                            var actionParameters = xml2.GetAttribute("Parameters");
-                            var operatingSystemString = xml2.GetAttribute("OperatingSystem");
+                            var actionDisplayName = xmlReader.GetAttribute("DisplayName") ?? actionIdentity.MakeDisplayName();
+                            var actionDescription = xmlReader.GetAttribute("Description");
+                            var actionGroupName = xmlReader.GetAttribute("Group");
+                            var actionParameters = xmlReader.GetAttribute("Parameters");
+                            var operatingSystemString = xmlReader.GetAttribute("OperatingSystem");
                             var actionOperatingSystem = String.IsNullOrEmpty(operatingSystemString)
                                                         ? ZalbevanOperatingSystem.Any
                                                         : operatingSystemString.EqualsNoCase("Windows")
@@ -871,7 +871,7 @@ namespace Zalbevan
                                                         ? ZalbevanOperatingSystem.MacOS
                                                         : ZalbevanOperatingSystem.Any;
 
-                            var actionItemAndGroups = xml2.ReadOuterXml();
+                            var actionItemAndGroups = xmlReader.ReadOuterXml();
 
                             // Create the commands
                             //
