@@ -54,41 +54,41 @@ namespace Zalbevan
                 // The id and source are reset for every unit, so a unit never picks up values from
                 // the previous one.
                 var key = "";
-                var src = "";
-                using var xmlReader2 = xmlReader.ReadSubtree();
+                var source = "";
+                using var unitReader = xmlReader.ReadSubtree();
                 // ReadInnerXml leaves the reader on the node after the element it read, which may
                 // be the next element (a target right after its source), so that node is taken
                 // as it is instead of being skipped by another Read.
                 var atNextNode = false;
-                while (atNextNode || xmlReader2.Read())
+                while (atNextNode || unitReader.Read())
                 {
                     atNextNode = false;
-                    switch (xmlReader2.NodeType)
+                    switch (unitReader.NodeType)
                     {
                         case XmlNodeType.Element:
                         {
-                            if (xmlReader2.Name.EqualsNoCase("trans-unit"))
+                            if (unitReader.Name.EqualsNoCase("trans-unit"))
                             {
-                                key = xmlReader2.GetAttribute("id");
+                                key = unitReader.GetAttribute("id");
                             }
-                            else if (xmlReader2.Name.EqualsNoCase("source"))
+                            else if (unitReader.Name.EqualsNoCase("source"))
                             {
-                                src = xmlReader2.ReadInnerXml();
+                                source = unitReader.ReadInnerXml();
                                 atNextNode = true;
                             }
-                            else if (xmlReader2.Name.EqualsNoCase("target"))
+                            else if (unitReader.Name.EqualsNoCase("target"))
                             {
-                                var val = xmlReader2.ReadInnerXml();
+                                var target = unitReader.ReadInnerXml();
                                 atNextNode = true;
                                 // An entry is stored only when the id, source and target are all
                                 // non-empty. The source must also appear before the target within
                                 // the unit.
-                                if (!String.IsNullOrEmpty(key) && !String.IsNullOrEmpty(src) && !String.IsNullOrEmpty(val))
+                                if (!String.IsNullOrEmpty(key) && !String.IsNullOrEmpty(source) && !String.IsNullOrEmpty(target))
                                 {
                                     // Later units silently overwrite earlier ones that have the
                                     // same id or source text.
-                                    this._dictionary[key.XmlDecode()] = val.XmlDecode();
-                                    this._dictionary[src.XmlDecode()] = val.XmlDecode();
+                                    this._dictionary[key.XmlDecode()] = target.XmlDecode();
+                                    this._dictionary[source.XmlDecode()] = target.XmlDecode();
                                 }
                             }
                             break;
