@@ -505,9 +505,9 @@ namespace Zalbevan
                 try
                 {
                     var errorText = "";
-                    // innerEx keeps the outermost exception so the second loop can walk the chain
+                    // This keeps the outermost exception so the second loop can walk the chain
                     // again after the first loop has consumed ex.
-                    var innerEx = ex;
+                    var outermostException = ex;
                     Tracer.TraceInternal(traceType, string.Concat("Trace message:", message, errorText));
 
                     // First pass writes a one-line summary per level. For example, an outer
@@ -518,7 +518,7 @@ namespace Zalbevan
                     }
 
                     Tracer.TraceInternal(traceType, "Trace exception:");
-                    ex = innerEx;
+                    ex = outermostException;
                     // Second pass writes the full detail for each level, then that exception's own
                     // stack, then the current stack. The current stack therefore repeats once per
                     // level of the chain.
@@ -829,7 +829,7 @@ namespace Zalbevan
             // The starting value is captured so that the finally block can raise
             // LoggingEnabledChanged only on a real change, including after early returns and
             // exceptions.
-            var old = Tracer.isLogFileEnabled;
+            var wasLogFileEnabled = Tracer.isLogFileEnabled;
             try
             {
                 Tracer.Trace($"EnableLogFile: {enable}");
@@ -907,7 +907,7 @@ namespace Zalbevan
             {
                 // The finally block runs on every return and after a caught exception, so
                 // listeners see each change exactly once per call.
-                if (Tracer.isLogFileEnabled != old)
+                if (Tracer.isLogFileEnabled != wasLogFileEnabled)
                 {
                     Tracer.LoggingEnabledChanged?.Invoke(null, new LoggingEnabledChangedEventArgs(Tracer.isLogFileEnabled));
                 }
@@ -1030,12 +1030,12 @@ namespace Zalbevan
         /// ParameterInfo.ToString. A missing declaring type shows as "NULL" and a missing method as
         /// "null".
         /// </summary>
-        private static String GetMethodName(MethodBase mb)
+        private static String GetMethodName(MethodBase method)
         {
-            if (mb != null)
+            if (method != null)
             {
                 var arguments = "";
-                var args = mb.GetParameters();
+                var args = method.GetParameters();
                 for (var index = 0; index < args.Length; index++)
                 {
                     var arg = args[index];
@@ -1047,7 +1047,7 @@ namespace Zalbevan
                     arguments += $"{arg}";
                 }
 
-                return $"{mb.DeclaringType?.FullName ?? "NULL"}.{mb.Name}({arguments})";
+                return $"{method.DeclaringType?.FullName ?? "NULL"}.{method.Name}({arguments})";
             }
 
             return "null";
@@ -1234,18 +1234,18 @@ namespace Zalbevan
         /// Missing attributes print as empty text, and an assembly loaded from memory has an empty
         /// Location.
         /// </summary>
-        private static void TraceAssemblyInfo(String type, Assembly obj, ref StringBuilder sb2)
+        private static void TraceAssemblyInfo(String type, Assembly assembly, ref StringBuilder sb)
         {
-            if (obj != null)
+            if (assembly != null)
             {
-                var assemblyVersion = obj.GetName().Version.ToString();
-                var assemblyFileVersion = obj.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
+                var assemblyVersion = assembly.GetName().Version.ToString();
+                var assemblyFileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
 
-                sb2.AppendLine($"{type}: {obj.Location} Version:{assemblyVersion} File Version:{assemblyFileVersion} TargetFramework:{obj.GetCustomAttribute<System.Runtime.Versioning.TargetFrameworkAttribute>()?.FrameworkName}");
+                sb.AppendLine($"{type}: {assembly.Location} Version:{assemblyVersion} File Version:{assemblyFileVersion} TargetFramework:{assembly.GetCustomAttribute<System.Runtime.Versioning.TargetFrameworkAttribute>()?.FrameworkName}");
             }
             else
             {
-                sb2.AppendLine($"{type}: null");
+                sb.AppendLine($"{type}: null");
             }
         }
 
