@@ -142,12 +142,11 @@ namespace Zalbevan
         {
             // Commands are searched before adjustments, so a name present in both yields the
             // command.
-            var actionEditorAdjustment = this.ActionEditorCommands.TryGetAction(actionName, out var actionEditorCommand) 
-                                         ? (ActionEditorAction)actionEditorCommand 
+            actionEditorAction = this.ActionEditorCommands.TryGetAction(actionName, out var actionEditorCommand) 
+                                         ? actionEditorCommand 
                                          : this.ActionEditorAdjustments.TryGetAction(actionName, out var actionEditorActionEditorAdjustment) 
                                              ? actionEditorActionEditorAdjustment 
                                              : null;
-            actionEditorAction = actionEditorAdjustment;
             
             return actionEditorAction != null;
         }
