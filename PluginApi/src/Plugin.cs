@@ -144,8 +144,8 @@ namespace Zalbevan
             // command.
             actionEditorAction = this.ActionEditorCommands.TryGetAction(actionName, out var actionEditorCommand) 
                                          ? actionEditorCommand 
-                                         : this.ActionEditorAdjustments.TryGetAction(actionName, out var actionEditorActionEditorAdjustment) 
-                                             ? actionEditorActionEditorAdjustment 
+                                         : this.ActionEditorAdjustments.TryGetAction(actionName, out var actionEditorAdjustment) 
+                                             ? actionEditorAdjustment 
                                              : null;
             
             return actionEditorAction != null;
@@ -717,10 +717,10 @@ namespace Zalbevan
 
                 // Next is the parameter's own display name, formatted through the action's
                 // GetFixedDisplayName.
-                var parameter = this.GetActionParameter(actionName, actionParameter)?.DisplayName;
-                if (!String.IsNullOrEmpty(parameter))
+                var parameterDisplayName = this.GetActionParameter(actionName, actionParameter)?.DisplayName;
+                if (!String.IsNullOrEmpty(parameterDisplayName))
                 {
-                    return nonDynamicAction.GetFixedDisplayName(parameter);
+                    return nonDynamicAction.GetFixedDisplayName(parameterDisplayName);
                 }
 
                 // As a last try, only the text before the first ActionParameterSeparatorChar is
@@ -1257,15 +1257,15 @@ namespace Zalbevan
             if (!this.CommandFolders.IsEmpty)
             {
                 // Add information action for any defined command folders
-                var actionInfo = new PluginAction(true, Constants.CommandFolderName, "Command Folder", "", "", true, false, null, null, DeviceType.All);
-                filteredActionsList.Add(actionInfo);
+                var commandFolderAction = new PluginAction(true, Constants.CommandFolderName, "Command Folder", "", "", true, false, null, null, DeviceType.All);
+                filteredActionsList.Add(commandFolderAction);
             }
 
             // Add information action for the plugin
-            var actionInfo1 = new PluginAction(true, Constants.PluginActionName, "Plugin information", "", "", false, false, null, null, DeviceType.None);
+            var pluginInformationAction = new PluginAction(true, Constants.PluginActionName, "Plugin information", "", "", false, false, null, null, DeviceType.None);
             // The plugin-information entry is always appended to these button lists, with
             // DeviceType.None.
-            filteredActionsList.Add(actionInfo1);
+            filteredActionsList.Add(pluginInformationAction);
 
             return filteredActionsList.ToArray();
         }
@@ -2245,15 +2245,15 @@ namespace Zalbevan
                 {
                     this.DynamicCommands.AddAction(cmd);
                 }
-                else if (action is PluginDynamicAdjustment ajd)
+                else if (action is PluginDynamicAdjustment adjustment)
                 {
-                    this.DynamicAdjustments.AddAction(ajd);
+                    this.DynamicAdjustments.AddAction(adjustment);
                     // The reset companion is added to the action list.
                     // DynamicAdjustments.AddAction has already mapped its reset name to this
                     // adjustment.
-                    if (ajd.HasReset)
+                    if (adjustment.HasReset)
                     {
-                        var resetAction = ajd.CreateResetAction();
+                        var resetAction = adjustment.CreateResetAction();
                         this.AddAction(resetAction, true);
                     }
                 }
