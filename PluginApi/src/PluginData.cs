@@ -263,10 +263,10 @@ namespace Zalbevan
                             // is defined later.
                             throw new InvalidOperationException($"Unknown customizable {name} referenced in {customizableName} customizables attribute");
                         }
-                        var cust = this._layouts[customizableName];
+                        var customizableLayout = this._layouts[customizableName];
 
-                        kbItems.AddRange(cust.GetItems(DeviceControlType.KeypadOrButton));
-                        dialItems.AddRange(cust.GetItems(DeviceControlType.Dial));
+                        kbItems.AddRange(customizableLayout.GetItems(DeviceControlType.KeypadOrButton));
+                        dialItems.AddRange(customizableLayout.GetItems(DeviceControlType.Dial));
                     }
 
                     // The same element text is parsed twice, once for kb items and once for dial
@@ -473,20 +473,20 @@ namespace Zalbevan
         /// </summary>
         internal static KeyboardShortcut MakeKeyboardShortcut(String metaKeyName, String keyName)
         {
-            var key1 = metaKeyName == null ? null : MakeKeyboardKey(metaKeyName);
-            var key2 = keyName == null ? null : MakeKeyboardKey(keyName);
+            var metaKey = metaKeyName == null ? null : MakeKeyboardKey(metaKeyName);
+            var key = keyName == null ? null : MakeKeyboardKey(keyName);
 
-            if (key1 == null)
+            if (metaKey == null)
             {
                 return null;
             }
 
-            if (keyName != null && key2 == null)
+            if (keyName != null && key == null)
             {
                 return null;
             }
 
-            return new KeyboardShortcut(key1, key2);
+            return new KeyboardShortcut(metaKey, key);
         }
 
         /// <summary>

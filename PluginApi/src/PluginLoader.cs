@@ -152,7 +152,7 @@ namespace Zalbevan
 			return null;
 		}
 
-		private bool InvokeInternalLoad(object obj, params object[] parameters)
+		private bool InvokeInternalLoad(object instance, params object[] parameters)
 		{
 			try
 			{
@@ -177,7 +177,7 @@ namespace Zalbevan
 					return null;
 				}
 
-				var methodInfo = FindMethod(obj.GetType());
+				var methodInfo = FindMethod(instance.GetType());
 				if (methodInfo == null)
 				{
 					Tracer.Warning($"Method not found");
@@ -185,7 +185,7 @@ namespace Zalbevan
 				}
 				// Exceptions thrown inside InternalLoad arrive wrapped in
 				// TargetInvocationException and are turned into false below.
-				methodInfo.Invoke(obj, parameters);
+				methodInfo.Invoke(instance, parameters);
 
 				return true;
 			}

@@ -181,8 +181,8 @@ namespace Zalbevan
 
             if (!String.IsNullOrEmpty(actionParameter))
             {
-                var smbolName = CombinedString.GetString(actionName, actionParameter);
-                if (this.TryGetActionSymbolBytesFromDirectory(smbolName, actionName, actionParameter, out actionSymbolBytes))
+                var symbolName = CombinedString.GetString(actionName, actionParameter);
+                if (this.TryGetActionSymbolBytesFromDirectory(symbolName, actionName, actionParameter, out actionSymbolBytes))
                 {
                     return true;
                 }
@@ -200,7 +200,7 @@ namespace Zalbevan
         /// </summary>
         public String FindProfileFilePath(DeviceType deviceType, String templateName)
         {
-            String res = null;
+            String profileFilePath = null;
             try
             {
                 var profileFilesDirectoryInfo = new DirectoryInfo(Path.Combine(this.PluginPackageDirectoryPath, ProfilesDirectoryName));
@@ -210,7 +210,7 @@ namespace Zalbevan
                     {
                         if (profileFilesDirectoryInfo.TryGetFileInfo(profileFileName, out var profileFileInfo))
                         {
-                            res = profileFileInfo.FullName;
+                            profileFilePath = profileFileInfo.FullName;
                             break;
                         }
                     }
@@ -220,7 +220,7 @@ namespace Zalbevan
             {
                 Tracer.Warning(exc, $"Failed to find profile file for templateName '{templateName}' and deviceType '{deviceType}'.");
             }
-            return res;
+            return profileFilePath;
         }
 
         /// <summary>

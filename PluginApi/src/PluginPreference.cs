@@ -95,8 +95,8 @@ namespace Zalbevan
             => this.Plugin.TryGetPluginSetting(this.GetSettingName(settingName), out settingValue);
 
         protected String RestoreSetting(String settingName, String defaultSettingValue)
-            => this.Plugin.TryGetPluginSetting(this.GetSettingName(settingName), out String str)
-            ? str
+            => this.Plugin.TryGetPluginSetting(this.GetSettingName(settingName), out String settingValue)
+            ? settingValue
             : defaultSettingValue;
 
         /// <summary>
@@ -104,8 +104,8 @@ namespace Zalbevan
         /// e.g. "abc".
         /// </summary>
         protected Int32 RestoreSetting(String settingName, Int32 defaultSettingValue)
-            => this.Plugin.TryGetPluginSetting(this.GetSettingName(settingName), out String str) && Int32.TryParse(str, out Int32 temp)
-            ? temp
+            => this.Plugin.TryGetPluginSetting(this.GetSettingName(settingName), out String settingValue) && Int32.TryParse(settingValue, out Int32 parsedValue)
+            ? parsedValue
             : defaultSettingValue;
 
         /// <summary>
@@ -113,8 +113,8 @@ namespace Zalbevan
         /// SaveSetting.
         /// </summary>
         protected Boolean RestoreSetting(String settingName, Boolean defaultSettingValue)
-            => this.Plugin.TryGetPluginSetting(this.GetSettingName(settingName), out String str) && Boolean.TryParse(str, out Boolean temp)
-            ? temp
+            => this.Plugin.TryGetPluginSetting(this.GetSettingName(settingName), out String settingValue) && Boolean.TryParse(settingValue, out Boolean parsedValue)
+            ? parsedValue
             : defaultSettingValue;
 
         protected void SaveSetting(String settingName, String settingValue)
