@@ -49,7 +49,7 @@ namespace Zalbevan
 
         public void Clear() => this._strings.Clear();
 
-        private String GetKey(String a, String b, PluginImageSize c) => CombinedString.GetString(a, b, c.ToString());
+        private String GetKey(String actionName, String actionParameter, PluginImageSize imageSize) => CombinedString.GetString(actionName, actionParameter, imageSize.ToString());
 
         public PluginActionStrings(PluginConfiguration2 pluginConfiguration) => this._pluginConfiguration = pluginConfiguration;
 

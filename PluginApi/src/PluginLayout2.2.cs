@@ -153,7 +153,7 @@ namespace Zalbevan
         private Boolean ReadFromXml(String xml)
         {
             var found = false;
-            XNode historyXmlNode = null;
+            XNode modeXmlNode = null;
 
             using (var stringReader = new StringReader(xml))
             using (var xmlTextReader = new XmlTextReader(stringReader))
@@ -184,22 +184,22 @@ namespace Zalbevan
 
                     // Only the first 'Mode' whose name matches, case-insensitively, is captured.
                     // Setting found ends the loop.
-                    historyXmlNode = XNode.ReadFrom(xmlTextReader);
+                    modeXmlNode = XNode.ReadFrom(xmlTextReader);
                     xmlTextReader.ReadOuterXml();
                     found = true;
                 }
                 while (!found && xmlTextReader.Read());
             }
 
-            if (found && historyXmlNode != null)
+            if (found && modeXmlNode != null)
             {
                 // Each section gets a fresh reader over the captured node. ReadToFollowing only
                 // moves forward, so one shared reader would miss any section written before an
                 // earlier one.
-                this.ReadTouchPages(historyXmlNode.CreateReader());
-                this.ReadEncoderPages(historyXmlNode.CreateReader());
-                this.ReadWheelPages(historyXmlNode.CreateReader());
-                this.ReadWorkspaces(historyXmlNode.CreateReader());
+                this.ReadTouchPages(modeXmlNode.CreateReader());
+                this.ReadEncoderPages(modeXmlNode.CreateReader());
+                this.ReadWheelPages(modeXmlNode.CreateReader());
+                this.ReadWorkspaces(modeXmlNode.CreateReader());
                 return true;
             }
 

@@ -63,9 +63,9 @@ namespace Zalbevan
 
             // Both lists are padded even when the first one already changed, because | does not
             // short-circuit.
-            var result_fn = this.AddMissingItems(this.CommandsFn);
+            var resultFn = this.AddMissingItems(this.CommandsFn);
 
-            return result | result_fn;
+            return result | resultFn;
         }
 
         protected override void SaveContent(XmlWriter xmlWriter)

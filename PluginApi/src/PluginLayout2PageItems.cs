@@ -54,15 +54,15 @@ namespace Zalbevan
         {
             xmlWriter.WriteStartElement(this._tagName);
 
-            foreach (var p in this)
+            foreach (var item in this)
             {
                 xmlWriter.WriteStartElement("action");
 
                 // Empty slots are still written as an action with an empty name, so later actions
                 // keep their positions.
-                xmlWriter.WriteAttributeString("name", p?.ActionName ?? "");
+                xmlWriter.WriteAttributeString("name", item?.ActionName ?? "");
 
-                xmlWriter.WriteAttributeStringIfNotEmpty("parameter", p?.ActionParameter);
+                xmlWriter.WriteAttributeStringIfNotEmpty("parameter", item?.ActionParameter);
 
                 xmlWriter.WriteEndElement();
             }
@@ -113,9 +113,9 @@ namespace Zalbevan
                     }
 
                     // A saved empty slot comes back as an item with an empty name, not as null.
-                    var item_name = xmlReader.GetAttribute("name") ?? "";
-                    var item_parameter = xmlReader.GetAttribute("parameter");
-                    this.Add(new PluginLayout2PageItem(item_name, item_parameter));
+                    var name = xmlReader.GetAttribute("name") ?? "";
+                    var parameter = xmlReader.GetAttribute("parameter");
+                    this.Add(new PluginLayout2PageItem(name, parameter));
                 }
             }
 

@@ -8,9 +8,9 @@ namespace Zalbevan
         /// <summary>
         /// Create a <see cref="PluginLayout2RoundPage"/> instance.
         /// </summary>
-        public PluginLayout2RoundPage(PluginConfiguration2 pluginCollection)
+        public PluginLayout2RoundPage(PluginConfiguration2 pluginConfiguration)
             // One button per encoder (Encoder1 to Encoder6), in both the default and the FN set.
-            : base("touchEncoderPage.RoundEncoders", 6, pluginCollection)
+            : base("touchEncoderPage.RoundEncoders", 6, pluginConfiguration)
         {
         }
     }

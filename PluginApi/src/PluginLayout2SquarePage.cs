@@ -8,9 +8,9 @@ namespace Zalbevan
         /// <summary>
         /// Create a <see cref="PluginLayout2SquarePage"/> instance.
         /// </summary>
-        public PluginLayout2SquarePage(PluginConfiguration2 pluginCollection)
+        public PluginLayout2SquarePage(PluginConfiguration2 pluginConfiguration)
             // One button per encoder (Encoder1 to Encoder6), in both the default and the FN set.
-            : base("touchEncoderPage.SquareEncoders", 6, pluginCollection)
+            : base("touchEncoderPage.SquareEncoders", 6, pluginConfiguration)
         {
         }
     }

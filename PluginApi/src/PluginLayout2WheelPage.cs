@@ -64,13 +64,13 @@ namespace Zalbevan
             {
                 xmlWriter.WriteStartElement("Parameters");
 
-                foreach (var p in this.Parameters)
+                foreach (var parameter in this.Parameters)
                 {
                     xmlWriter.WriteStartElement("Parameter");
 
-                    xmlWriter.WriteAttributeString("name", p.Key);
+                    xmlWriter.WriteAttributeString("name", parameter.Key);
 
-                    xmlWriter.WriteAttributeString("value", p.Value);
+                    xmlWriter.WriteAttributeString("value", parameter.Value);
 
                     xmlWriter.WriteEndElement();
                 }
