@@ -44,7 +44,7 @@ namespace Zalbevan
         /// </summary>
         private readonly Int32 ContainerWidth100 = 300;
         private readonly Int32 ContainerHeight100 = 75;
-        private readonly Single RoundRectRadius10 = 10.0f;
+        private readonly Single RoundRectRadius100 = 10.0f;
         private readonly Int32 PrimaryIconContainerRectWidth100 = 25;
         private readonly Int32 PrimaryIconRectWidth100;
         private readonly Int32 SecondaryTextRectWidth100 = 25;
@@ -56,7 +56,7 @@ namespace Zalbevan
         private readonly Single SecondaryTextSize100 = 12.0f;
         private Int32 ContainerWidth => this.Scale(this.ContainerWidth100);
         private Int32 ContainerHeight =>  this.Scale(this.ContainerHeight100);
-        private Single RoundRectRadius => this.Scale(this.RoundRectRadius10);
+        private Single RoundRectRadius => this.Scale(this.RoundRectRadius100);
 
 
         private Int32 PrimaryIconContainerRectWidth => this.Scale(this.PrimaryIconContainerRectWidth100);

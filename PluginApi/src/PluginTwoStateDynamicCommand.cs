@@ -20,8 +20,8 @@ namespace Zalbevan
         /// Registered first in Init, so this state is index 0, which Update uses for off and
         /// TwoStateCommandInfo.GetImage maps to Image1Bytes.
         /// </summary>
-        private const String StateNameOnStart = "off";
-        private const String StateNameOnFinish = "on";
+        private const String StateNameOff = "off";
+        private const String StateNameOn = "on";
 
         /// <summary>
         /// One flag for the whole command rather than one per parameter; Update writes it into each
@@ -61,11 +61,11 @@ namespace Zalbevan
         /// </summary>
         private void Init()
         {
-            this.AddState(StateNameOnStart, "Off state", "");
+            this.AddState(StateNameOff, "Off state", "");
             // Each slot gets a default display name here, so an action type never added through
             // AddCommand still has a name.
             this._twoStateCommandsInfo[(Int32)TwoStateCommand.TurnOff] = new TwoStateCommandInfo("Turn Off");
-            this.AddState(StateNameOnFinish, "On state", "");
+            this.AddState(StateNameOn, "On state", "");
             this._twoStateCommandsInfo[(Int32)TwoStateCommand.TurnOn] = new TwoStateCommandInfo("Turn On");
             this._twoStateCommandsInfo[(Int32)TwoStateCommand.Toggle] = new TwoStateCommandInfo("Toggle");
         }
@@ -74,13 +74,13 @@ namespace Zalbevan
         /// Sets the display name of the 'off' state. Users don't see the 'off' and 'on' state names, but their associated <see cref="PluginMultistateDynamicCommandState.DisplayName" />.
         /// </summary>
         /// <param name="displayName">The new display name.</param>
-        protected void SetOffStateDisplayName(String displayName) => this.SetStateDisplayName(StateNameOnStart, displayName);
+        protected void SetOffStateDisplayName(String displayName) => this.SetStateDisplayName(StateNameOff, displayName);
 
         /// <summary>
         /// Sets the display name of the 'on' state. Users don't see the 'off' and 'on' state names, but their associated <see cref="PluginMultistateDynamicCommandState.DisplayName" />.
         /// </summary>
         /// <param name="displayName">The new display name.</param>
-        protected void SetOnStateDisplayName(String displayName) => this.SetStateDisplayName(StateNameOnFinish, displayName);
+        protected void SetOnStateDisplayName(String displayName) => this.SetStateDisplayName(StateNameOn, displayName);
 
         private void SetStateDisplayName(String name, String displayName)
         {

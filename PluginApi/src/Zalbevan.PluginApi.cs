@@ -969,7 +969,7 @@ namespace Zalbevan
         /// <summary>
         /// 
         /// </summary>
-        private readonly bool _cacncel;
+        private readonly bool _isCanceled;
         
         /// <summary>
         /// 
@@ -977,7 +977,7 @@ namespace Zalbevan
         public bool IsCanceled {
             // Reports the flag passed to the constructor; it cannot change afterwards.
             get {
-                return this._cacncel;
+                return this._isCanceled;
             }
         }
         
@@ -985,7 +985,7 @@ namespace Zalbevan
         /// 
         /// </summary>
         public ActionEditorFinishedEventArgs(bool isCanceled) {
-            this._cacncel = isCanceled;
+            this._isCanceled = isCanceled;
         }
     }
     
