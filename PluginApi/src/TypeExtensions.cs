@@ -46,10 +46,10 @@ namespace Zalbevan {
                 return true;
             }
             /* check the interfaces of the base type */
-            foreach (var x in type.GetInterfaces()) {
+            foreach (var interfaceType in type.GetInterfaces()) {
                 // GetInterfaces also returns inherited interfaces. The starting type itself is
                 // never compared, because matching begins at its base type.
-                if (x.FullNameIs(fullBaseTypeName) || x.IsInheritedFrom(fullBaseTypeName)) {
+                if (interfaceType.FullNameIs(fullBaseTypeName) || interfaceType.IsInheritedFrom(fullBaseTypeName)) {
                     return true;
                 }
             }

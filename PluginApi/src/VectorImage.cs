@@ -373,8 +373,8 @@ namespace Zalbevan
 
         private IEnumerable<ColorData> EnumerateAttributeColorData(String attributeName)
         {
-            var size = Enumerable.Where(this.svgImage.Descendants(), x => x.Attribute(attributeName) != null) as IEnumerable<XElement>;
-            foreach (var element in size)
+            var elements = Enumerable.Where(this.svgImage.Descendants(), x => x.Attribute(attributeName) != null) as IEnumerable<XElement>;
+            foreach (var element in elements)
             {
                 var attribute = element.Attribute(attributeName);
                 if (attribute == null)
@@ -407,9 +407,9 @@ namespace Zalbevan
                 }
                 // Empty entries are dropped, so the indices refer to non-empty entries only.
                 var styles = attribute.Value.Split(Constants.AttributeSeparatorCharacter, StringSplitOptions.RemoveEmptyEntries);
-                for (var count = 0; count < styles.Length; count++)
+                for (var styleIndex = 0; styleIndex < styles.Length; styleIndex++)
                 {
-                    var styleArray = styles[count].Split(':');
+                    var styleArray = styles[styleIndex].Split(':');
                     // Entries without exactly one colon are skipped, including values that contain
                     // a colon themselves.
                     if (styleArray.Length != 2)
@@ -427,7 +427,7 @@ namespace Zalbevan
                     }
                     // The same styles array is passed to every entry from this element, so a later
                     // rewrite through one of them sees the earlier ones.
-                    var colorData = new ColorData(styleArray[1].Trim(), element, styles, count, styleName);
+                    var colorData = new ColorData(styleArray[1].Trim(), element, styles, styleIndex, styleName);
                     yield return colorData;
                 }
             }
@@ -438,14 +438,14 @@ namespace Zalbevan
             var elements = this.svgImage.Descendants().Where(x => x.Name.LocalName.EqualsNoCase(Constants.StyleTagName));
             foreach (var element in elements)
             {
-                var attributes = element?.Value;
-                if (string.IsNullOrEmpty(attributes))
+                var styleText = element?.Value;
+                if (string.IsNullOrEmpty(styleText))
                 {
                     continue;
                 }
                 // With Multiline, ^ and $ match at each line. Group 1 must capture the name and
                 // group 2 the value.
-                var matches = Regex.Matches(attributes, Constants.StyleTagMatchRegexPattern, RegexOptions.Multiline);
+                var matches = Regex.Matches(styleText, Constants.StyleTagMatchRegexPattern, RegexOptions.Multiline);
                 foreach (Match match in matches)
                 {
                     // Groups.Count includes group 0, so 3 means the pattern has exactly two

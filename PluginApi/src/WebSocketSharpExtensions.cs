@@ -20,9 +20,9 @@ namespace Zalbevan
             logger.Level = Tracer.IsVerboseEnabled() ? LogLevel.Trace : LogLevel.Error;
         }
 
-        private static void WebSocketTrace(LogData arg1, string arg2)
+        private static void WebSocketTrace(LogData logData, string logFilePath)
         {
-            LogLevel level = arg1.Level;
+            LogLevel level = logData.Level;
 
             TraceType traceType = TraceType.None;
             // Each library level is traced one step lower; for example, an Error arrives as a
@@ -50,7 +50,7 @@ namespace Zalbevan
                     traceType = TraceType.Error;
                     break;
             }
-            Tracer.Trace("WebSocket ws> " + arg1.Message, traceType);
+            Tracer.Trace("WebSocket ws> " + logData.Message, traceType);
         }
 
         public static bool IsConnected(this WebSocket webSocket)

@@ -28,25 +28,25 @@ namespace Zalbevan
 
         public override Int32 Read(Byte[] buffer, Int32 offset, Int32 count)
         {
-            var o = offset;
-            var r = base.Read(buffer, offset, count);
-            for (var i = 0; i < r; i += 1)
+            var bufferIndex = offset;
+            var bytesRead = base.Read(buffer, offset, count);
+            for (var i = 0; i < bytesRead; i += 1)
             {
-                buffer[o] ^= this.Key;
-                o += 1;
+                buffer[bufferIndex] ^= this.Key;
+                bufferIndex += 1;
             }
 
-            return r;
+            return bytesRead;
         }
 
         public override void Write(Byte[] buffer, Int32 offset, Int32 count)
         {
-            var o = offset;
+            var bufferIndex = offset;
             // The caller's buffer is changed in place and stays XORed after the call.
             for (var i = 0; i < count; i += 1)
             {
-                buffer[o] ^= this.Key;
-                o += 1;
+                buffer[bufferIndex] ^= this.Key;
+                bufferIndex += 1;
             }
 
             base.Write(buffer, offset, count);
