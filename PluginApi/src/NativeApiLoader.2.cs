@@ -60,19 +60,19 @@ namespace Zalbevan
             {
                 var name = args.RequestingAssembly?.GetName();
                 Tracer.Error($"Assembly {name?.Name} version {name?.Version} requested assembly: {args.Name}");
-                var req = args.Name.SplitByFirst(',')[0] + ".dll";
-                if (!File.Exists(req))
+                var assemblyPath = args.Name.SplitByFirst(',')[0] + ".dll";
+                if (!File.Exists(assemblyPath))
                 {
-                    req = Path.Combine(Assembly.GetExecutingAssembly().GetFilePath(), req);
-                    if (!File.Exists(req))
+                    assemblyPath = Path.Combine(Assembly.GetExecutingAssembly().GetFilePath(), assemblyPath);
+                    if (!File.Exists(assemblyPath))
                     {
                         Tracer.Error($"Cannot resolve the assembly request: {args.Name}");
                         return null;
                     }
                 }
 
-                Tracer.Trace($"Resolving the native API assembly request: {req}");
-                return Assembly.LoadFile(req);
+                Tracer.Trace($"Resolving the native API assembly request: {assemblyPath}");
+                return Assembly.LoadFile(assemblyPath);
             }
             catch (Exception ex)
             {

@@ -169,7 +169,7 @@ internal class PluginActionsVerifier
         }
     }
 
-    private void VerifyGroupActions(String actionType, String xml, String elementName, Boolean isAdjustment)
+    private void VerifyGroupActions(String actionName, String xml, String elementName, Boolean isAdjustment)
     {
         var isInternal = false;
 
@@ -185,7 +185,7 @@ internal class PluginActionsVerifier
 
                 if (isAdjustment && isInternal)
                 {
-                    this.AddError($"Action '{actionType}' element '{elementName}' command '{commandName}' cannot be internal");
+                    this.AddError($"Action '{actionName}' element '{elementName}' command '{commandName}' cannot be internal");
                 }
 
                 // Internal commands are tracked under a prefix because their names need to be unique.
@@ -198,7 +198,7 @@ internal class PluginActionsVerifier
 
                     if (this._allPluginActionNames.Contains(trackedCommandName))
                     {
-                        this.AddError($"Action '{actionType}' element '{elementName}' command '{commandName}' has already been defined");
+                        this.AddError($"Action '{actionName}' element '{elementName}' command '{commandName}' has already been defined");
                     }
                     else
                     {
@@ -211,7 +211,7 @@ internal class PluginActionsVerifier
                 // Validate that the command name is not already in use.
                 if (pluginActionNames.Contains(commandName))
                 {
-                    this.AddError($"Action '{actionType}' element '{elementName}' command '{commandName}' is already in use");
+                    this.AddError($"Action '{actionName}' element '{elementName}' command '{commandName}' is already in use");
                     // A duplicate is already in the list, so adding it is skipped.
                     continue;
                 }

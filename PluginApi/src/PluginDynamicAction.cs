@@ -180,9 +180,9 @@ namespace Zalbevan
         {
             // Null or empty keys are rejected before lookup. A match that is not an adjustment
             // parameter also fails.
-            if (!IsNullOrEmpty(actionParameter) && this.TryGetParameter(actionParameter, out var parameter) && parameter is PluginAdjustmentParameter aParameter)
+            if (!IsNullOrEmpty(actionParameter) && this.TryGetParameter(actionParameter, out var parameter) && parameter is PluginAdjustmentParameter adjustmentParameter)
             {
-                pluginAdjustmentParameter = aParameter;
+                pluginAdjustmentParameter = adjustmentParameter;
                 return true;
             }
 
@@ -383,14 +383,14 @@ namespace Zalbevan
             var length = helperParams.Length;
             for (var index = 0; index < length; index++)
             {
-                var p = helperParams[index];
+                var parameter = helperParams[index];
                 // For adjustment actions, plain parameters are wrapped as adjustment parameters. A
                 // later entry with the same Name overwrites an earlier one.
-                this._parametersDictionary[p.Name] = this.IsCommand
-                    ? p
-                    : p is PluginAdjustmentParameter adjParam
+                this._parametersDictionary[parameter.Name] = this.IsCommand
+                    ? parameter
+                    : parameter is PluginAdjustmentParameter adjParam
                         ? adjParam
-                        : new PluginAdjustmentParameter(this, p);
+                        : new PluginAdjustmentParameter(this, parameter);
             }
         }
 

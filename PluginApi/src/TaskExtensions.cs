@@ -78,30 +78,30 @@ namespace Zalbevan
             {
 
                 // Get frame method base
-                var mb = st.GetFrame(i)?.GetMethod();
+                var method = st.GetFrame(i)?.GetMethod();
                 // Frame 0 is this method, so the loop reads at most frames 1 to 3; when called
                 // through the generic overload, frame 1 is that overload.
-                if (mb == null)
+                if (method == null)
                 {
                     continue;
                 }
 
                 // Build arguments string
                 var args = "";
-                var ps = mb.GetParameters();
-                for (var pi = 0; pi < ps.Length; pi++)
+                var parameters = method.GetParameters();
+                for (var pi = 0; pi < parameters.Length; pi++)
                 {
-                    var pinfo = ps[pi];
+                    var parameter = parameters[pi];
                     // A separator goes before every parameter except the first, giving for example
                     // "Int32 a, String b".
                     if (!String.IsNullOrEmpty(args))
                     {
                         args += ", ";
                     }
-                    args += $"{pinfo}";
+                    args += $"{parameter}";
                 }
 
-                _ = stackTrace.AppendLine($"   at {mb.DeclaringType?.FullName ?? "<unknown type>"}.{mb.Name}({args})");
+                _ = stackTrace.AppendLine($"   at {method.DeclaringType?.FullName ?? "<unknown type>"}.{method.Name}({args})");
             }
 
             // Log the task creation stack trace

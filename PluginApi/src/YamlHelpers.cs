@@ -120,17 +120,17 @@ namespace Zalbevan
         {
             // Order by derived order
             var newList = this._typeInspector.GetProperties(type, container).ToList();
-            var allLower = new List<Type>();
+            var typeHierarchy = new List<Type>();
 
             do
             {
-                allLower.Insert(0, type);
+                typeHierarchy.Insert(0, type);
                 type = type.BaseType;
             }
             while (type != null);
 
             var newProperties = new List<IPropertyDescriptor>();
-            foreach (var subType in allLower)
+            foreach (var subType in typeHierarchy)
             {
                 foreach (var propertyInfo in this.GetAllProperties(subType).ToList())
                 {

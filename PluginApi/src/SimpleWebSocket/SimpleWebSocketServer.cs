@@ -430,8 +430,8 @@ namespace Zalbevan.SimpleWebSocket
                 // client is connected.
                 this.WriteMessageToFile(fileTransferData, packedMessageId, false);
 
-                var webSocketServices = this.WebSocketServer?.WebSocketServices?.Count ?? 0;
-                if (webSocketServices <= 0)
+                var serviceCount = this.WebSocketServer?.WebSocketServices?.Count ?? 0;
+                if (serviceCount <= 0)
                 {
                     return;
                 }
