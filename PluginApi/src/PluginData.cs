@@ -189,8 +189,7 @@ namespace Zalbevan
                         {
                             resetName = lastAction.GetResetDisplayName();
                         }
-                        var resetDisplayName = resetName;
-                        var resetAction = new PluginDoubleAction(true, lastActionResetName, resetDisplayName, desc, type, closeDialogOnExecute, deviceType,
+                        var resetAction = new PluginDoubleAction(true, lastActionResetName, resetName, desc, type, closeDialogOnExecute, deviceType,
                                                            type1, type2ActionName, type1ActionName, type2ResetAction, type1ResetAction, parameters);
                         this.PluginActions.Add(resetAction);
                     }

@@ -87,8 +87,7 @@ namespace Zalbevan
                     return false;
                 }
 
-                var xmlN = xmlReader.ReadOuterXml();
-                this.ReadActions(xmlN);
+                this.ReadActions(xmlReader.ReadOuterXml());
                 // Short lists are padded with null to exactly actionCount slots.
                 while (this.Count < this._actionCount)
                 {

@@ -126,10 +126,8 @@ namespace Zalbevan
         /// </summary>
         internal PluginPreferenceAccount(PluginPreferenceAccountDefinition definition) : this(definition.CheckNullArgument("definition").Name)
         {
-            bool? isRequired = definition.IsRequired;
-            this.IsRequired = (isRequired != null) ? isRequired.GetValueOrDefault() : this.IsRequired;
-            bool? hasLogout = definition.HasLogout;
-            this.HasLogout = (hasLogout != null) ? hasLogout.GetValueOrDefault() : this.HasLogout;
+            this.IsRequired = definition.IsRequired ?? this.IsRequired;
+            this.HasLogout = definition.HasLogout ?? this.HasLogout;
             this.DisplayName = (string.IsNullOrEmpty(definition.DisplayName) ? this.DisplayName : definition.DisplayName);
             this.LoginUrlTitle = (string.IsNullOrEmpty(definition.LoginUrlTitle) ? this.LoginUrlTitle : definition.LoginUrlTitle);
             this.LogoutUrlTitle = (string.IsNullOrEmpty(definition.LogoutUrlTitle) ? this.LogoutUrlTitle : definition.LogoutUrlTitle);
@@ -159,7 +157,6 @@ namespace Zalbevan
             this.AccessToken = null;
             this.RefreshToken = null;
             this.SaveSettings();
-            PluginStatus status = PluginStatus.Error;
             string message;
             if (string.IsNullOrEmpty(this.ErrorMessage))
             {
@@ -169,7 +166,7 @@ namespace Zalbevan
             {
                 message = this.ErrorMessage;
             }
-            this.Plugin.OnPluginStatusChanged(status, message, null, null);
+            this.Plugin.OnPluginStatusChanged(PluginStatus.Error, message, null, null);
         }
 
         /// <summary>

@@ -62,7 +62,6 @@ internal static class ResourceFileHelper {
          return Enumerable.Empty<string>();
       }
 
-      IEnumerable<string> result = Directory.EnumerateFiles(directoryPath);
-      return result;
+      return Directory.EnumerateFiles(directoryPath);
    }
 }

@@ -557,10 +557,9 @@ namespace Zalbevan
             }
 
             var count = 0;
-            var text2 = text;
-            for (var i = 0; i < text2.Length; i++)
+            for (var i = 0; i < text.Length; i++)
             {
-                if (text2[i] == characterToCount)
+                if (text[i] == characterToCount)
                 {
                     count++;
                 }

@@ -504,11 +504,10 @@ namespace Zalbevan
             {
                 try
                 {
-                    var errorText = "";
                     // This keeps the outermost exception so the second loop can walk the chain
                     // again after the first loop has consumed ex.
                     var outermostException = ex;
-                    Tracer.TraceInternal(traceType, string.Concat("Trace message:", message, errorText));
+                    Tracer.TraceInternal(traceType, string.Concat("Trace message:", message));
 
                     // First pass writes a one-line summary per level. For example, an outer
                     // exception with one inner exception gives two "innerException:" lines.
@@ -715,8 +714,7 @@ namespace Zalbevan
         public static String GetEnableFilePath(String option)
         {
             var dataDirectory = Helpers.GetZalbevanDataDirectory();
-            var path = Path.Combine(dataDirectory, option);
-            return path;
+            return Path.Combine(dataDirectory, option);
         }
 
         public static Boolean IsEnabledInArgs(String option)

@@ -61,7 +61,6 @@ namespace Zalbevan.SimpleWebSocket
 
         public Boolean Connect(String url)
         {
-            var result = false;
             Tracer.Trace($"SimpleWebSocket: Connecting to the Web Socket server '{url}'...");
             // Only one connection at a time is allowed; call Disconnect before connecting again.
             if (this._ws != null)
@@ -97,8 +96,7 @@ namespace Zalbevan.SimpleWebSocket
                     // cancelled at once.
                     this._cancelTokenWaitHandle.Reset();
                     Tracer.Trace($"Subscribed event handlers");
-                    result = true;
-                    return result;
+                    return true;
                 }
             }
             catch (Exception ex)
