@@ -57,7 +57,7 @@ namespace Zalbevan
                   description,
                   groupName,
                   hasParameter,
-                  !String.IsNullOrEmpty(commandReset) || !String.IsNullOrEmpty(parameterReset) ? true : false,
+                  !String.IsNullOrEmpty(commandReset) || !String.IsNullOrEmpty(parameterReset),
                   null,
                   null,
                   supportedDevices)

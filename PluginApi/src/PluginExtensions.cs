@@ -79,7 +79,7 @@ namespace Zalbevan
             {
                 // Every bit of deviceType must be set in SupportedDevices. For example, 0b0110
                 // passes against 0b0111 but fails against 0b0100. A zero deviceType always passes.
-                return (UInt32)deviceType == ((UInt32)plugin.SupportedDevices & (UInt32)deviceType);
+                return deviceType == (plugin.SupportedDevices & deviceType);
             }
 
             return false;

@@ -373,7 +373,7 @@ namespace Zalbevan
 
         private IEnumerable<ColorData> EnumerateAttributeColorData(String attributeName)
         {
-            var elements = Enumerable.Where(this.svgImage.Descendants(), x => x.Attribute(attributeName) != null) as IEnumerable<XElement>;
+            var elements = Enumerable.Where(this.svgImage.Descendants(), x => x.Attribute(attributeName) != null);
             foreach (var element in elements)
             {
                 var attribute = element.Attribute(attributeName);
