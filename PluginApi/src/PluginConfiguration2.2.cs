@@ -966,7 +966,7 @@ namespace Zalbevan
         /// Example: the name "Foo" gives "Foo-30Configuration.xml" for a device type where
         /// IsZalbevan30 is true, and "FooConfiguration.xml" otherwise.
         /// </summary>
-        public String GetConfigurationFileName() => (this.Name ?? this.Plugin?.Name) + (this.DeviceType.IsZalbevan30() ? "-30" : "") + "Configuration.xml";
+        public String GetConfigurationFileName() => (this.Name ?? this.Plugin?.Name) + (this.DeviceType.IsZalbevan30() ? "-30" : "") + ConfigurationFileNamePostfix;
 
         private void SetConfigurationFilePath()
         {

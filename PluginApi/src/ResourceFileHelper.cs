@@ -25,7 +25,7 @@ internal static class ResourceFileHelper {
 
       // Computed once on first call and reused by every later call.
       if( resourcesDirectory == null ) {
-         resourcesDirectory = Path.Combine( Zalbevan.Helpers.GetZalbevanBinaryDirectory(),  "Resources" );
+         resourcesDirectory = Path.Combine( Zalbevan.Helpers.GetZalbevanBinaryDirectory(),  ResourcesDirectoryName );
       }
 
       string directoryPath = Path.GetFullPath(Path.Combine(resourcesDirectory, path));
