@@ -162,11 +162,30 @@ namespace Zalbevan.Tests
             Assert.True(configuration.LoadXml(@"<ZalbevanXmlPlugin Name='Studio'><ProfileModes><Layout Name='Edit' /></ProfileModes><Profile><Mode name='Edit'>
                 <TouchPages><TouchPage name='P1'><commands /></TouchPage><TouchPage name='P2'><commands /></TouchPage><TouchPage name='P3'><commands /></TouchPage></TouchPages>
                 <EncoderPages><EncoderPage name='E1'><commands /></EncoderPage><EncoderPage name='E2'><commands /></EncoderPage></EncoderPages>
-              </Mode></Profile></ZalbevanXmlPlugin>"));
+              </Mode></Profile>
+              <MacroCommands><Action Identity='Copy' /><Action Identity='Paste' /><Action Identity='Cut' /></MacroCommands></ZalbevanXmlPlugin>"));
 
             var layout = configuration.GetLayout("Edit");
             Assert.All(new[] { "P1", "P2", "P3" }, name => Assert.NotNull(layout.TouchPages.GetItem(name)));
             Assert.All(new[] { "E1", "E2" }, name => Assert.NotNull(layout.EncoderPages.GetItem(name)));
+            Assert.All(new[] { "Copy", "Paste", "Cut" }, name => Assert.NotNull(configuration.MacroCommands.GetParameter(name)));
+        }
+
+        [Fact]
+        public void DeletingAPageClearsEveryLinkToIt()
+        {
+            var configuration = new PluginConfiguration2();
+            Assert.True(configuration.LoadXml(@"<ZalbevanXmlPlugin Name='Studio'><ProfileModes><Layout Name='Edit' /></ProfileModes><Profile><Mode name='Edit'>
+                <TouchPages><TouchPage name='P1'><commands><action name='LinkCommand' parameter='P2' /><action name='Cut' parameter='P2' /></commands></TouchPage><TouchPage name='P2'><commands /></TouchPage></TouchPages>
+              </Mode></Profile></ZalbevanXmlPlugin>"));
+            var layout = configuration.GetLayout("Edit");
+            var commands = layout.TouchPages.GetItem("P1").Commands;
+            Assert.True(commands.UpdateItem(commands.Count - 1, "PluginLink", "P2"));
+
+            Assert.True(layout.TouchPages.DeleteItem("P2"));
+
+            Assert.Equal(new[] { null, "Cut" }, commands.Take(2).Select(item => item?.ActionName));
+            Assert.Null(commands.Last());
         }
 
         private static Object ReadDefinitions(String xml)

@@ -249,7 +249,7 @@ namespace Zalbevan
                 // Only items whose action is one of these names are cleared. An item with any
                 // other action keeps its parameter even when it contains parameterName.
                 var list = new List<String> { "PluginAdjustment", "PluginCommand", "MacroCommand", "MacroAdjustment", "UserMacroCommand", "UserMacroAdjustment", "PluginLink", "LinkCommand" };
-                for (var i = 0; i < pageItems.Count - 1; i++)
+                for (var i = 0; i < pageItems.Count; i++)
                 {
                     var pluginLayout2PageItem = pageItems[i];
                     // Matching is a case-insensitive substring test, so parameterName "Vol" also
@@ -840,12 +840,15 @@ namespace Zalbevan
             {
                 using (var xmlReader = XmlReader.Create(stringReader))
                 {
-                    while (xmlReader.ReadToFollowing("Action")) // Read each action
+                    // ReadOuterXml leaves the reader on the next node, which may already be the next
+                    // action, so it is taken as it stands before searching further.
+                    while (xmlReader.IsStartElement("Action") || xmlReader.ReadToFollowing("Action")) // Read each action
                     {
                         var actionIdentity = xmlReader.GetAttribute("Identity");
                         if (String.IsNullOrEmpty(actionIdentity))
                         {
                             Tracer.Warning("PluginConfiguration.LoadMacros(): Action Identity is empty");
+                            xmlReader.Read();
                         }
 
                         else if (XmlExtensions.GetAttribute(xmlReader, "Command", isCommand) != isCommand)
@@ -855,6 +858,7 @@ namespace Zalbevan
                             // through. Mismatched actions and those with no Identity are skipped
                             // with a warning.
                             Tracer.Warning("PluginConfiguration.LoadMacros(): Action Identity '" + actionIdentity + "': Command type incorrect");
+                            xmlReader.Read();
                         }
                         else
                         {

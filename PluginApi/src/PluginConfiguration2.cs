@@ -317,12 +317,13 @@ namespace Zalbevan
             using (var strReader = new StringReader(xmlMacros))
             using (var xmlReader = XmlReader.Create(strReader))
             {
-                while (xmlReader.ReadToFollowing(PluginLayoutHelper.MacroActionXmlTag))
+                while (xmlReader.IsStartElement(PluginLayoutHelper.MacroActionXmlTag) || xmlReader.ReadToFollowing(PluginLayoutHelper.MacroActionXmlTag))
                 {
                     var name = xmlReader.GetAttribute(PluginLayoutHelper.CommonXmlAttributesName);
                     if (String.IsNullOrEmpty(name))
                     {
                         Tracer.Warning("Action name is not set, ignoring it");
+                        xmlReader.Read();
                         continue;
                     }
                     // Read through a Boolean overload that takes false as its fallback value.
@@ -339,7 +340,8 @@ namespace Zalbevan
                     var osVal = string.IsNullOrEmpty(osSupport) ? ZalbevanOperatingSystem.Both : osSupport.EqualsNoCase(PluginLayoutHelper.MacroXmlAttributesOperatingSystemSupportWindows) ? ZalbevanOperatingSystem.Windows : osSupport.EqualsNoCase(PluginLayoutHelper.MacroXmlAttributesOperatingSystemSupportMac) ? ZalbevanOperatingSystem.Mac : ZalbevanOperatingSystem.Both;
 
                     // ReadOuterXml copies the whole action and moves the reader past it, so the
-                    // loop resumes after this action and its nested elements are not read twice.
+                    // loop resumes after this action (taking it as it stands when the next action
+                    // follows at once) and its nested elements are not read twice.
                     var xmlCommand = xmlReader.ReadOuterXml();
                     if (isTwoState)
                     {
@@ -636,12 +638,13 @@ namespace Zalbevan
             using (var strReader = new StringReader(xmlSection))
             using (var xmlReader = XmlReader.Create(strReader))
             {
-                while (xmlReader.ReadToFollowing(PluginLayoutHelper.MacroActionXmlTag))
+                while (xmlReader.IsStartElement(PluginLayoutHelper.MacroActionXmlTag) || xmlReader.ReadToFollowing(PluginLayoutHelper.MacroActionXmlTag))
                 {
                     var name = xmlReader.GetAttribute(PluginLayoutHelper.CommonXmlAttributesName);
                     if (String.IsNullOrEmpty(name))
                     {
                         Tracer.Warning("Action name is not set, ignoring it");
+                        xmlReader.Read();
                         continue;
                     }
                     var isTwoStatesMacro = xmlReader.GetAttribute(PluginLayoutHelper.MacroXmlAttributesTwoState, false);
@@ -650,6 +653,7 @@ namespace Zalbevan
                     if (isTwoStatesMacro != twoStates) // Ensure we deserialize what we are looking for
                     {
                         Tracer.Warning("Two-states value in " + name + " is not " + twoStates + " ignoring it");
+                        xmlReader.Read();
                         continue;
                     }
 
