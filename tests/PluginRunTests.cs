@@ -109,6 +109,30 @@ namespace Zalbevan.Tests
             }
         }
 
+        // A toggle shows the image given for the off state while off, and the other while on.
+        [Fact]
+        public void ToggleShowsTheImageGivenForTheStateItIsIn()
+        {
+            using (var off = new BitmapBuilder(20, 20))
+            using (var on = new BitmapBuilder(20, 20))
+            {
+                off.Clear(BitmapColor.Black);
+                on.Clear(BitmapColor.White);
+                var toggle = new ImageToggle(off.ToImage(), on.ToImage());
+
+                Assert.Equal(off.ToArray(), toggle.Image(0).ToArray());
+                Assert.Equal(on.ToArray(), toggle.Image(1).ToArray());
+            }
+        }
+
+        private sealed class ImageToggle : PluginTwoStateDynamicCommand
+        {
+            public ImageToggle(BitmapImage offImage, BitmapImage onImage)
+                : base("Light", null, "Test") => this.AddToggleCommand("Light toggle", offImage, onImage);
+
+            public BitmapImage Image(Int32 stateIndex) => this.GetCommandImage("2", stateIndex, PluginImageSize.Width90);
+        }
+
         // The host finds a dynamic folder, initializes it through its private Init (a
         // folder with no group of its own gets the plugin's localized default group), and the
         // folder's buttons and encoder change what it shows and tell the host.

@@ -119,7 +119,7 @@ namespace Zalbevan
         /// <param name="bitmapImageTurnOn">The action image when current state is On (optional).</param>
         /// <returns>The newly added action.</returns>
         protected PluginActionParameter AddToggleCommand(String displayName, BitmapImage bitmapImageTurnOff = null, BitmapImage bitmapImageTurnOn = null)
-            => this.AddCommand(TwoStateCommand.Toggle, displayName, bitmapImageTurnOn, bitmapImageTurnOff);
+            => this.AddCommand(TwoStateCommand.Toggle, displayName, bitmapImageTurnOff, bitmapImageTurnOn);
 
         /// <summary>
         /// Adds a new action to the dynamic command.
@@ -143,7 +143,7 @@ namespace Zalbevan
             // Each image falls back to a grayscale copy of the other: passing only bitmapImage1
             // makes Image2Bytes its grayscale, and passing neither leaves both null. The callers
             // order the images so TurnOff shows the disabled image in the off state (index 0), and
-            // Toggle shows the turn-on image while off.
+            // Toggle shows its off-state image while off.
             commandInfo.Image1Bytes = bitmapImage1?.ToArray() ?? (bitmapImage2 != null ? bitmapImage2.MakeGrayscaleBytes() : null);
             commandInfo.Image2Bytes = bitmapImage2?.ToArray() ?? (bitmapImage1 != null ? bitmapImage1.MakeGrayscaleBytes() : null);
 
