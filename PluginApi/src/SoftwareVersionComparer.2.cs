@@ -14,7 +14,7 @@ namespace Zalbevan
     }
 
     /// <summary>
-    /// Version comparer that pads version strings with fewer than two dots with missing ".0" parts
+    /// Version comparer that pads version strings with fewer than three dots with missing ".0" parts
     /// before comparing them.
     /// </summary>
     public static class SoftwareVersionComparer
@@ -27,18 +27,18 @@ namespace Zalbevan
         /// <returns>A <see cref="SoftwareVersionComparerResult"/> value.</returns>
         public static SoftwareVersionComparerResult CompareVersions(String versionString1, String versionString2)
         {
-            // System.Version needs at least major.minor, so parts are padded: "5" becomes "5.0.0",
-            // "5.1" becomes "5.1.0"; three or more dots pass unchanged.
+            // Parts are padded to four, as System.Version counts a missing part below zero: "5"
+            // becomes "5.0.0.0", "5.1.2" becomes "5.1.2.0"; three or more dots pass unchanged.
             String Fix(String versionString)
             {
                 switch (StringExtensions.GetCharacterCount(versionString, '.'))
                 {
                     case 0:
-                        return versionString + ".0.0";
+                        return versionString + ".0.0.0";
                     case 1:
-                        return versionString + ".0";
+                        return versionString + ".0.0";
                     case 2:
-                        return versionString;
+                        return versionString + ".0";
                     default:
                         return versionString;
                 }
