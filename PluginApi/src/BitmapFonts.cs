@@ -453,13 +453,15 @@ namespace Zalbevan
                 return false;
             }
 
-            // Lookup order is the mapped file name, then the font name as given, then the name
-            // with .ttf, then with .otf; the first hit wins. For example, "Nyala" is tried first
-            // as its mapped file name before the name itself.
+            // Lookup order is the mapped file name, as given, then with .ttf, then with .otf, then
+            // the font name the same way; the first hit wins. For example, "Nyala" is tried first
+            // as its mapped file name "nyala", then "nyala.ttf" and "nyala.otf", before the name.
             if (_fontNameToFileMapping.TryGetValue(fontName, out var fileName))
             {
                 // Try the file name mapped to the font name
-                if (ResourceFileHelper.TryGetFilePath(FontsDirectoryName, fileName, out filePath))
+                if (ResourceFileHelper.TryGetFilePath(FontsDirectoryName, fileName, out filePath)
+                    || ResourceFileHelper.TryGetFilePath(FontsDirectoryName, $@"{fileName}.ttf", out filePath)
+                    || ResourceFileHelper.TryGetFilePath(FontsDirectoryName, $@"{fileName}.otf", out filePath))
                 {
                     return true;
                 }
