@@ -176,10 +176,10 @@ namespace Zalbevan
                             var key = reader.ReadByte();
                             var dataSize = (Int32)reader.ReadUInt32();
 
-                            // Counting from the record start, the name block sits 49 bytes past
-                            // the end of the payload: a UInt32 length, then ASCII bytes XORed with
-                            // the same key as the image.
-                            fs.Seek(offset + 49 + dataSize, SeekOrigin.Begin);
+                            // Counting from the record start, the name block follows the key byte,
+                            // the payload length and the payload: a UInt32 length, then ASCII bytes
+                            // XORed with the same key as the image.
+                            fs.Seek(offset + 5 + dataSize, SeekOrigin.Begin);
 
                             var size = (Int32)reader.ReadUInt32();
                             var bytes = reader.ReadBytes(size);
