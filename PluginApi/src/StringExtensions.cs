@@ -266,7 +266,7 @@ namespace Zalbevan
         /// <summary>
         /// Unparsable or null text gives 0, which looks the same as a parsed zero.
         /// </summary>
-        public static Single ParseInt32(this String text)
+        public static Int32 ParseInt32(this String text)
         {
             return Int32.TryParse(text, out var value) ? value : 0;
         }
