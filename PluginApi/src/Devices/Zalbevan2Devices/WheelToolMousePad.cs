@@ -1,8 +1,7 @@
 /*
- * Makes the dial act as a mouse. A tap press sends a left click and a tap release a right click,
- * so a tap that reports both sends a left click followed by a right click. A continued pan moves
- * the pointer by the touch deltas, and a double-tap release sends a left double click. Encoder
- * turns scroll the wheel by the number of clicks.
+ * Makes the dial act as a mouse. A tap press sends a left click and a long press a right click.
+ * A continued pan moves the pointer by the touch deltas, and a double-tap release sends a left
+ * double click. Encoder turns scroll the wheel by the number of clicks.
  */
 namespace Zalbevan.Devices.Zalbevan2Devices
 {
@@ -17,7 +16,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
                 case DeviceTouchEventType.TapPress:
                     NativeMethods.MouseClick(MouseButton.Left);
                     break;
-                case DeviceTouchEventType.TapRelease:
+                case DeviceTouchEventType.LongPress:
                     NativeMethods.MouseClick(MouseButton.Right);
                     break;
                 case DeviceTouchEventType.PanContinue:
