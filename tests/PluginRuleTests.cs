@@ -146,6 +146,7 @@ namespace Zalbevan.Tests
                 Assert.True(plugin.ShouldActionBeUnassigned(gone.ToString(), null));
                 Assert.True(plugin.ShouldActionBeUnassigned(new ActionString("Example", "Say", "gone").ToString(), null));
                 Assert.False(plugin.ShouldActionBeUnassigned(new ActionString("Example", "Say", "hello").ToString(), null));
+                Assert.False(plugin.ShouldActionBeUnassigned(new ActionString("Example", ExamplePluginRun.Mute, "2").ToString(), null));
             }
         }
     }

@@ -44,10 +44,10 @@ namespace Zalbevan
             String description,
             String groupName,
             DeviceType supportedDevices = DeviceType.All)
-            : base(supportedDevices)
+            : base(displayName, description, groupName, supportedDevices)
         {
-            // This constructor passes only the device types to the base and assigns display name,
-            // description and group itself before Init runs.
+            // The names go to the base too, as that gives the command its parameters ("0", "1",
+            // "2"); they are also set here before Init runs.
             this.DisplayName = displayName;
             this.Description = description;
             this.GroupName = groupName;
