@@ -48,6 +48,11 @@ namespace Zalbevan.Tests
                 Assert.Equal(new Byte[] { 0x2E, 0x7D, 0x32, 255 }, Pixel(pixels, 60, 10, 30));
                 Assert.Equal(0, Pixel(pixels, 60, 0, 0)[3]);
             }
+
+            // Resized twice, it is drawn at the second size.
+            Assert.True(image.Resize(40, 40) && image.Resize(30, 30));
+            var resized = BitmapImage.FromArray(image.ToArray());
+            Assert.Equal((30, 30), (resized.Width, resized.Height));
         }
 
         [Fact]
@@ -110,6 +115,14 @@ namespace Zalbevan.Tests
                 var half = builder.ToArray(BitmapImageFormat.Png, BitmapRotation.Rotate180).GetArgbBytes();
                 Assert.Equal(0, Pixel(half, 4, 0, 0)[3]);
                 Assert.Equal(new Byte[] { 255, 0, 0, 255 }, Pixel(half, 4, 3, 1));
+            }
+
+            // An odd side keeps every row and column.
+            using (var odd = new BitmapBuilder(3, 3))
+            {
+                odd.Clear(BitmapColor.Red);
+                var turned = odd.ToArray(BitmapImageFormat.Png, BitmapRotation.Rotate90).GetArgbBytes();
+                Assert.All(Enumerable.Range(0, 9), i => Assert.Equal(255, turned[(i * 4) + 3]));
             }
         }
 

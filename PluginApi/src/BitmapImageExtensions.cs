@@ -442,19 +442,19 @@ namespace Zalbevan
                     case BitmapRotation.Rotate90:
                         // The canvas turns about the new bitmap's centre, and the source is then
                         // drawn centred on that same point.
-                        surface.RotateDegrees(90, rotatedBitmap.Width / 2, rotatedBitmap.Height / 2);
+                        surface.RotateDegrees(90, rotatedBitmap.Width / 2f, rotatedBitmap.Height / 2f);
                         break;
                     case BitmapRotation.Rotate180:
-                        surface.RotateDegrees(180, rotatedBitmap.Width / 2, rotatedBitmap.Height / 2);
+                        surface.RotateDegrees(180, rotatedBitmap.Width / 2f, rotatedBitmap.Height / 2f);
                         break;
                     case BitmapRotation.Rotate270:
-                        surface.RotateDegrees(270, rotatedBitmap.Width / 2, rotatedBitmap.Height / 2);
+                        surface.RotateDegrees(270, rotatedBitmap.Width / 2f, rotatedBitmap.Height / 2f);
                         break;
                 }
 
                 // For 100×50 turned 90 degrees, the target is 50×100. The source is drawn at (−25,
                 // 25) with centre (25, 50), and the turn maps it onto 0..50 by 0..100.
-                surface.DrawBitmap(bitmap, (rotatedBitmap.Width - bitmap.Width) / 2, (rotatedBitmap.Height - bitmap.Height) / 2);
+                surface.DrawBitmap(bitmap, (rotatedBitmap.Width - bitmap.Width) / 2f, (rotatedBitmap.Height - bitmap.Height) / 2f);
             }
 
             return rotatedBitmap;
@@ -549,7 +549,8 @@ namespace Zalbevan
         /// </summary>
         internal static SKBitmap ToSkiaBitmap(this BitmapImageBase image, Int32 newWidth, Int32 newHeight)
         {
-            if (image.IsVectorImage)
+            // The bytes are tested, not IsVectorImage: a resized vector image holds PNG bytes.
+            if (image.ToArray().IsVectorImage())
             {
                 return image.VectorToBitmap(newWidth, newHeight).ToSkiaBitmap();
             }
