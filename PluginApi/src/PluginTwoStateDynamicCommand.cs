@@ -44,15 +44,7 @@ namespace Zalbevan
             String description,
             String groupName,
             DeviceType supportedDevices = DeviceType.All)
-            : base(displayName, description, groupName, supportedDevices)
-        {
-            // The names go to the base too, as that gives the command its parameters ("0", "1",
-            // "2"); they are also set here before Init runs.
-            this.DisplayName = displayName;
-            this.Description = description;
-            this.GroupName = groupName;
-            this.Init();
-        }
+            : base(displayName, description, groupName, supportedDevices) => this.Init();
 
         /// <summary>
         /// Adds "off" before "on" so their indexes are 0 and 1, which ToggleCurrentState's
