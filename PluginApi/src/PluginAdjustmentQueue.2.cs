@@ -113,12 +113,6 @@ namespace Zalbevan
             }
 
             lock (this._queue) {
-                // When the queue is full, the turn is dropped, even if it would have merged into
-                // an existing record, because this check runs before the search.
-                if (this._queue.Count >= this._maxQueueSize) {
-                    return;
-                }
-
                 // Searches from the newest record first.
                 for (var diffIndex = this._queue.Count - 1; diffIndex >= 0; diffIndex--) {
                     if (this._queue[diffIndex].Equals(actionString, actionParameters)) {
@@ -126,6 +120,10 @@ namespace Zalbevan
                         this._queue[diffIndex].Diff += diff;
                         return;
                     }
+                }
+                // When the queue is full, a turn that merged into no record is dropped.
+                if (this._queue.Count >= this._maxQueueSize) {
+                    return;
                 }
                 Tracer.Verbose($"EnqueueOrUpdate insert new {actionString} {actionParameters?.Count} += {diff}");
                 this._queue.Add(new CadRecord(actionString, actionParameters, diff));

@@ -128,14 +128,6 @@ namespace Zalbevan
 
             lock (this._queue)
             {
-                // When the queue already holds the maximum number of items, the call returns
-                // before the merge search, so the turn is discarded even if its action is already
-                // queued.
-                if (this._queue.Count >= this._maxQueueSize)
-                {
-                    return;
-                }
-
                 // Items are added only when no match exists, so each action-and-parameters pair
                 // appears at most once. A match merges: +3 pending plus +2 becomes +5, and a later
                 // -5 leaves a zero item that TryDequeue drops as stale.
@@ -147,6 +139,13 @@ namespace Zalbevan
                         this._queue[i].Diff += diff;
                         return;
                     }
+                }
+
+                // When the queue already holds the maximum number of items, a turn that merges
+                // nothing is discarded.
+                if (this._queue.Count >= this._maxQueueSize)
+                {
+                    return;
                 }
 
                 Tracer.Verbose($"EnqueueNew '{actionString}' Params {actionParameters?.Count} Diff +{diff}");
