@@ -25,7 +25,7 @@ namespace Zalbevan
         /// <summary>
         /// Gets or sets the format string (for <see cref="Double.ToString(System.String,System.IFormatProvider)"/>, for example "{0:F2}%").
         /// </summary>
-        public String FormatString { get; set; } = "{0:#}";
+        public String FormatString { get; set; } = "{0:0}";
 
         /// <summary>
         /// Gets or sets the current value.
@@ -89,7 +89,7 @@ namespace Zalbevan
             // Only null is replaced by the default format; an empty formatString is kept and makes
             // GetValueString return null. The two-double and valueString-only constructors pass
             // null here, so they also end up with the default format.
-            this.FormatString = formatString ?? "{0:#}";
+            this.FormatString = formatString ?? "{0:0}";
             this.Value = currentValue;
             this.MinValue = minValue;
             this.MaxValue = maxValue;
@@ -120,7 +120,7 @@ namespace Zalbevan
         /// <summary>
         /// Resolves display text in a fixed order: ValueString if set, then null when there is no
         /// Value or no format, otherwise the formatted Value. Example: Value 42.6 with the default
-        /// "{0:#}" gives "43", and Value 12.345 with "{0:F2}%" gives "12.35%", using the current
+        /// "{0:0}" gives "43", and Value 12.345 with "{0:F2}%" gives "12.35%", using the current
         /// culture's decimal separator.
         /// </summary>
         public String GetValueString()
