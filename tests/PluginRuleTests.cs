@@ -112,6 +112,8 @@ namespace Zalbevan.Tests
                 queue.EnqueueOrUpdate(level, ActionEditorTests.Parameters(("B", "2"), ("A", "1")), 3);
                 queue.EnqueueOrUpdate(level, ActionEditorTests.Parameters(("a", "2"), ("b", "1")), 1);
                 queue.EnqueueOrUpdate(new ActionString("Test", "Sixth", null), null, 1);
+                // A full queue still merges a turn of an action it holds.
+                queue.EnqueueOrUpdate(level, null, 1);
 
                 Assert.Equal(5, queue.Count);
                 var dequeued = new List<(String, String, Int32)>();
@@ -120,8 +122,14 @@ namespace Zalbevan.Tests
                     dequeued.Add((actionString.ToString(), parameters == null ? null : String.Join(",", parameters.Parameters.OrderBy(p => p.Key).Select(p => p.Value)), diff));
                 }
 
-                Assert.Equal(new[] { (level.ToString(), (String)null, 5), (new ActionString("Test", "Level", "x").ToString(), null, 1), (level.ToString(), "1,2", 5), (level.ToString(), "2,1", 1) }, dequeued);
+                Assert.Equal(new[] { (level.ToString(), (String)null, 6), (new ActionString("Test", "Level", "x").ToString(), null, 1), (level.ToString(), "1,2", 5), (level.ToString(), "2,1", 1) }, dequeued);
             }
+        }
+
+        [Fact]
+        public void AdjustmentValueWithoutAFormatShowsZero()
+        {
+            Assert.Equal("0", new PluginAdjustmentValue(0.0, 0.0, 100.0, 0.0).GetValueString());
         }
 
         [Fact]
