@@ -169,6 +169,8 @@ namespace Zalbevan.Tests
             Assert.All(new[] { "P1", "P2", "P3" }, name => Assert.NotNull(layout.TouchPages.GetItem(name)));
             Assert.All(new[] { "E1", "E2" }, name => Assert.NotNull(layout.EncoderPages.GetItem(name)));
             Assert.All(new[] { "Copy", "Paste", "Cut" }, name => Assert.NotNull(configuration.MacroCommands.GetParameter(name)));
+            // The workspace the mode lacks is made with a name from its type.
+            Assert.Equal("Workspace", layout.Workspaces.Single().DisplayName);
         }
 
         [Fact]

@@ -193,9 +193,9 @@ public class PluginLayout2ItemList<T> : List<T> where T : PluginLayout2Item
     /// <returns></returns>
     protected String GenerateDisplayName()
     {
-        // The first 10 characters of the type name are dropped, so T's name must be at least that
-        // long or Substring throws.
-        String baseName = $"{typeof(T).Name.Substring(10).SplitWords().Replace(" Layout 2", "")}";
+        // The first 13 characters of the type name (its "PluginLayout2" prefix) are dropped, so T's
+        // name must be at least that long or Substring throws.
+        String baseName = $"{typeof(T).Name.Substring(13).SplitWords().Replace(" Layout 2", "")}";
         String displayName = baseName;
 
         // Numbering starts at 2: with "X" and "X 2" taken, the loop yields "X 3". The comparison
