@@ -23,7 +23,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
         /// </summary>
         protected Int32[] ActionsRatio { get; set; }
 
-        public WheelToolGenericAxes() : base("Generic Axes (Experimental)", Tracing.CreateTraceSource(), 1) => this.LockOnStart = false;
+        public WheelToolGenericAxes() : base("Generic Axes (Experimental)", Tracing.CreateTraceSource(), 2) => this.LockOnStart = false;
 
         public override void SetDefaultParameters(Dictionary<String, String> parameters)
         {
