@@ -99,6 +99,31 @@ namespace Zalbevan.Tests
         }
 
         /// <summary>
+        /// The cross draws each slot's icon on its own axis, top, right, bottom and left, inside the
+        /// 310 × 310 frame.
+        /// </summary>
+        [Fact]
+        public void CrossDrawsEachIconOnItsAxisInsideTheFrame()
+        {
+            var tool = new WheelToolGeneric2x2Cross();
+            Start(tool, Level, Enumerable.Range(0, 4).Select(Command).ToArray());
+            using var builder = new BitmapBuilder(60, 60);
+            builder.Clear(BitmapColor.White);
+            using var icon = builder.ToImage();
+            tool.SetActions(actionString => new PluginAction(true, "Command", null, null, null, false, true), (actionString, size) => icon.Copy(), (actionString, size) => null);
+            Byte[] pixels = null;
+            tool.DrawRequest += (s, e) => pixels = e.Image.GetArgbBytes();
+
+            tool.Pause();
+            tool.Resume();
+
+            foreach (var (x, y) in new[] { (155, 75), (235, 155), (155, 235), (75, 155) })
+            {
+                Assert.Equal(new Byte[] { 255, 255, 255, 255 }, pixels.Skip(((y * 310) + x) * 4).Take(4).ToArray());
+            }
+        }
+
+        /// <summary>
         /// A plain turn passes its ticks to the adjustment as they are; a turn with Fn held moves
         /// the adjustment one adjustable slot on in the turn's direction, however many ticks,
         /// skipping commands and wrapping at the ends; it stays when no other slot is adjustable.

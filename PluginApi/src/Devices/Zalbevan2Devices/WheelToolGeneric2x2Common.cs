@@ -1,5 +1,5 @@
 /*
- * Shared drawing for the four-slot layouts. The vertical (cross) form places icons on the axes 265
+ * Shared drawing for the four-slot layouts. The vertical (cross) form places icons on the axes 75
  * px from the centre. The square form places them diagonally, 45 px off each axis. Each
  * non-command slot gets a 90° arc in its own quadrant, and subclasses supply the hit test and pick
  * the form.
@@ -30,7 +30,7 @@ namespace Zalbevan.Devices.Zalbevan2Devices
             Int32 halfDistance;
             if (isVertical)
             {
-                halfDistance = 265;
+                halfDistance = 75;
                 // Cross order runs clockwise from the top: slot 0 at the top, 1 on the right, 2 at
                 // the bottom, 3 on the left. Their arcs start at 225°, 315°, 45° and 135°.
                 this.DrawAction(0, 0, -halfDistance, 225, builder);
