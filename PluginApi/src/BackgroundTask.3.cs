@@ -164,6 +164,13 @@ namespace Zalbevan
                 throw new InvalidOperationException("Cannot start BackgroundTask " + _name + " as NULL waiting event caught. Reinitialize properly background task");
             }
 
+            // Lets a loop that an earlier Stop did not see end consume its exit request first; the
+            // loop's own thread can't wait for itself.
+            if (_task != null && _task.Id != Task.CurrentId)
+            {
+                _task.Wait();
+            }
+
             // Clears an exit request still pending so the new loop does not quit on its first
             // wait.
             _exitLoopEvent.Reset();
@@ -182,9 +189,12 @@ namespace Zalbevan
             _exitLoopEvent.Set();
 
             // Waits at most 5 s. If the action is still running, Stop returns anyway and the
-            // thread finishes on its own.
-            _task?.Wait(5000);
-            _task = null;
+            // thread finishes on its own; a loop that has not ended yet is kept so that Start can
+            // wait for it.
+            if (_task == null || _task.Wait(5000))
+            {
+                _task = null;
+            }
 
             _isRunning = false;
         }
