@@ -10,7 +10,7 @@ namespace Zalbevan.Tests
     {
         private static ActionString Action(String className, String parameter = null) => new ActionString("Example", "Zalbevan.Example." + className, parameter);
 
-        private static Byte[] Pixel(Byte[] rgbaBytes, Int32 width, Int32 x, Int32 y) => rgbaBytes.Skip(((y * width) + x) * 4).Take(4).ToArray();
+        internal static Byte[] Pixel(Byte[] rgbaBytes, Int32 width, Int32 x, Int32 y) => rgbaBytes.Skip(((y * width) + x) * 4).Take(4).ToArray();
 
         [Fact]
         public void CommandImageIsDrawnWithTextAndEncoded()

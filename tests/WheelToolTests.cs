@@ -119,7 +119,7 @@ namespace Zalbevan.Tests
 
             foreach (var (x, y) in new[] { (155, 75), (235, 155), (155, 235), (75, 155) })
             {
-                Assert.Equal(new Byte[] { 255, 255, 255, 255 }, pixels.Skip(((y * 310) + x) * 4).Take(4).ToArray());
+                Assert.Equal(new Byte[] { 255, 255, 255, 255 }, ImagingTests.Pixel(pixels, 310, x, y));
             }
         }
 
