@@ -7,6 +7,16 @@ namespace Zalbevan.Tests
 
     using Xunit;
 
+    /// <summary>
+    /// Every example host of this test run loads and saves the example's one local configuration
+    /// file in the data folder; the tests that read it back run when no other host is running.
+    /// </summary>
+    [CollectionDefinition("ExampleConfigurationFile", DisableParallelization = true)]
+    public class ExampleConfigurationFileCollection
+    {
+    }
+
+    [Collection("ExampleConfigurationFile")]
     public class ConfigurationTests
     {
         [Fact]
